@@ -1,7 +1,9 @@
 #!/usr/bin/env bash
-# Builds the library, Core, the stand-ins, the example and the tests, then runs every test under Mono.
+# Starts the SQL Server stand-in with an empty database, builds the library, Core, the stand-in, the example
+# and the tests, then runs every test under Mono.
 set -euo pipefail
 cd "$(dirname "$0")"
+stubs/start-db.sh --fresh
 dotnet build tests/Welririx.MetaData.Tests.csproj -nologo -v q
 export MONO_IOMAP=all
 packages=$(dotnet nuget locals global-packages --list | sed 's/^global-packages: //')

@@ -106,6 +106,9 @@ namespace Welririx.Core
 
         public Result this[int iIndex] { get { return m_aEntries[iIndex]; } }
 
+        /// <summary>How many entries [i] can read.</summary>
+        internal int EntryCount { get { return m_aEntries.Count; } }
+
         public Result Add(Result oResult)
         {
             return this + oResult;

@@ -1337,7 +1337,7 @@ namespace Welririx.MetaData {
 			bool bMarkAsString = false;
 			
 			sColumnName = oRowCol["NAME"].ToString();
-			MDUtil_Column.GetLength(oRowCol, ref sLength);
+			MDUtil_Column.GetLength(oRowCol, out sLength);
 			sPrecision = oRowCol["DATAPRECISION"].ToString();
 			sScale = oRowCol["DATASCALE"].ToString();
 			sColumnType = oRowCol["SQLTYPE"].ToString();

@@ -1,5 +1,4 @@
 using Welririx.Core;
-using Welririx.Data;
 using Welririx.Core.Data;
 using Welririx;
 using Microsoft.CSharp;
@@ -11,7 +10,6 @@ using System.CodeDom.Compiler;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using MetaData;
 
 namespace Welririx.MetaData
 {

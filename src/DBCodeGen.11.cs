@@ -787,6 +787,15 @@ namespace Welririx.MetaData
 			}
 
 			/// <summary>
+			/// Initializes from the foreign-key row of the given column, NoDataFound when the column is not a foreign key.
+			/// </summary>
+			public Result Init(MDUtil_Constraint oConstraintInfo, int iColumnKey)
+			{
+				DataRow[] oRows = oConstraintInfo.m_oDataSet.Tables[0].Select("TYPE LIKE 'F' AND COLUMNKEY = " + iColumnKey);
+				return oRows.Length == 0 ? Result.NoDataFound : Init(oRows[0]);
+			}
+
+			/// <summary>
 			/// Each getter runs only while every earlier one has succeeded, so the first failure
 			/// stops the reads after it and is the Result returned.
 			/// </summary>
@@ -808,7 +817,7 @@ namespace Welririx.MetaData
 					}
 				}
 				if(res.IsSuccess)
-					res = MDUtil_Constraint.GetRefTableName(oFKConstraintRow, ref m_sRefTblName);
+					res = MDUtil_Constraint.GetRefTableName(oFKConstraintRow, out m_sRefTblName);
 				if(res.IsSuccess)
 					res = MDUtil_Constraint.GetRefTableCommonID(oFKConstraintRow, ref m_sRefTblCommonID);
 				if(res.IsSuccess)
@@ -825,17 +834,17 @@ namespace Welririx.MetaData
 					m_sRefColumnType = DBCodeGenUtils.ConvertSQLType(m_sRefColumnType);
 				}
 				if(res.IsSuccess)
-					res = MDUtil_Constraint.GetRefTableIsReadyForDeploy(oFKConstraintRow, ref m_bRefTblIsReadyForDeployment);
+					res = MDUtil_Constraint.GetRefTableIsReadyForDeploy(oFKConstraintRow, out m_bRefTblIsReadyForDeployment);
 				if(res.IsSuccess)
 					res = MDUtil_Constraint.GetRefTableType(oFKConstraintRow, ref m_sRefTblType);
 				if(res.IsSuccess)
-					res = MDUtil_Constraint.GetName(oFKConstraintRow, ref m_sName);
+					res = MDUtil_Constraint.GetName(oFKConstraintRow, out m_sName);
 				if(res.IsSuccess)
-					res =  MDUtil_Constraint.GetCommonID(oFKConstraintRow, ref m_sConstraintCommonID);
+					res =  MDUtil_Constraint.GetCommonID(oFKConstraintRow, out m_sConstraintCommonID);
 				if(res.IsSuccess)
 					res =  MDUtil_Constraint.GetColOrder(oFKConstraintRow, ref m_sColOrder);
 				if(res.IsSuccess)
-					res =  MDUtil_Constraint.GetColumnCommonID(oFKConstraintRow, ref m_sColCommonID);
+					res =  MDUtil_Constraint.GetColumnCommonID(oFKConstraintRow, out m_sColCommonID);
 
 				return res;
 			}

@@ -13,9 +13,7 @@ using System.Windows.Forms;
 
 using Welririx.Core;
 using Welririx.Core.Sorting;
-using Welririx.Core.Generic;
 using Welririx.Core.Data;
-using Welririx.Core.Data.Generic;
 
 namespace Welririx.MetaData {
     public partial class DBCodeGen {

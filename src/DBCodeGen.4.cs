@@ -5,8 +5,6 @@ using System.CodeDom.Compiler;
 using Microsoft.CSharp;
 using Welririx.Core;
 using Welririx.Core.Data;
-using Welririx.Core.Data.DB;
-using Welririx.Core.Data.Type;
 using System.Collections;
 
 namespace Welririx.MetaData

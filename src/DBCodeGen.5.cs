@@ -13,7 +13,6 @@ using Welririx.Core.Data;
 using System.Windows.Forms;
 using Microsoft.Win32;
 using System.IO.Compression;
-using Welririx.Core.Extensions;
 
 #endregion
 
@@ -89,13 +88,13 @@ namespace Welririx.MetaData
                                 // Determine the key to the enumeration definition (by its CommonID).
                                 if (res.IsSuccess)
                                 {
-                                    res = MDUtil_ChkConstraint.GetEnumCollectionCommonID(rows[0], ref sCommonId);
+                                    res = MDUtil_ChkConstraint.GetEnumCollectionCommonID(rows[0], out sCommonId);
                                 }
                                 //
                                 // Determine the value for the key.
                                 if (res.IsSuccess)
                                 {
-                                    res = MDUtil_ChkConstraint.GetEnumKey(rows[0], ref sEnumKey);
+                                    res = MDUtil_ChkConstraint.GetEnumKey(rows[0], out sEnumKey);
                                 }
                                 //
                                 // Ensure a Common ID was set, otherwise escape.

@@ -7,16 +7,10 @@ using System.CodeDom;
 using System.CodeDom.Compiler;
 using System.Text;
 using Microsoft.CSharp;
-using Welririx.IO;
 using Welririx.Core;
-using Welririx.Core.Reflection;
 using Welririx.Core.Attributes;
-using Welririx.Utility;
-using Welririx.Extensions;
 using System.Linq;
 
-using Welririx.MetaData.IO;
-using Welririx.MetaData.Core;
 
 namespace Welririx.MetaData
 {

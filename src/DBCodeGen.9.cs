@@ -296,7 +296,7 @@ namespace Welririx.MetaData
 			System.Type oType = null;
 			foreach( OneToManyChild_Generic oChildrenInfo in GetCollectionPropertyColumns(oColumnsTable))
 			{
-				oType = DBCodeGenUtils.ConvertSQLType(oChildrenInfo.oParentColumn.sSQLType);
+				GetSystemType(DBCodeGenUtils.ConvertSQLType(oChildrenInfo.oParentColumn.sSQLType), out oType);
 				memberProperty = new CodeMemberProperty();
 				memberProperty.Name = oChildrenInfo.sConstraintCommonID;
 				memberProperty.Type = GetProdFamilySpecificCompCollectionReference(oColumnsTable.sNamespaceStarter, oChildrenInfo.sChildTblProdFamQualifier, oColumnsTable.sProdFamily, oChildrenInfo.sChildTblProdFmly, oChildrenInfo.sChildTblCommonID);

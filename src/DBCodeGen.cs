@@ -4,6 +4,7 @@ using System.IO;
 using System.Data;
 using System.Data.Sql;
 using System.Data.SqlClient;
+using Welririx.Core;
 using Welririx.Core.Data;
 using Welririx.Core.Business;
 using Welririx.Core.AccessControl;

@@ -568,7 +568,7 @@ namespace Welririx.MetaData
                     }
                     
 					if(oResult.IsSuccess)
-	                    oResult = MDUtil_Constraint.GetRefColumnName(oCurrentDataRow, out sParentColumnName);
+	                    oResult = MDUtil_Constraint.GetRefColumnName(oCurrentDataRow, ref sParentColumnName);
 	
 					// Only constraints whose referenced column belongs to this table become child
 					// collections; other rows are skipped without error.
@@ -632,7 +632,7 @@ namespace Welririx.MetaData
                                 // These lookups only supply the error text, so their Results are
                                 // ignored.
                                 MDUtil_Constraint.GetRefTableName(oCurrentDataRow, out sChildTableName);
-                                MDUtil_Constraint.GetRefProdFamily(oCurrentDataRow, out sChildTableProdFamily);
+                                MDUtil_Constraint.GetRefProdFamily(oCurrentDataRow, ref sChildTableProdFamily);
                                 oExistingChild = (OneToManyChild_Generic)this[sConstraintCommonID];
 
                                 oResult = new Result(28007L,

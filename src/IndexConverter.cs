@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.Data;
 using Welririx.Core.Data;
-using Welririx.Core.XMLUtils;
 using Welririx.Core;
 
 namespace Welririx.MetaData

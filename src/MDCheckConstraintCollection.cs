@@ -5,7 +5,6 @@ using System.Data;
 using System.Text;
 using Welririx.Core;
 using Welririx.Core.Data;
-using Welririx.Core.Logging;
 
 namespace Welririx.MetaData
 {

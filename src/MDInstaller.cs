@@ -9,7 +9,6 @@ using Welririx.Core;
 using Welririx.Core.Data;
 using Welririx.Core.Data.Engine;
 using Welririx.Core.Security;
-using Welririx.Utility;
 
 namespace Welririx.MetaData
 {

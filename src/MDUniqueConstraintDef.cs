@@ -4,7 +4,6 @@ using System.Collections;
 using System.Collections.Specialized;
 using Welririx.Core.Data;
 using Welririx.Core;
-using Welririx.Core.Utility;
 
 namespace Welririx.MetaData
 {

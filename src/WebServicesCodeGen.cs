@@ -17,9 +17,6 @@ using Welririx.Core.Attributes;
 using Welririx.Core.Security;
 using Welririx.Core.Business;
 using Welririx.Core.Data;
-using Welririx.Core.Testing;
-using Welririx.Core.WebServiceUtilities;
-using Welririx.Resources;
 using Welririx.Property;
 
 namespace Welririx.MetaData
@@ -296,7 +293,7 @@ namespace Welririx.MetaData
 			Result res = Result.Success;
 			
 			// we need to validate/or create a physical path to begin
-			sPath = (sPath == null || sPath.Trim() == string.Empty) ? AgencyUtils.AgencyConfig.PhysicalGeneratedFilesPath : sPath;
+			sPath = (sPath == null || sPath.Trim() == string.Empty) ? Welririx.Core.AgencyUtils.AgencyConfig.PhysicalGeneratedFilesPath : sPath;
 			
 			// see if the directory exists
 			try

@@ -10,10 +10,9 @@ using System.Reflection;
 using System.Collections;
 using Welririx.Core.AgencyUtils;
 using System.Xml;
-using Welririx.Core.ProgressUtils;
 using Microsoft.CSharp;
 using Microsoft.VisualBasic;
-using DBCodeGen;
+using static Welririx.MetaData.DBCodeGen;
 
 namespace Welririx.MetaData
 {

@@ -1,0 +1,9 @@
+namespace Welririx.Core.AccessControl
+{
+    /// <summary>
+    /// The user a component works for.
+    /// </summary>
+    public interface IAccessUser
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace Welririx.Core.Business
+{
+    /// <summary>
+    /// Base of the business objects.
+    /// </summary>
+    public class Component : IComponent
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace Welririx.Core.Business
+{
+    /// <summary>
+    /// Base of the business-object collections.
+    /// </summary>
+    public class ComponentCollection : IComponentCollection
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace Welririx.Core.Business
+{
+    /// <summary>
+    /// Base of the enhanced link-table business-object collections.
+    /// </summary>
+    public class EnhancedLinkComponentCollection : LinkComponentCollection
+    {
+    }
+}

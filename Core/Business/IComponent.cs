@@ -1,0 +1,9 @@
+namespace Welririx.Core.Business
+{
+    /// <summary>
+    /// A business object.
+    /// </summary>
+    public interface IComponent
+    {
+    }
+}

@@ -1,0 +1,325 @@
+using System;
+using System.Configuration;
+using System.IO;
+using System.Reflection;
+using System.Xml;
+using Welririx.Core.AccessControl;
+using Welririx.Core.AgencyUtils;
+using Welririx.Core.Business;
+
+namespace Welririx.Core
+{
+    /// <summary>
+    /// The application server: its install root, the component factory and the lookup of
+    /// business-object families and types.
+    /// </summary>
+    public static class ServerApplication
+    {
+        private const string KEY_Path = "ServerApplication.Path";
+
+        private const long ERR_ComponentNotFound = 110006001;
+        private const long ERR_ComponentNotCreated = 110006002;
+        private const long ERR_NotAComponent = 110006003;
+        private const long ERR_BadBusinessObjectName = 110006004;
+        private const long ERR_NoFamilyDll = 110006005;
+        private const long ERR_TypeNotFound = 110006006;
+        private const long ERR_LoadFamilyAssembly = 110006007;
+
+        /// <summary>
+        /// The install root, without a trailing separator: appSetting "ServerApplication.Path"
+        /// (relative to the application's base folder), else the folder above the one holding Core.dll.
+        /// </summary>
+        public static string Path
+        {
+            get
+            {
+                string sPath = ConfigurationManager.AppSettings[KEY_Path];
+                if (string.IsNullOrEmpty(sPath) || sPath.Trim().Length == 0)
+                {
+                    sPath = System.IO.Path.Combine(GetCoreFolder(), "..");
+                }
+                else
+                {
+                    sPath = System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, sPath.Trim());
+                }
+                sPath = System.IO.Path.GetFullPath(sPath);
+                string sRoot = System.IO.Path.GetPathRoot(sPath);
+                while (sPath.Length > sRoot.Length
+                    && (sPath.EndsWith(System.IO.Path.DirectorySeparatorChar.ToString())
+                        || sPath.EndsWith(System.IO.Path.AltDirectorySeparatorChar.ToString())))
+                {
+                    sPath = sPath.Substring(0, sPath.Length - 1);
+                }
+                return sPath;
+            }
+        }
+
+        /// <summary>The value as an int; null and DBNull give 0.</summary>
+        public static int GetInt(object oValue)
+        {
+            if (oValue == null || oValue is DBNull) { return 0; }
+            return Convert.ToInt32(oValue);
+        }
+
+        /// <summary>The server's current local time.</summary>
+        public static DateTime GetDateNow()
+        {
+            return DateTime.Now;
+        }
+
+        /// <summary>
+        /// Creates the component whose class has the full name sComponentName; null when no loaded
+        /// assembly and no assembly beside Core.dll holds it, or it cannot be created.
+        /// </summary>
+        public static IComponent NewComponent(string sComponentName, object oArg2, IAccessUser oUser)
+        {
+            IComponent oComponent = null;
+            Result oResult = NewProviderlessComponent(sComponentName, ref oComponent);
+            return oResult.IsSuccess ? oComponent : null;
+        }
+
+        /// <summary>
+        /// Creates the component whose class has the full name sComponentName, with no provider,
+        /// looking in the loaded assemblies and then in the assemblies beside Core.dll. Fails, and
+        /// leaves oComponent null, when the class is not found, cannot be created or is no IComponent.
+        /// </summary>
+        public static Result NewProviderlessComponent(string sComponentName, ref IComponent oComponent)
+        {
+            oComponent = null;
+            Type oType = string.IsNullOrEmpty(sComponentName) ? null : FindComponentType(sComponentName);
+            if (oType == null)
+            {
+                return new Result(ERR_ComponentNotFound, ResultSeverity.Error, "Component " + sComponentName + " was not found.");
+            }
+            object oInstance;
+            try
+            {
+                oInstance = Activator.CreateInstance(oType);
+            }
+            catch (TargetInvocationException oException)
+            {
+                return new Result(ERR_ComponentNotCreated, ResultSeverity.Error, "Component " + sComponentName + " could not be created.", oException.InnerException ?? oException);
+            }
+            catch (Exception oException)
+            {
+                return new Result(ERR_ComponentNotCreated, ResultSeverity.Error, "Component " + sComponentName + " could not be created.", oException);
+            }
+            oComponent = oInstance as IComponent;
+            if (oComponent == null)
+            {
+                return new Result(ERR_NotAComponent, ResultSeverity.Error, sComponentName + " is not a component.");
+            }
+            return Result.Success;
+        }
+
+        /// <summary>
+        /// The moniker of the family a business-object name ("Owner.Family.CommonID" or "Owner.Family")
+        /// names. The assembly is set only when it is already loaded.
+        /// </summary>
+        public static Result GetMoniker(string sName, out Moniker oMoniker)
+        {
+            oMoniker = null;
+            return GetMoniker(sName, false, ref oMoniker);
+        }
+
+        /// <summary>
+        /// The moniker of the family a business-object name ("Owner.Family.CommonID" or "Owner.Family")
+        /// names: the DLL registered for the family in the agency configuration, under
+        /// AgencyConfig.PhysicalAssemblyPath. The assembly is set when already loaded, or loaded from
+        /// that path when bLoadAssembly is true. Fails when no family DLL is registered.
+        /// </summary>
+        public static Result GetMoniker(string sName, bool bLoadAssembly, ref Moniker oMoniker)
+        {
+            oMoniker = null;
+            int iOwnerEnd = sName == null ? -1 : sName.IndexOf('.');
+            if (iOwnerEnd <= 0 || iOwnerEnd == sName.Length - 1)
+            {
+                return new Result(ERR_BadBusinessObjectName, ResultSeverity.Error, "'" + sName + "' does not name a business-object family.");
+            }
+            XmlDocument oDoc;
+            Result oResult = AgencyConfig.ReadDocument(out oDoc);
+            if (oResult.HasFailed) { return oResult; }
+
+            // The owner is the first part; the family is the rest, or the rest less its last part
+            // (the CommonID). Family names may hold dots, so the longest registered one wins.
+            string sFamilyAndMore = sName.Substring(iOwnerEnd + 1);
+            XmlElement oFamily = null;
+            while (oFamily == null && sFamilyAndMore.Length > 0)
+            {
+                oFamily = AgencyConfig.FindFamily(oDoc, sFamilyAndMore, true);
+                int iLastDot = sFamilyAndMore.LastIndexOf('.');
+                sFamilyAndMore = iLastDot < 0 ? string.Empty : sFamilyAndMore.Substring(0, iLastDot);
+            }
+            string sDll = oFamily == null ? string.Empty : oFamily.GetAttribute("dll").Trim();
+            if (sDll.Length == 0)
+            {
+                return new Result(ERR_NoFamilyDll, ResultSeverity.Error, "No family DLL is registered for '" + sName + "'.");
+            }
+
+            string sAssemblyPath;
+            try
+            {
+                sAssemblyPath = System.IO.Path.GetFullPath(AgencyConfig.PhysicalAssemblyPath + sDll);
+            }
+            catch (Exception oException)
+            {
+                return new Result(ERR_NoFamilyDll, ResultSeverity.Error, "The DLL of '" + sName + "' cannot be placed.", oException);
+            }
+            string sAssemblyName = System.IO.Path.GetFileNameWithoutExtension(sDll);
+            Assembly oAssembly = FindLoadedAssembly(sAssemblyPath, sAssemblyName);
+            if (oAssembly == null && bLoadAssembly)
+            {
+                try
+                {
+                    oAssembly = Assembly.LoadFrom(sAssemblyPath);
+                }
+                catch (Exception oException)
+                {
+                    return new Result(ERR_LoadFamilyAssembly, ResultSeverity.Error, "Could not load " + sAssemblyPath, oException);
+                }
+            }
+            oMoniker = new Moniker(sAssemblyPath, sAssemblyName, oAssembly);
+            return Result.Success;
+        }
+
+        /// <summary>
+        /// Resolves a type by full name through Type.GetType, the loaded assemblies, then the
+        /// assembly of the family the name belongs to (loaded from its path if need be). Case is
+        /// ignored when there is no exact match. Fails, with oType null, when none holds it.
+        /// </summary>
+        public static Result GetType(string sTypeName, out Type oType)
+        {
+            oType = null;
+            if (string.IsNullOrEmpty(sTypeName))
+            {
+                return new Result(ERR_TypeNotFound, ResultSeverity.Error, "No type name given.");
+            }
+            oType = Type.GetType(sTypeName, false, true);
+            if (oType == null)
+            {
+                oType = FindLoadedType(sTypeName, true);
+            }
+            if (oType == null)
+            {
+                Moniker oMoniker = null;
+                Result oResult = GetMoniker(sTypeName, true, ref oMoniker);
+                if (oResult.IsSuccess && oMoniker.Assembly != null)
+                {
+                    oType = oMoniker.Assembly.GetType(sTypeName, false, true);
+                }
+            }
+            if (oType == null)
+            {
+                return new Result(ERR_TypeNotFound, ResultSeverity.Error, "Type " + sTypeName + " was not found.");
+            }
+            return Result.Success;
+        }
+
+        /// <summary>
+        /// The class of that full name in the loaded assemblies, else in an assembly beside Core.dll
+        /// that is not loaded yet (those are loaded one by one until one holds it).
+        /// </summary>
+        private static Type FindComponentType(string sComponentName)
+        {
+            Type oType = FindLoadedType(sComponentName, false);
+            if (oType != null) { return oType; }
+
+            string[] aFiles;
+            try
+            {
+                aFiles = Directory.GetFiles(GetCoreFolder(), "*.dll");
+            }
+            catch (Exception)
+            {
+                return null;
+            }
+            Array.Sort(aFiles, StringComparer.OrdinalIgnoreCase);
+            foreach (string sFile in aFiles)
+            {
+                try
+                {
+                    AssemblyName oName = AssemblyName.GetAssemblyName(sFile);
+                    if (IsLoaded(oName, sFile)) { continue; }
+                    oType = Assembly.LoadFrom(sFile).GetType(sComponentName, false, false);
+                }
+                catch (Exception)
+                {
+                    // Not a managed assembly, or one that cannot be loaded here.
+                    continue;
+                }
+                if (oType != null) { return oType; }
+            }
+            return null;
+        }
+
+        private static Type FindLoadedType(string sTypeName, bool bIgnoreCase)
+        {
+            Assembly[] aAssemblies = AppDomain.CurrentDomain.GetAssemblies();
+            foreach (Assembly oAssembly in aAssemblies)
+            {
+                Type oType = oAssembly.GetType(sTypeName, false, false);
+                if (oType != null) { return oType; }
+            }
+            if (bIgnoreCase)
+            {
+                foreach (Assembly oAssembly in aAssemblies)
+                {
+                    Type oType = oAssembly.GetType(sTypeName, false, true);
+                    if (oType != null) { return oType; }
+                }
+            }
+            return null;
+        }
+
+        private static bool IsLoaded(AssemblyName oName, string sFile)
+        {
+            string sFullPath = System.IO.Path.GetFullPath(sFile);
+            foreach (Assembly oAssembly in AppDomain.CurrentDomain.GetAssemblies())
+            {
+                if (oAssembly.FullName == oName.FullName) { return true; }
+                if (!oAssembly.IsDynamic && string.Equals(GetLocation(oAssembly), sFullPath, StringComparison.OrdinalIgnoreCase))
+                {
+                    return true;
+                }
+            }
+            return false;
+        }
+
+        /// <summary>
+        /// The loaded assembly read from sAssemblyPath, else the one named sAssemblyName; null if none.
+        /// </summary>
+        private static Assembly FindLoadedAssembly(string sAssemblyPath, string sAssemblyName)
+        {
+            Assembly oByName = null;
+            foreach (Assembly oAssembly in AppDomain.CurrentDomain.GetAssemblies())
+            {
+                if (oAssembly.IsDynamic) { continue; }
+                if (string.Equals(GetLocation(oAssembly), sAssemblyPath, StringComparison.Ordinal)) { return oAssembly; }
+                if (oByName == null && string.Equals(oAssembly.GetName().Name, sAssemblyName, StringComparison.OrdinalIgnoreCase))
+                {
+                    oByName = oAssembly;
+                }
+            }
+            return oByName;
+        }
+
+        private static string GetLocation(Assembly oAssembly)
+        {
+            try
+            {
+                string sLocation = oAssembly.Location;
+                return string.IsNullOrEmpty(sLocation) ? string.Empty : System.IO.Path.GetFullPath(sLocation);
+            }
+            catch (Exception)
+            {
+                return string.Empty;
+            }
+        }
+
+        /// <summary>The folder that holds Core.dll.</summary>
+        private static string GetCoreFolder()
+        {
+            return System.IO.Path.GetDirectoryName(System.IO.Path.GetFullPath(typeof(ServerApplication).Assembly.Location));
+        }
+    }
+}

@@ -1,0 +1,9 @@
+namespace Welririx.Property
+{
+    /// <summary>
+    /// An address business object.
+    /// </summary>
+    public interface IAddress
+    {
+    }
+}
