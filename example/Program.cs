@@ -1,4 +1,6 @@
 using System;
+using System.Collections;
+using System.Collections.Specialized;
 using System.Configuration;
 using System.Data;
 using System.IO;
@@ -18,7 +20,7 @@ namespace Welririx.Example
         {
             if (args.Length == 0)
             {
-                Console.WriteLine("usage: Example.exe schema | sql <statement>");
+                Console.WriteLine("usage: Example.exe schema | sample | sql <statement> | tables <family>");
                 return 2;
             }
             CDBProvider oProvider = new CDBProvider(ConfigurationManager.AppSettings["Database"]);
@@ -26,7 +28,13 @@ namespace Welririx.Example
             switch (args[0])
             {
                 case "schema":
-                    oResult = CreateSchema(oProvider);
+                    oResult = RunScript(oProvider, "Schema.sql");
+                    break;
+                case "sample":
+                    oResult = RunScript(oProvider, "SampleMetadata.sql");
+                    break;
+                case "tables":
+                    oResult = PrintTables(oProvider, args[1]);
                     break;
                 case "sql":
                     oResult = StaticHelpers.ExecuteANonQuery(args[1], oProvider);
@@ -46,11 +54,30 @@ namespace Welririx.Example
         }
 
         /// <summary>
-        /// Runs the product schema (Schema.sql beside the library, batches separated by GO lines).
+        /// Prints a family's tables in dependency order, each with its SQL Server CREATE TABLE and index text.
         /// </summary>
-        public static Result CreateSchema(CDBProvider oProvider)
+        public static Result PrintTables(CDBProvider oProvider, string sFamily)
         {
-            string sScript = File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Schema.sql"));
+            CDBStmtGen oStmtGen = new CDBStmtGen();
+            Result oResult = oStmtGen.Init(oProvider);
+            ArrayList aTableKeys, aCircularTableKeys;
+            oResult += oStmtGen.GetTablesInOrderByProdFamilyName(new StringCollection { sFamily }, oProvider, out aTableKeys, out aCircularTableKeys, true, false, false);
+            for (int i = 0; oResult.IsSuccess && i < aTableKeys.Count; i++)
+            {
+                string sCreate, sInsertNullRec, sUpdateNullRec, sIndexes;
+                oResult += oStmtGen.MakeCreateTableStmt((int)aTableKeys[i], PlatformVendor.SQLServer, out sCreate, out sInsertNullRec, out sUpdateNullRec);
+                oResult += oStmtGen.MakeIndexStmts((int)aTableKeys[i], PlatformVendor.SQLServer, out sIndexes);
+                Console.WriteLine(sCreate + "\r\n" + sIndexes + "\r\n" + sInsertNullRec + "\r\n");
+            }
+            return oResult;
+        }
+
+        /// <summary>
+        /// Runs a T-SQL script that lies beside the program (batches separated by GO lines).
+        /// </summary>
+        public static Result RunScript(CDBProvider oProvider, string sFileName)
+        {
+            string sScript = File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, sFileName));
             Result oResult = Result.Success;
             foreach (string sBatch in Regex.Split(sScript, @"^\s*GO\s*$", RegexOptions.Multiline))
             {

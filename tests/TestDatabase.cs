@@ -9,7 +9,8 @@ using Xunit;
 namespace Welririx.MetaData.Tests
 {
     /// <summary>
-    /// The database App.config names, with the product schema created once per run (test.sh starts it empty).
+    /// The database App.config names, with the product schema and the example's sample
+    /// metadata created once per run (test.sh starts it empty).
     /// </summary>
     public static class TestDatabase
     {
@@ -22,11 +23,18 @@ namespace Welririx.MetaData.Tests
                 if (m_oProvider == null)
                 {
                     m_oProvider = new CDBProvider("HITS");
-                    Result oResult = Program.CreateSchema(m_oProvider);
+                    Result oResult = Program.RunScript(m_oProvider, "Schema.sql");
+                    oResult += Program.RunScript(m_oProvider, "SampleMetadata.sql");
                     Assert.True(oResult.IsSuccess, oResult.Description);
                 }
                 return m_oProvider;
             }
+        }
+
+        public static void Execute(string sSql)
+        {
+            Result oResult = DataServices.ExecSQLNonSelect(Provider, sSql, null);
+            Assert.True(oResult.IsSuccess, oResult.Description);
         }
 
         public static DataTable Query(string sSql)
