@@ -7,11 +7,14 @@ if ! command -v pg_ctlcluster >/dev/null || [ ! -d /usr/lib/postgresql/15 ]; the
     apt-get update -qq
     DEBIAN_FRONTEND=noninteractive apt-get install -y -qq postgresql >/dev/null
 fi
-if ! pg_lsclusters -h | grep -q '^15 *main '; then
-    pg_createcluster 15 main >/dev/null
+# DB_CLUSTER and PGPORT pick another cluster (default: main on 5432, the port App.config names).
+cluster=${DB_CLUSTER:-main}
+export PGPORT=${PGPORT:-5432}
+if ! pg_lsclusters -h | grep -q "^15 *$cluster "; then
+    pg_createcluster 15 "$cluster" --port "$PGPORT" >/dev/null
 fi
-if ! pg_lsclusters -h | grep -q '^15 *main .* online'; then
-    pg_ctlcluster 15 main start
+if ! pg_lsclusters -h | grep -q "^15 *$cluster .* online"; then
+    pg_ctlcluster 15 "$cluster" start
 fi
 for i in $(seq 1 30); do
     su postgres -c "psql -qAtc 'select 1'" >/dev/null 2>&1 && break
