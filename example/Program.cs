@@ -20,7 +20,7 @@ namespace Welririx.Example
         {
             if (args.Length == 0)
             {
-                Console.WriteLine("usage: Example.exe schema | sample | sql <statement> | tables <family>");
+                Console.WriteLine("usage: Example.exe schema | sample | sql <statement> | tables <family> | login checking|roles|plain [old] [cm] | lock <user>");
                 return 2;
             }
             CDBProvider oProvider = new CDBProvider(ConfigurationManager.AppSettings["Database"]);
@@ -35,6 +35,12 @@ namespace Welririx.Example
                     break;
                 case "tables":
                     oResult = PrintTables(oProvider, args[1]);
+                    break;
+                case "login":
+                    oResult = CreateLogin(oProvider, args[1], Array.IndexOf(args, "old") > 0, Array.IndexOf(args, "cm") > 0);
+                    break;
+                case "lock":
+                    oResult = LockInTurn(oProvider, args[1]);
                     break;
                 case "sql":
                     oResult = StaticHelpers.ExecuteANonQuery(args[1], oProvider);
@@ -69,6 +75,47 @@ namespace Welririx.Example
                 oResult += oStmtGen.MakeIndexStmts((int)aTableKeys[i], PlatformVendor.SQLServer, out sIndexes);
                 Console.WriteLine(sCreate + "\r\n" + sIndexes + "\r\n" + sInsertNullRec + "\r\n");
             }
+            return oResult;
+        }
+
+        /// <summary>
+        /// Creates the default login by one of the three calls (cm: the ContentManager of an install older
+        /// than 806), then prints the CORE_ACCESSCONTROL rows.
+        /// </summary>
+        public static Result CreateLogin(CDBProvider oProvider, string sCall, bool bOldInsert, bool bContentManager)
+        {
+            MDInstaller oInstaller = new MDInstaller();
+            Result oResult = sCall == "roles" ? oInstaller.CreateRolesAndPermissions(oProvider)
+                : sCall == "plain" ? oInstaller.CreateDefaultLogin(oProvider)
+                : oInstaller.CreateDefaultLoginAfterChecking(oProvider, bContentManager, bOldInsert, bContentManager);
+            foreach (string sTable in new[] { "ZACCUSR", "ACCESSROLES", "SUBROLES", "ROLEUSERS", "ROLERIGHTS" })
+            {
+                DataSet oRows;
+                DataServices.ExecSQL(oProvider, "SELECT * FROM CORE_ACCESSCONTROL." + sTable, null, out oRows);
+                foreach (DataRow oRow in oRows.Tables[0].Rows)
+                {
+                    Console.WriteLine(sTable + ": " + string.Join(", ", oRow.ItemArray));
+                }
+            }
+            return oResult;
+        }
+
+        /// <summary>
+        /// One installer takes the lock as sUser; a second is refused, steals it, and a third is then
+        /// refused naming the thief, who releases it.
+        /// </summary>
+        public static Result LockInTurn(CDBProvider oProvider, string sUser)
+        {
+            MDInstaller oFirst = new MDInstaller(), oSecond = new MDInstaller();
+            int iLogKey;
+            Result oResult = oFirst.Lock(sUser, oProvider);
+            oFirst.SetStartingLogKey(oProvider);
+            oFirst.GetStartingLogKey(out iLogKey);
+            Console.WriteLine("lock " + sUser + ": " + Converter.ResultToString(oResult) + ", starting log key " + iLogKey);
+            Console.WriteLine("lock other: " + Converter.ResultToString(oSecond.Lock("other", oProvider)));
+            oResult += oSecond.StealLock("other", oProvider);
+            Console.WriteLine("steal other, then lock " + sUser + ": " + Converter.ResultToString(new MDInstaller().Lock(sUser, oProvider)));
+            oResult += oSecond.UnLock(oProvider);
             return oResult;
         }
 
