@@ -11,6 +11,7 @@ namespace Welririx.MetaData.Tests
         {
             MDInstaller oFirst = new MDInstaller(), oSecond = new MDInstaller();
             Assert.True(oFirst.Lock("alice", TestDatabase.Provider).IsSuccess);
+            StaticHelpers.LogIt("locked", "", TestDatabase.Provider);
             Assert.True(oFirst.SetStartingLogKey(TestDatabase.Provider).IsSuccess);
             int iLogKey;
             oFirst.GetStartingLogKey(out iLogKey);
