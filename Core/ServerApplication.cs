@@ -6,6 +6,7 @@ using System.Xml;
 using Welririx.Core.AccessControl;
 using Welririx.Core.AgencyUtils;
 using Welririx.Core.Business;
+using Welririx.Core.Data;
 
 namespace Welririx.Core
 {
@@ -16,6 +17,7 @@ namespace Welririx.Core
     public static class ServerApplication
     {
         private const string KEY_Path = "ServerApplication.Path";
+        private const string KEY_Database = "Database";
 
         private const long ERR_ComponentNotFound = 110006001;
         private const long ERR_ComponentNotCreated = 110006002;
@@ -24,6 +26,8 @@ namespace Welririx.Core
         private const long ERR_NoFamilyDll = 110006005;
         private const long ERR_TypeNotFound = 110006006;
         private const long ERR_LoadFamilyAssembly = 110006007;
+
+        private static CDBProvider m_oProvider;
 
         /// <summary>
         /// The install root, without a trailing separator: appSetting "ServerApplication.Path"
@@ -68,14 +72,34 @@ namespace Welririx.Core
         }
 
         /// <summary>
-        /// Creates the component whose class has the full name sComponentName; null when no loaded
-        /// assembly and no assembly beside Core.dll holds it, or it cannot be created.
+        /// Creates the component whose class has the full name sComponentName, a Component with the
+        /// application's database as its Provider; null when no loaded assembly and no assembly beside
+        /// Core.dll holds it, or it cannot be created.
         /// </summary>
         public static IComponent NewComponent(string sComponentName, object oArg2, IAccessUser oUser)
         {
             IComponent oComponent = null;
             Result oResult = NewProviderlessComponent(sComponentName, ref oComponent);
+            if (oComponent is Component)
+            {
+                ((Component)oComponent).Provider = ApplicationProvider;
+            }
             return oResult.IsSuccess ? oComponent : null;
+        }
+
+        /// <summary>
+        /// The application's database: the connection string that appSetting "Database" names, made once.
+        /// </summary>
+        private static CDBProvider ApplicationProvider
+        {
+            get
+            {
+                if (m_oProvider == null)
+                {
+                    m_oProvider = new CDBProvider(ConfigurationManager.AppSettings[KEY_Database]);
+                }
+                return m_oProvider;
+            }
         }
 
         /// <summary>

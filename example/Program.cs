@@ -20,7 +20,7 @@ namespace Welririx.Example
         {
             if (args.Length == 0)
             {
-                Console.WriteLine("usage: Example.exe schema | sample | sql <statement> | tables <family>");
+                Console.WriteLine("usage: Example.exe schema | sample | sql <statement> | tables <family> | codegen <family> <folder>");
                 return 2;
             }
             CDBProvider oProvider = new CDBProvider(ConfigurationManager.AppSettings["Database"]);
@@ -35,6 +35,9 @@ namespace Welririx.Example
                     break;
                 case "tables":
                     oResult = PrintTables(oProvider, args[1]);
+                    break;
+                case "codegen":
+                    oResult = GenerateFamily(oProvider, args[1], args[2]);
                     break;
                 case "sql":
                     oResult = StaticHelpers.ExecuteANonQuery(args[1], oProvider);
@@ -68,6 +71,39 @@ namespace Welririx.Example
                 oResult += oStmtGen.MakeCreateTableStmt((int)aTableKeys[i], PlatformVendor.SQLServer, out sCreate, out sInsertNullRec, out sUpdateNullRec);
                 oResult += oStmtGen.MakeIndexStmts((int)aTableKeys[i], PlatformVendor.SQLServer, out sIndexes);
                 Console.WriteLine(sCreate + "\r\n" + sIndexes + "\r\n" + sInsertNullRec + "\r\n");
+            }
+            return oResult;
+        }
+
+        /// <summary>
+        /// Writes a family's business-object source (C#) into a folder, with the HandledByCore.config that
+        /// ships beside the library, lists the files and the agency families that reference the family.
+        /// </summary>
+        public static Result GenerateFamily(CDBProvider oProvider, string sFamily, string sFolder)
+        {
+            string sRoot = Path.GetFullPath(sFolder) + "\\";
+            Directory.CreateDirectory(sRoot);
+            if (!File.Exists(sRoot + "HandledByCore.config"))
+            {
+                File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "HandledByCore.config"), sRoot + "HandledByCore.config");
+            }
+            DBCodeGen oCodeGen = new DBCodeGen();
+            Result oResult = oCodeGen.Init(oProvider, DBCodeGen.CodingType.CSharp, sRoot);
+            int nProcessed;
+            string sFinalFileName, sOwner;
+            ArrayList aReferencedBusObjs;
+            if (oResult.IsSuccess)
+            {
+                oResult = oCodeGen.GenerateCodeByProductFamily(sFamily, out nProcessed, out sFinalFileName, out sOwner, out aReferencedBusObjs);
+                string sFamilyFolder = sRoot + sFamily.Replace(".", "\\");
+                foreach (string sFile in Directory.Exists(sFamilyFolder) ? Directory.GetFiles(sFamilyFolder) : new string[0])
+                {
+                    Console.WriteLine(sFamilyFolder + "\\" + Path.GetFileName(sFile) + " (" + new FileInfo(sFile).Length + " bytes)");
+                }
+                Console.WriteLine(nProcessed + " tables of " + sOwner + "." + sFamily + "; references " + string.Join(", ", aReferencedBusObjs.ToArray()));
+                ArrayList aRelatedFamilies = new ArrayList();
+                oResult += oCodeGen.GetAllPossibleRelatedProductFamilies(sFamily, ref aRelatedFamilies, oProvider, null);
+                Console.WriteLine("agency families referencing it: " + string.Join(", ", aRelatedFamilies.ToArray()));
             }
             return oResult;
         }

@@ -700,6 +700,11 @@ namespace Welririx.MetaData
 					case "S":
 						sSystemType = "short";
 						break;
+					// TYPE = LONG
+					case "LONG":
+					case "G":
+						sSystemType = "long";
+						break;
 					default:
 						// Callers receive "unknown" as a plain string. No exception is raised for
 						// an unrecognised type.
@@ -742,6 +747,9 @@ namespace Welririx.MetaData
 						break;
 					case "short":
 						ctr = new CodeTypeReference(typeof(System.Int16));
+						break;
+					case "long":
+						ctr = new CodeTypeReference(typeof(System.Int64));
 						break;
 				}
 

@@ -698,6 +698,7 @@ namespace Welririx.MetaData
                 m_oBaseInterface_Namespace = new CodeNamespace(sNameSpace);
                 m_oDerivedInterface_Namespace = new CodeNamespace(sNameSpace);
                 m_oErrorDefinitions_Namespace = new CodeNamespace(sNameSpace);
+                m_hNameSpaceEnumerations.Clear();
 			} 
 
 			// The namespace was just created when setup succeeded, so this only fires if

@@ -135,7 +135,7 @@ namespace Welririx.MetaData
                     {
                         oReturnValue = m_oConstraintInfo.LoadData(int.Parse(sDBTableKeyValue));
                     }
-					if(oReturnValue.IsSuccess && oReturnValue.IsNoDataFound == false)
+					if(oReturnValue.IsSuccess)
 					{
 	
 						oReturnValue = InitColumns(oColumnInfo, m_oConstraintInfo);

@@ -1,3 +1,5 @@
+using Welririx.Core.Data;
+
 namespace Welririx.Core.Business
 {
     /// <summary>
@@ -5,5 +7,7 @@ namespace Welririx.Core.Business
     /// </summary>
     public class Component : IComponent
     {
+        /// <summary>The database the component reads; ServerApplication.NewComponent gives it the application's.</summary>
+        public CDBProvider Provider { get; set; }
     }
 }
