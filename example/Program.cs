@@ -20,7 +20,7 @@ namespace Welririx.Example
         {
             if (args.Length == 0)
             {
-                Console.WriteLine("usage: Example.exe schema | sample | sql <statement> | tables <family>");
+                Console.WriteLine("usage: Example.exe schema | sample [<script>] | sql <statement> | tables <family> | ddl <family>");
                 return 2;
             }
             CDBProvider oProvider = new CDBProvider(ConfigurationManager.AppSettings["Database"]);
@@ -31,10 +31,13 @@ namespace Welririx.Example
                     oResult = RunScript(oProvider, "Schema.sql");
                     break;
                 case "sample":
-                    oResult = RunScript(oProvider, "SampleMetadata.sql");
+                    oResult = RunScript(oProvider, args.Length > 1 ? args[1] : "SampleMetadata.sql");
                     break;
                 case "tables":
                     oResult = PrintTables(oProvider, args[1]);
+                    break;
+                case "ddl":
+                    oResult = MatchDatabase(oProvider, args[1]);
                     break;
                 case "sql":
                     oResult = StaticHelpers.ExecuteANonQuery(args[1], oProvider);
@@ -68,6 +71,40 @@ namespace Welririx.Example
                 oResult += oStmtGen.MakeCreateTableStmt((int)aTableKeys[i], PlatformVendor.SQLServer, out sCreate, out sInsertNullRec, out sUpdateNullRec);
                 oResult += oStmtGen.MakeIndexStmts((int)aTableKeys[i], PlatformVendor.SQLServer, out sIndexes);
                 Console.WriteLine(sCreate + "\r\n" + sIndexes + "\r\n" + sInsertNullRec + "\r\n");
+            }
+            return oResult;
+        }
+
+        /// <summary>
+        /// Under the installer lock, queues the statements that make a family's tables match its metadata,
+        /// prints the queue, processes it and prints what failed.
+        /// </summary>
+        public static Result MatchDatabase(CDBProvider oProvider, string sFamily)
+        {
+            MDInstaller oInstaller = new MDInstaller();
+            Result oResult = oInstaller.Lock("Example", oProvider);
+            if (oResult.IsSuccess)
+            {
+                int iStartingLogKey;
+                oInstaller.SetStartingLogKey(oProvider);
+                oInstaller.GetStartingLogKey(out iStartingLogKey);
+                oResult = oInstaller.CreateDBAlterationForProductFamilies(new ArrayList { sFamily }, false, oProvider, new WebStatusInformer(), false, false, null);
+                DataSet oDataSet;
+                DataServices.ExecSQL(oProvider, "SELECT ORDERING, TYPE, SQLSTMT FROM METADATA.DBPENDINGMODIFICATIONS ORDER BY ORDERING, MODIFICATIONKEY", null, out oDataSet);
+                foreach (DataRow oRow in oDataSet.Tables[0].Rows)
+                {
+                    Console.WriteLine(oRow["ORDERING"] + " " + oRow["TYPE"] + " " + oRow["SQLSTMT"]);
+                }
+                if (oResult.IsSuccess)
+                {
+                    oResult = oInstaller.ProcessAllPendingModifications(oProvider, false, false, new WebStatusInformer());
+                }
+                DataServices.ExecSQL(oProvider, "SELECT SQLSTMT, ERROR FROM METADATA.DBLOG WHERE ERROR <> 'Success' AND LOGKEY > " + iStartingLogKey + " ORDER BY LOGKEY", null, out oDataSet);
+                foreach (DataRow oRow in oDataSet.Tables[0].Rows)
+                {
+                    Console.WriteLine("failed: " + oRow["SQLSTMT"] + " -> " + oRow["ERROR"]);
+                }
+                oResult += oInstaller.UnLock(oProvider);
             }
             return oResult;
         }

@@ -320,7 +320,7 @@ namespace Welririx.MetaData
           sDefaultValueForTableColumn = "1";
         }
 
-        ArrayList sDetsTemp2 = new ArrayList(sDataTypesToTreatSpecialy);
+        ArrayList sDetsTemp2 = new ArrayList(new string[] { "DATETIME" });
         if (sDetsTemp2.IndexOf(sDataType1.ToUpper()) > -1)
         {
           sDefaultValueForTableColumn = "GETDATE()";

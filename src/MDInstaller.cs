@@ -662,7 +662,7 @@ namespace Welririx.MetaData
             sUpdate = "UPDATE METADATA.DBTABLE SET SYNCHRONIZEDDTTM = " + sDateNow + " WHERE TABLEKEY IN ( "+
                         "SELECT twoTableSelect.TABLEKEY "+
                         "FROM METADATA.DBTABLE twoTableSelect, METADATA.PRODUCTFAMILY PF2, METADATA.DBPENDINGMODIFICATIONS PM2 " +
-                        "WHERE twoTableSelect.PRODFAMILYKEY = PF2.PRODFAMILYKEY AND REPLACE(UPPER(PF2.NAME),'.','_') = UPPER(PM2.DRIVINGPRODFAMILY) AND UPPER(twoTableSelect.NAME) = UPPER(PM2.DRIVINGTABLENAME) AND PM2.TYPE LIKE 'F' AND twoTableSelect.TABLEKEY != NULL AND " +
+                        "WHERE twoTableSelect.PRODFAMILYKEY = PF2.PRODFAMILYKEY AND REPLACE(UPPER(PF2.NAME),'.','_') = UPPER(PM2.DRIVINGPRODFAMILY) AND UPPER(twoTableSelect.NAME) = UPPER(PM2.DRIVINGTABLENAME) AND PM2.TYPE LIKE 'F' AND twoTableSelect.TABLEKEY IS NOT NULL AND " +
                         "NOT EXISTS ( "+
                                         "SELECT TBL.TABLEKEY "+
                                         "FROM METADATA.DBTABLE TBL, METADATA.PRODUCTFAMILY PF, METADATA.DBPENDINGMODIFICATIONS PM "+
@@ -3794,11 +3794,11 @@ namespace Welririx.MetaData
             }
             if (bIfChecked)
             {
-                oResult = StaticHelpers.ExecuteAQuery("SELECT * FROM METADATA.DBPENDINGMODIFICATIONS WHERE PROCESSED IS NULL OR PROCESSED LIKE 'N' AND ORDERING <> 1 AND ADDBY LIKE 'checked' ORDER BY ORDERING, MODIFICATIONKEY", oProvider, out oDataSet, false);
+                oResult = StaticHelpers.ExecuteAQuery("SELECT * FROM METADATA.DBPENDINGMODIFICATIONS WHERE (PROCESSED IS NULL OR PROCESSED LIKE 'N') AND ORDERING <> 1 AND ADDBY LIKE 'checked' ORDER BY ORDERING, MODIFICATIONKEY", oProvider, out oDataSet, false);
             }
             else
             {
-                oResult = StaticHelpers.ExecuteAQuery("SELECT * FROM METADATA.DBPENDINGMODIFICATIONS WHERE PROCESSED IS NULL OR PROCESSED LIKE 'N' AND ORDERING <> 1 ORDER BY ORDERING, MODIFICATIONKEY", oProvider, out oDataSet, false);
+                oResult = StaticHelpers.ExecuteAQuery("SELECT * FROM METADATA.DBPENDINGMODIFICATIONS WHERE (PROCESSED IS NULL OR PROCESSED LIKE 'N') AND ORDERING <> 1 ORDER BY ORDERING, MODIFICATIONKEY", oProvider, out oDataSet, false);
             }
             
             if (oResult.IsSuccess && !oResult.IsNoDataFound)
