@@ -20,7 +20,7 @@ namespace Welririx.Example
         {
             if (args.Length == 0)
             {
-                Console.WriteLine("usage: Example.exe schema | sample | sql <statement> | tables <family>");
+                Console.WriteLine("usage: Example.exe schema | sample | sql <statement> | tables <family> | validate | export <folder> [encrypt] | licensing <folder> [encrypt]");
                 return 2;
             }
             CDBProvider oProvider = new CDBProvider(ConfigurationManager.AppSettings["Database"]);
@@ -35,6 +35,18 @@ namespace Welririx.Example
                     break;
                 case "tables":
                     oResult = PrintTables(oProvider, args[1]);
+                    break;
+                case "validate":
+                    oResult = StaticHelpers.PreCodeGenAndExportValidation(oProvider, null, 0);
+                    break;
+                case "export":
+                    // The folder is made absolute: Mono maps the code's \ separators only in rooted paths.
+                    string sMessage;
+                    oResult = new MetaDataExporter().CreateDeploymentFiles(Path.GetFullPath(args[1]), oProvider, args.Length > 2 && args[2] == "encrypt", out sMessage, false, null);
+                    Console.WriteLine(sMessage.Replace("<br>", "\n"));
+                    break;
+                case "licensing":
+                    oResult = new MetaDataExporter().WriteOutLicensingFiles(Path.GetFullPath(args[1]), oProvider, args.Length > 2 && args[2] == "encrypt");
                     break;
                 case "sql":
                     oResult = StaticHelpers.ExecuteANonQuery(args[1], oProvider);
