@@ -19,6 +19,11 @@ namespace Welririx.Core
             public const long AddRecordException = 110001002;
             public const long UpdateRecordException = 110001003;
             public const long DeleteRecordException = 110001004;
+            public const long RecordNotFound = 110001005;
+            public const long RequiredIDsMissing = 110001006;
+            public const long LicenseNotHeld = 110001007;
+            public const long NoTable = 110001008;
+            public const long NotCreated = 110001009;
         }
 
         /// <summary>

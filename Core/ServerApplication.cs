@@ -137,6 +137,32 @@ namespace Welririx.Core
         }
 
         /// <summary>
+        /// The agency's business object sMoniker that personalizes oParent: made with the parent's
+        /// Provider, given the parent's values of its key columns and loaded by that key (NoDataFound
+        /// when the agency has no row for it yet).
+        /// </summary>
+        public static Result LoadPersonalizedComponent(string sMoniker, IComponent oParent, out IEnhancedComponent oComponent)
+        {
+            oComponent = null;
+            Component oParentComponent = oParent as Component;
+            Component oNew;
+            Result oResult = Component.CreateComponent(sMoniker, null, oParentComponent == null ? null : oParentComponent.Provider, out oNew);
+            if (oResult.IsSuccess && !(oNew is IEnhancedComponent))
+            {
+                return new Result(ERR_NotAComponent, ResultSeverity.Error, sMoniker + " is not an enhanced component.");
+            }
+            if (oResult.IsSuccess && oParentComponent != null)
+            {
+                oResult = oNew.LoadByKeyOf(oParentComponent);
+            }
+            if (oResult.IsSuccess)
+            {
+                oComponent = (IEnhancedComponent)oNew;
+            }
+            return oResult;
+        }
+
+        /// <summary>
         /// The moniker of the family a business-object name ("Owner.Family.CommonID" or "Owner.Family")
         /// names. The assembly is set only when it is already loaded.
         /// </summary>

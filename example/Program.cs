@@ -4,8 +4,10 @@ using System.Collections.Specialized;
 using System.Configuration;
 using System.Data;
 using System.IO;
+using System.Reflection;
 using System.Text.RegularExpressions;
 using Welririx.Core;
+using Welririx.Core.AgencyUtils;
 using Welririx.Core.Data;
 using Welririx.MetaData;
 
@@ -20,7 +22,7 @@ namespace Welririx.Example
         {
             if (args.Length == 0)
             {
-                Console.WriteLine("usage: Example.exe schema | sample | sql <statement> | tables <family> | login checking|roles|plain [old] [cm] | lock <user> | codegen <family> <folder>");
+                Console.WriteLine("usage: Example.exe schema | sample | sql <statement> | tables <family> | login checking|roles|plain [old] [cm] | lock <user> | codegen <family> <folder> | compile <family>");
                 return 2;
             }
             CDBProvider oProvider = new CDBProvider(ConfigurationManager.AppSettings["Database"]);
@@ -38,6 +40,9 @@ namespace Welririx.Example
                     break;
                 case "codegen":
                     oResult = GenerateFamily(oProvider, args[1], args[2]);
+                    break;
+                case "compile":
+                    oResult = CompileFamily(oProvider, args[1]);
                     break;
                 case "login":
                     oResult = CreateLogin(oProvider, args[1], Array.IndexOf(args, "old") > 0, Array.IndexOf(args, "cm") > 0);
@@ -111,6 +116,49 @@ namespace Welririx.Example
                 oResult += oCodeGen.GetAllPossibleRelatedProductFamilies(sFamily, ref aRelatedFamilies, oProvider, null);
                 Console.WriteLine("agency families referencing it: " + string.Join(", ", aRelatedFamilies.ToArray()));
             }
+            return oResult;
+        }
+
+        /// <summary>
+        /// Generates a family's business-object source into the agency's generated-files folder and compiles it
+        /// into the agency's assembly folder (AgencyConfig's settings), then prints the compiler errors or the
+        /// types of the family's DLL, and the agency configuration document.
+        /// </summary>
+        public static Result CompileFamily(CDBProvider oProvider, string sFamily)
+        {
+            string sRoot = AgencyConfig.PhysicalGeneratedFilesPath;
+            Directory.CreateDirectory(sRoot);
+            Directory.CreateDirectory(AgencyConfig.PhysicalAssemblyPath);
+            if (!File.Exists(sRoot + "HandledByCore.config"))
+            {
+                File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "HandledByCore.config"), sRoot + "HandledByCore.config");
+            }
+            DBCodeGen oCodeGen = new DBCodeGen();
+            Result oResult = oCodeGen.Init(oProvider, DBCodeGen.CodingType.CSharp);
+            int nProcessed;
+            string sFinalFileName, sOwner = null, sDll = null;
+            ArrayList aReferencedBusObjs = null;
+            StringCollection oErrors = null;
+            if (oResult.IsSuccess)
+            {
+                oResult = oCodeGen.GenerateCodeByProductFamily(sFamily, out nProcessed, out sFinalFileName, out sOwner, out aReferencedBusObjs);
+            }
+            if (oResult.IsSuccess && sOwner != null)
+            {
+                oResult = new WelririxCompiler().CompileProductFamily(sFamily, sOwner, DBCodeGen.CodingType.CSharp, aReferencedBusObjs, out oErrors);
+            }
+            foreach (string sError in oErrors ?? new StringCollection())
+            {
+                Console.WriteLine(sError);
+            }
+            if (oResult.IsSuccess && oErrors == null && AgencyConfig.GetCompFamilyFileName(sOwner, sFamily, ref sDll).IsSuccess && sDll != null)
+            {
+                foreach (Type oType in Assembly.LoadFrom(AgencyConfig.PhysicalAssemblyPath + sDll).GetTypes())
+                {
+                    Console.WriteLine(sDll + ": " + oType.FullName);
+                }
+            }
+            Console.WriteLine(AgencyConfig.OpenDocToWrite().OuterXml);
             return oResult;
         }
 

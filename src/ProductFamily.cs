@@ -27,7 +27,7 @@ namespace Welririx.MetaData
         /// <summary>
         /// Reads the row of ProductFamilyKey; NoDataFound when there is none.
         /// </summary>
-        public Result LoadByKey()
+        public override Result LoadByKey()
         {
             DBParameterCollection oParams = new DBParameterCollection();
             oParams.Add(new DBParameter("@ProdFamilyKey", m_iProductFamilyKey, DbType.Int32));

@@ -73,7 +73,7 @@ namespace Welririx.MetaData.Tests
             Assert.Contains("public virtual ACME.Inventory.ItemType ItemTypeKey", sItemBase);
             Assert.Contains("public virtual decimal Price", sItemBase);
             Assert.Contains("public virtual ItemStatus Status", sItemBase);
-            Assert.Contains("public virtual ACME.Orders.OrderItemCollection ItemOrders", sItemBase);
+            Assert.DoesNotContain("ACME.Orders", sItemBase);
             Assert.Contains("IDColumns.Add(new DBRef(m_sTableName, \"NAME\"));", sItemBase);
             Assert.Contains("oPRICE.HasCheckConstraint = true;", sItemBase);
             string sItem = File.ReadAllText(sRoot + "Inventory\\Item.cs");

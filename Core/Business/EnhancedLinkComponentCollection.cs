@@ -1,9 +1,18 @@
+using System.Runtime.Serialization;
+
 namespace Welririx.Core.Business
 {
     /// <summary>
-    /// Base of the enhanced link-table business-object collections.
+    /// Base of the enhanced link-table business-object collections; an agency can personalize it.
     /// </summary>
-    public class EnhancedLinkComponentCollection : LinkComponentCollection
+    public class EnhancedLinkComponentCollection : LinkComponentCollection, IEnhancedComponent
     {
+        public EnhancedLinkComponentCollection()
+        {
+        }
+
+        protected EnhancedLinkComponentCollection(SerializationInfo info, StreamingContext context) : base(info, context)
+        {
+        }
     }
 }

@@ -1,3 +1,5 @@
+using System.Runtime.Serialization;
+
 namespace Welririx.Core.Business
 {
     /// <summary>
@@ -5,5 +7,12 @@ namespace Welririx.Core.Business
     /// </summary>
     public class LinkComponentCollection : ComponentCollection
     {
+        public LinkComponentCollection()
+        {
+        }
+
+        protected LinkComponentCollection(SerializationInfo info, StreamingContext context) : base(info, context)
+        {
+        }
     }
 }
