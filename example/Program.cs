@@ -20,7 +20,7 @@ namespace Welririx.Example
         {
             if (args.Length == 0)
             {
-                Console.WriteLine("usage: Example.exe schema | sample [<script>] | sql <statement> | tables <family> | login checking|roles|plain [old] [cm] | lock <user> | codegen <family> <folder> | ddl <family> | validate | export <folder> [encrypt] | licensing <folder> [encrypt]");
+                Console.WriteLine("usage: Example.exe schema | sample [<script>] | sql <statement> | tables <family> | login checking|roles|plain [old] [cm] | lock <user> | codegen <family> <folder> | ddl <family> | validate | export <folder> [encrypt] | licensing <folder> [encrypt] | import <folder> <database> <family>...");
                 return 2;
             }
             CDBProvider oProvider = new CDBProvider(ConfigurationManager.AppSettings["Database"]);
@@ -59,6 +59,9 @@ namespace Welririx.Example
                     break;
                 case "licensing":
                     oResult = new MetaDataExporter().WriteOutLicensingFiles(Path.GetFullPath(args[1]), oProvider, args.Length > 2 && args[2] == "encrypt");
+                    break;
+                case "import":
+                    oResult = ImportInTurn(oProvider, Path.GetFullPath(args[1]), new CDBProvider(args[2]), new ArrayList(args).GetRange(3, args.Length - 3));
                     break;
                 case "sql":
                     oResult = StaticHelpers.ExecuteANonQuery(args[1], oProvider);
@@ -200,6 +203,38 @@ namespace Welririx.Example
                     Console.WriteLine("failed: " + oRow["SQLSTMT"] + " -> " + oRow["ERROR"]);
                 }
                 oResult += oInstaller.UnLock(oProvider);
+            }
+            return oResult;
+        }
+
+        /// <summary>
+        /// Under the installer lock on the target database, imports the deployment files in sFolder for the
+        /// purchased families (no licensed tables): their metadata, the tables it describes, and their data
+        /// files; then prints each metadata table's row count in the source and in the target.
+        /// </summary>
+        public static Result ImportInTurn(CDBProvider oSource, string sFolder, CDBProvider oTarget, ArrayList aFamilies)
+        {
+            MDInstaller oInstaller = new MDInstaller(sFolder, null);
+            Result oResult = oInstaller.Lock("Example", oTarget);
+            if (oResult.IsSuccess)
+            {
+                DataSet oLicensedTables = new DataSet();
+                oLicensedTables.Tables.Add().Columns.AddRange(new[] { new DataColumn("ProductFamily"), new DataColumn("TableKey") });
+                oResult = oInstaller.ImportMetaData("", oTarget, aFamilies, new WebStatusInformer(), false, false, oLicensedTables);
+                Console.WriteLine("import metadata: " + Converter.ResultToString(oResult));
+                if (oResult.IsSuccess)
+                {
+                    oInstaller.ClearCacheOfMetaDataDefinitions();
+                    oResult = oInstaller.CreateDBAlterationForProductFamilies(aFamilies, false, oTarget, new WebStatusInformer(), false, false, oLicensedTables);
+                    oResult += oInstaller.ProcessAllPendingModifications(oTarget, false, false, new WebStatusInformer());
+                    oResult += oInstaller.ImportData(oTarget, aFamilies, new WebStatusInformer(), false);
+                }
+                oResult += oInstaller.UnLock(oTarget);
+            }
+            foreach (string sTable in new[] { "PRODUCTFAMILY", "DBTABLE", "DBCOLUMN", "DBCONSTRAINT", "DBCOLUMNCONSTRAINTLINK", "DBINDEX", "DBCOLUMNINDEXLINK", "DBCHECKCONSTRAINT", "DBENUMCOLL", "DBENUM", "SYSTEMLICENSE" })
+            {
+                string sCount = "SELECT COUNT(*) FROM METADATA." + sTable;
+                Console.WriteLine(sTable + ": " + oSource.ExecuteScalarAsInt(sCount) + " rows in " + oSource.Name + ", " + oTarget.ExecuteScalarAsInt(sCount) + " in " + oTarget.Name);
             }
             return oResult;
         }

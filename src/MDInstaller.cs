@@ -1014,7 +1014,8 @@ namespace Welririx.MetaData
         }
         /// <summary>
         /// Imports one family's metadata files, one table at a time. Failing to read a file becomes
-        /// code 8, which is logged and turned into success. Any other failure stops the family.
+        /// code 8, which is logged and skipped, so the family's other files are still imported. Any
+        /// other failure stops the family.
         /// </summary>
         private Result ProcessMDXmlFiles(string sLocal, string sDataPath, string sProdFamily, CDBProvider oProvider, IStatusInformer oStatusReporter, bool bForceFullColumnCheck)
         {
@@ -1080,6 +1081,11 @@ namespace Welririx.MetaData
                         }
 
                     }
+                    if (oResult.Code == 8)
+                    {
+                        StaticHelpers.LogIt(oResult[0].Description, "", oProvider);
+                        oResult = Result.Success;
+                    }
                     if (oResult.HasFailed)
                     {
                         break;
@@ -1109,7 +1115,7 @@ namespace Welririx.MetaData
         /// <summary>
         /// Each step marks rows still referenced as IMPORTED_VALIDATED and deletes the rest. Order
         /// matters: constraints go before their links, and indexes before theirs. A REFCOLUMNKEY of
-        /// 1 counts as valid.
+        /// 1 counts as valid, and so does none (the links of primary and unique keys).
         /// </summary>
         private Result RemoveOrphanedRecords(CDBProvider oProvider) 
         {
@@ -1128,7 +1134,7 @@ namespace Welririx.MetaData
             }
 
             //Constraint Columns linkage (REMOVE ORPHANED RECORDS)
-            sValidate = "UPDATE METADATA.DBCOLUMNCONSTRAINTLINK SET ADDBY = 'IMPORTED_VALIDATED' WHERE CONSTRAINTKEY IN (SELECT CONSTRAINTKEY FROM METADATA.DBCONSTRAINT) AND COLUMNKEY IN (SELECT COLUMNKEY FROM METADATA.DBCOLUMN) AND (REFCOLUMNKEY IN (SELECT COLUMNKEY FROM METADATA.DBCOLUMN) OR REFCOLUMNKEY = 1)";
+            sValidate = "UPDATE METADATA.DBCOLUMNCONSTRAINTLINK SET ADDBY = 'IMPORTED_VALIDATED' WHERE CONSTRAINTKEY IN (SELECT CONSTRAINTKEY FROM METADATA.DBCONSTRAINT) AND COLUMNKEY IN (SELECT COLUMNKEY FROM METADATA.DBCOLUMN) AND (REFCOLUMNKEY IN (SELECT COLUMNKEY FROM METADATA.DBCOLUMN) OR REFCOLUMNKEY = 1 OR REFCOLUMNKEY IS NULL)";
             sPurge = "DELETE METADATA.DBCOLUMNCONSTRAINTLINK WHERE ADDBY NOT LIKE 'IMPORTED_VALIDATED'";
             if (oResult.IsSuccess)
             {

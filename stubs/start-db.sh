@@ -1,6 +1,6 @@
 #!/usr/bin/env bash
-# Stand-in for SQL Server running on PostgreSQL: installs and starts PostgreSQL 15, creates role welririx and database hits
-# (anew with --fresh), runs setup.sql.
+# Stand-in for SQL Server running on PostgreSQL: installs and starts PostgreSQL 15, creates role welririx and databases hits
+# and hits2 (anew with --fresh), runs setup.sql in each.
 set -euo pipefail
 cd "$(dirname "$0")"
 if ! command -v pg_ctlcluster >/dev/null || [ ! -d /usr/lib/postgresql/15 ]; then
@@ -23,8 +23,11 @@ done
 su postgres -c "psql -qAtc \"select 1 from pg_roles where rolname = 'welririx'\"" | grep -q 1 \
     || su postgres -c "psql -qc \"create role welririx\""
 su postgres -c "psql -qc \"alter role welririx login superuser password 'welririx'\""
-# --fresh drops the database first, so the product schema can be created anew.
-[ "${1:-}" != --fresh ] || su postgres -c "dropdb --if-exists hits"
-su postgres -c "psql -qAtc \"select 1 from pg_database where datname = 'hits'\"" | grep -q 1 \
-    || su postgres -c "createdb -O welririx hits"
-PGPASSWORD=welririx PGOPTIONS="-c client_min_messages=warning" psql -q -h 127.0.0.1 -U welririx -d hits -v ON_ERROR_STOP=1 -f setup.sql
+# --fresh drops the databases first, so the product schema can be created anew. hits2 is a second, empty
+# database to import deployment files into.
+for db in hits hits2; do
+    [ "${1:-}" != --fresh ] || su postgres -c "dropdb --if-exists $db"
+    su postgres -c "psql -qAtc \"select 1 from pg_database where datname = '$db'\"" | grep -q 1 \
+        || su postgres -c "createdb -O welririx $db"
+    PGPASSWORD=welririx PGOPTIONS="-c client_min_messages=warning" psql -q -h 127.0.0.1 -U welririx -d $db -v ON_ERROR_STOP=1 -f setup.sql
+done

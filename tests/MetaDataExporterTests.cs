@@ -124,7 +124,8 @@ namespace Welririx.MetaData.Tests
         [Fact]
         public void LicensingFilesAreRefusedWithoutALicenceComponent()
         {
-            // Export data (METADATA_EXPORTDATA.TABLEDATA) is written before the agencies' licences.
+            // Export data (METADATA_EXPORTDATA.TABLEDATA; MetaDataFamily.sql names the enumerations and licence
+            // codes) is written before the agencies' licences.
             TestDatabase.Execute("INSERT INTO METADATA.DBPENDINGMODIFICATIONS (AFFECTEDTABLENAME, TYPE, ORDERING) VALUES ('EXPORTTEST', 'F', 1)");
             TestDatabase.Execute("INSERT INTO METADATA_EXPORTDATA.TABLEDATA (TABLEKEY, WHERECLAUSE) VALUES (3795, 'WHERE AFFECTEDTABLENAME = ''EXPORTTEST''')");
             try
@@ -135,8 +136,8 @@ namespace Welririx.MetaData.Tests
                 // Agency ACME holds licence Orders; its content needs Welririx.Core.License.PurchasedLicense.
                 Assert.True(oResult.HasFailed);
                 Assert.Contains("Welririx.Core.License.PurchasedLicense", oResult.Description);
-                Assert.Equal(new[] { "MetaData.DBPENDINGMODIFICATIONS.xml" },
-                    Directory.GetFiles(sFolder + "/ExportData", "*", SearchOption.AllDirectories).Select(Path.GetFileName).ToArray());
+                Assert.Equal(new[] { "MetaData.DBENUM.xml", "MetaData.DBENUMCOLL.xml", "MetaData.DBPENDINGMODIFICATIONS.xml", "MetaData.SYSTEMLICENSE.xml" },
+                    Directory.GetFiles(sFolder + "/ExportData", "*", SearchOption.AllDirectories).Select(Path.GetFileName).OrderBy(s => s).ToArray());
                 XmlDocument oExportData = new XmlDocument();
                 oExportData.Load(sFolder + "/ExportData/MetaData.DBPENDINGMODIFICATIONS.xml");
                 Assert.Equal("EXPORTTEST", oExportData.SelectSingleNode("/NewDataSet/Table/AFFECTEDTABLENAME").InnerText);

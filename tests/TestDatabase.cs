@@ -9,7 +9,7 @@ using Xunit;
 namespace Welririx.MetaData.Tests
 {
     /// <summary>
-    /// The database App.config names, with the product schema and the example's sample
+    /// The database App.config names, with the product schema, its own family MetaData and the example's sample
     /// metadata created once per run (test.sh starts it empty).
     /// </summary>
     public static class TestDatabase
@@ -24,6 +24,7 @@ namespace Welririx.MetaData.Tests
                 {
                     m_oProvider = new CDBProvider("HITS");
                     Result oResult = Program.RunScript(m_oProvider, "Schema.sql");
+                    oResult += Program.RunScript(m_oProvider, "MetaDataFamily.sql");
                     oResult += Program.RunScript(m_oProvider, "SampleMetadata.sql");
                     Assert.True(oResult.IsSuccess, oResult.Description);
                 }

@@ -133,7 +133,7 @@ namespace Welririx.Core.Data
         /// <summary>
         /// Builds the INSERT and UPDATE commands of owner.table from its columns, the UPDATE keyed on the
         /// listed columns' original values. Without bResetRecord the columns the database numbers itself are
-        /// left to it.
+        /// left to it; with it the INSERT writes them under SET IDENTITY_INSERT. The UPDATE never sets them.
         /// </summary>
         public Result ConstructUpdateAndInsertCommands(string sOwner, string sTableName, ArrayList aPrimaryKeys, bool bResetRecord,
             ref IDbCommand oInsert, ref IDbCommand oUpdate)
@@ -150,19 +150,25 @@ namespace Welririx.Core.Data
                 DbCommand oInsertCommand = CreateCommand(null);
                 DbCommand oUpdateCommand = CreateCommand(null);
                 string sColumns = "", sValues = "", sSet = "", sWhere = "";
+                bool bIdentity = false;
                 foreach (DataRow oColumn in oSchema.Rows)
                 {
                     string sColumn = (string)oColumn["ColumnName"];
-                    if (!bResetRecord && oColumn["IsAutoIncrement"] is bool && (bool)oColumn["IsAutoIncrement"])
+                    bool bAutoIncrement = oColumn["IsAutoIncrement"] is bool && (bool)oColumn["IsAutoIncrement"];
+                    if (!bResetRecord && bAutoIncrement)
                     {
                         continue;
                     }
+                    bIdentity |= bAutoIncrement;
                     DbType eType = ToDbType((Type)oColumn["DataType"]);
                     sColumns += (sColumns.Length > 0 ? ", " : "") + sColumn;
                     sValues += (sValues.Length > 0 ? ", " : "") + "@" + sColumn;
-                    sSet += (sSet.Length > 0 ? ", " : "") + sColumn + " = @" + sColumn;
                     oInsertCommand.Parameters.Add(CreateParameter("@" + sColumn, eType, sColumn, DataRowVersion.Current));
-                    oUpdateCommand.Parameters.Add(CreateParameter("@" + sColumn, eType, sColumn, DataRowVersion.Current));
+                    if (!bAutoIncrement)
+                    {
+                        sSet += (sSet.Length > 0 ? ", " : "") + sColumn + " = @" + sColumn;
+                        oUpdateCommand.Parameters.Add(CreateParameter("@" + sColumn, eType, sColumn, DataRowVersion.Current));
+                    }
                 }
                 foreach (string sKey in aPrimaryKeys)
                 {
@@ -172,6 +178,10 @@ namespace Welririx.Core.Data
                     oUpdateCommand.Parameters.Add(CreateParameter("@Original_" + sKey, eType, sKey, DataRowVersion.Original));
                 }
                 oInsertCommand.CommandText = "INSERT INTO " + sTable + " (" + sColumns + ") VALUES (" + sValues + ")";
+                if (bIdentity)
+                {
+                    oInsertCommand.CommandText = "SET IDENTITY_INSERT " + sTable + " ON; " + oInsertCommand.CommandText + "; SET IDENTITY_INSERT " + sTable + " OFF";
+                }
                 oUpdateCommand.CommandText = "UPDATE " + sTable + " SET " + sSet + " WHERE " + sWhere;
                 oInsert = oInsertCommand;
                 oUpdate = oUpdateCommand;
