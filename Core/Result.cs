@@ -29,6 +29,7 @@ namespace Welririx.Core
     /// The outcome of a call: a code, a severity and a text. Results chain through + and Add;
     /// the chain fails when any of its entries fails, and [i] reads the entries in the order recorded.
     /// </summary>
+    [Serializable]
     public class Result
     {
         private static readonly Result m_oSuccess = new Result(0, ResultSeverity.None, "Success");

@@ -65,6 +65,15 @@ namespace Welririx.Core
             return Convert.ToInt32(oValue);
         }
 
+        /// <summary>
+        /// Writes an entry to the application's trace log (System.Diagnostics.Trace, under sCategory):
+        /// "user severity code: message".
+        /// </summary>
+        public static void LogEntry(string sCategory, string sUser, ResultSeverity eSeverity, long lCode, string sMessage)
+        {
+            System.Diagnostics.Trace.WriteLine(sUser + " " + eSeverity + " " + lCode + ": " + sMessage, sCategory);
+        }
+
         /// <summary>The server's current local time.</summary>
         public static DateTime GetDateNow()
         {
@@ -90,7 +99,7 @@ namespace Welririx.Core
         /// <summary>
         /// The application's database: the connection string that appSetting "Database" names, made once.
         /// </summary>
-        private static CDBProvider ApplicationProvider
+        public static CDBProvider ApplicationProvider
         {
             get
             {

@@ -22,7 +22,7 @@ namespace Welririx.Example
         {
             if (args.Length == 0)
             {
-                Console.WriteLine("usage: Example.exe schema | sample [<script>] | sql <statement> | tables <family> | login checking|roles|plain [old] [cm] | lock <user> | codegen <family> <folder> | compile <family> | ddl <family> | validate | export <folder> [encrypt] | licensing <folder> [encrypt]");
+                Console.WriteLine("usage: Example.exe schema | sample [<script>] | sql <statement> | tables <family> | login checking|roles|plain [old] [cm] | lock <user> | codegen <family> <folder> | compile <family> | webservices <family> | ddl <family> | validate | export <folder> [encrypt] | licensing <folder> [encrypt]");
                 return 2;
             }
             CDBProvider oProvider = new CDBProvider(ConfigurationManager.AppSettings["Database"]);
@@ -46,6 +46,9 @@ namespace Welririx.Example
                     break;
                 case "compile":
                     oResult = CompileFamily(oProvider, args[1]);
+                    break;
+                case "webservices":
+                    oResult = CompileWebServices(oProvider, args[1]);
                     break;
                 case "login":
                     oResult = CreateLogin(oProvider, args[1], Array.IndexOf(args, "old") > 0, Array.IndexOf(args, "cm") > 0);
@@ -141,6 +144,14 @@ namespace Welririx.Example
         /// </summary>
         public static Result CompileFamily(CDBProvider oProvider, string sFamily)
         {
+            string sOwner;
+            ArrayList aReferencedBusObjs;
+            return CompileFamily(oProvider, sFamily, out sOwner, out aReferencedBusObjs);
+        }
+
+        /// <summary>As CompileFamily; also gives the family's owner and the business objects it references.</summary>
+        public static Result CompileFamily(CDBProvider oProvider, string sFamily, out string sOwner, out ArrayList aReferencedBusObjs)
+        {
             string sRoot = AgencyConfig.PhysicalGeneratedFilesPath;
             Directory.CreateDirectory(sRoot);
             Directory.CreateDirectory(AgencyConfig.PhysicalAssemblyPath);
@@ -151,8 +162,9 @@ namespace Welririx.Example
             DBCodeGen oCodeGen = new DBCodeGen();
             Result oResult = oCodeGen.Init(oProvider, DBCodeGen.CodingType.CSharp);
             int nProcessed;
-            string sFinalFileName, sOwner = null, sDll = null;
-            ArrayList aReferencedBusObjs = null;
+            string sFinalFileName, sDll = null;
+            sOwner = null;
+            aReferencedBusObjs = null;
             StringCollection oErrors = null;
             if (oResult.IsSuccess)
             {
@@ -160,6 +172,11 @@ namespace Welririx.Example
             }
             if (oResult.IsSuccess && sOwner != null)
             {
+                // The family's folder is compiled whole: web-service files of an earlier webservices run need its references.
+                foreach (string sFile in Directory.GetFiles(sRoot + sFamily.Replace(".", "\\"), "*.asmx*"))
+                {
+                    File.Delete(sFile);
+                }
                 oResult = new WelririxCompiler().CompileProductFamily(sFamily, sOwner, DBCodeGen.CodingType.CSharp, aReferencedBusObjs, out oErrors);
             }
             foreach (string sError in oErrors ?? new StringCollection())
@@ -174,6 +191,46 @@ namespace Welririx.Example
                 }
             }
             Console.WriteLine(AgencyConfig.OpenDocToWrite().OuterXml);
+            return oResult;
+        }
+
+        /// <summary>
+        /// Generates and compiles a family (as compile), then its web services (WebServicesCodeGen) into the
+        /// generated-files folder beside its business objects, and compiles both into the family's next DLL;
+        /// prints the files, the generator's errors, and the compiler's errors or the DLL's web-service types.
+        /// </summary>
+        public static Result CompileWebServices(CDBProvider oProvider, string sFamily)
+        {
+            string sOwner, sDll = null;
+            ArrayList aReferencedBusObjs, aWebServiceObjs;
+            StringCollection oErrors = null;
+            Result oResult = CompileFamily(oProvider, sFamily, out sOwner, out aReferencedBusObjs);
+            if (oResult.IsSuccess)
+            {
+                WebServicesCodeGen oCodeGen = new WebServicesCodeGen(oProvider, DBCodeGen.CodingType.CSharp);
+                int nToGenerate, nProcessed, nFiles;
+                oResult = oCodeGen.GenerateCodeByProductFamily(sFamily, out nToGenerate, out nProcessed, out nFiles, out sOwner, out aWebServiceObjs);
+                foreach (string sFile in Directory.GetFiles(AgencyConfig.PhysicalGeneratedFilesPath + sFamily.Replace(".", "\\"), "*.asmx*"))
+                {
+                    Console.WriteLine(Path.GetFileName(sFile) + " (" + new FileInfo(sFile).Length + " bytes)");
+                }
+                Console.WriteLine(nProcessed + " of " + nToGenerate + " objects, " + nFiles + " files; errors: " + oCodeGen.GetErrors());
+            }
+            if (oResult.IsSuccess)
+            {
+                oResult = new WelririxCompiler().CompileWebServicesProductFamily(sFamily, sOwner, DBCodeGen.CodingType.CSharp, aReferencedBusObjs, out oErrors);
+            }
+            foreach (string sError in oErrors ?? new StringCollection())
+            {
+                Console.WriteLine(sError);
+            }
+            if (oResult.IsSuccess && oErrors == null && AgencyConfig.GetCompFamilyFileName(sOwner, sFamily, ref sDll).IsSuccess && sDll != null)
+            {
+                foreach (Type oType in Assembly.LoadFrom(AgencyConfig.PhysicalAssemblyPath + sDll).GetTypes())
+                {
+                    if (oType.Namespace.EndsWith(".WebServices")) { Console.WriteLine(sDll + ": " + oType.FullName); }
+                }
+            }
             return oResult;
         }
 

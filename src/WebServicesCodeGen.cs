@@ -79,21 +79,20 @@ namespace Welririx.MetaData
 				
         		try
         		{
-					// create the stream writer for logging
-					if (res.IsSuccess)
-					{
-						// The log is created first so every later step, including a path failure,
-						// can be written to it.
-						res = CreateStreamWriter();
-						LogMessage(res);
-					}
-					
 					// validate the file path
 					if (res.IsSuccess)
 					{
 						// The field is passed by ref, so an empty destination is replaced by the
 						// configured default. LogFilePath uses the replaced value afterwards.
 						res = InitDestinationFilePath(ref m_sDestFilePath);
+						LogMessage(res);
+					}
+					
+					// create the stream writer for logging
+					if (res.IsSuccess)
+					{
+						// The log is created once the destination is known: it goes into that folder.
+						res = CreateStreamWriter();
 						LogMessage(res);
 					}
 					
@@ -1168,7 +1167,7 @@ namespace Welririx.MetaData
 			oStatementCol.Add(this.GetLoggingStatement(tObject, miMethod.Name));
 			
 			// initialize the out parameters
-			foreach (ParameterInfo oPInfo in GetParameters(miMethod, ParameterDirection.Direction.OutRef, true))
+			foreach (ParameterInfo oPInfo in GetParameters(miMethod, ParameterDirection.Direction.Out, true))
 			{
 				// Out parameters must be assigned before the generated method returns, so each
 				// gets a default. Interfaces also get an I-prefixed local of the original type.
@@ -1209,7 +1208,7 @@ namespace Welririx.MetaData
 			{	
 				// Out parameters of interface type are passed to the wrapped call through the
 				// I-prefixed local and copied back by casting after the call.
-				if(ParameterDirection.Equals(ParameterDirection.Direction.OutRef, this.GetParameterDirection(oPInfo)) && IsInterface(ScrubType(oPInfo.ParameterType, false)))
+				if(ParameterDirection.Equals(ParameterDirection.Direction.Out, this.GetParameterDirection(oPInfo)) && IsInterface(ScrubType(oPInfo.ParameterType, false)))
 				{
 					Type tOriginal = (ScrubType(oPInfo.ParameterType, true));
 					string sOriginalType = MutatedParamTypeName(tOriginal);

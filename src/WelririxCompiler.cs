@@ -125,8 +125,7 @@ namespace Welririx.MetaData
 
         /// <summary>
         /// Same flow as the path-taking overload, but the source and output folders come from
-        /// AgencyConfig. This overload builds the interface assembly for WELRIRIX even when
-        /// bWebService is true.
+        /// AgencyConfig.
         /// </summary>
         private Result CompileProductFamily(
             string sProductFamily,
@@ -146,7 +145,7 @@ namespace Welririx.MetaData
 			string mOutputPath = AgencyConfig.PhysicalAssemblyPath;
 
             // The owner check is case-insensitive, so "welririx" also builds the Base assembly.
-            if (mBestResult.IsSuccess && (sAgencyOwner.ToUpper().CompareTo("WELRIRIX") == 0))
+            if (!bWebService && mBestResult.IsSuccess && (sAgencyOwner.ToUpper().CompareTo("WELRIRIX") == 0))
             {
                 mBestResult = CompileInterfaceAssembly(
                     sProductFamily, mSourceCodePath, mOutputPath, ref sAssemblyName, out mResults);

@@ -21,7 +21,7 @@ namespace Welririx.MetaData.Tests
         /// Generates the family into the agency's generated-files folder (App.config's AgencyConfig settings);
         /// the first call of a run empties the agency's folders and configuration.
         /// </summary>
-        private static string Generate(string sFamily, out ArrayList aReferencedBusObjs)
+        internal static string Generate(string sFamily, out ArrayList aReferencedBusObjs)
         {
             if (!m_bAgencyEmptied)
             {
@@ -45,7 +45,7 @@ namespace Welririx.MetaData.Tests
         }
 
         /// <summary>Compiles the family into the agency's assembly folder; the compiler's errors, null when none.</summary>
-        private static StringCollection Compile(string sFamily, string sOwner, ArrayList aReferencedBusObjs)
+        internal static StringCollection Compile(string sFamily, string sOwner, ArrayList aReferencedBusObjs)
         {
             StringCollection oErrors;
             Result oResult = new WelririxCompiler().CompileProductFamily(sFamily, sOwner, DBCodeGen.CodingType.CSharp, aReferencedBusObjs, out oErrors);
@@ -54,7 +54,7 @@ namespace Welririx.MetaData.Tests
         }
 
         /// <summary>Generates and compiles the family, which must compile cleanly; its registered DLL.</summary>
-        private static string Build(string sFamily)
+        internal static string Build(string sFamily)
         {
             ArrayList aReferenced;
             StringCollection oErrors = Compile(sFamily, Generate(sFamily, out aReferenced), aReferenced);
@@ -62,7 +62,7 @@ namespace Welririx.MetaData.Tests
             return RegisteredDll(sFamily);
         }
 
-        private static string RegisteredDll(string sFamily)
+        internal static string RegisteredDll(string sFamily)
         {
             string sDll = null;
             AgencyConfig.GetCompFamilyFileName(null, sFamily, ref sDll);

@@ -5,5 +5,7 @@ namespace Welririx.Core.AccessControl
     /// </summary>
     public interface IAccessUser
     {
+        /// <summary>The user's login name.</summary>
+        string UserName { get; }
     }
 }

@@ -152,13 +152,28 @@ namespace Welririx.Core.Business
         /// </summary>
         public virtual Result LoadByKey()
         {
+            return LoadBy(null);
+        }
+
+        /// <summary>
+        /// Reads the row of the identifier columns (IDColumns) as LoadByKey does the key's; the key's when
+        /// there are none.
+        /// </summary>
+        public virtual Result LoadByID()
+        {
+            return LoadBy(m_aIDColumns.Count == 0 ? null : m_aIDColumns.ConvertAll(oColumn => oColumn.ColumnName));
+        }
+
+        /// <summary>Reads the row whose aColumns (null: the key) equal the values set.</summary>
+        private Result LoadBy(List<string> aColumns)
+        {
             SchemaTable oTable;
             DBParameterCollection oParams = new DBParameterCollection();
             string sWhere = null;
             Result oResult = PrepareRowAccess(out oTable);
             if (oResult.IsSuccess)
             {
-                oResult = GetKeyClause(oTable, oParams, out sWhere);
+                oResult = GetKeyClause(oTable, aColumns ?? oTable.PrimaryKeyColl, oParams, out sWhere);
             }
             DataSet oDataSet = null;
             if (oResult.IsSuccess)
@@ -306,17 +321,17 @@ namespace Welririx.Core.Business
             return oResult;
         }
 
-        protected Result BeginTransaction(string sSavePoint)
+        public Result BeginTransaction(string sSavePoint)
         {
             return Provider == null ? NoProvider() : Provider.BeginTransaction(sSavePoint);
         }
 
-        protected Result CommitTransaction(string sSavePoint)
+        public Result CommitTransaction(string sSavePoint)
         {
             return Provider == null ? NoProvider() : Provider.Commit(sSavePoint);
         }
 
-        protected Result RollBackTransaction(string sSavePoint)
+        public Result RollBackTransaction(string sSavePoint)
         {
             return Provider == null ? NoProvider() : Provider.Rollback(sSavePoint);
         }
@@ -486,31 +501,47 @@ namespace Welririx.Core.Business
         /// <summary>The column's value as a parameter @column, DBNull when the column is null.</summary>
         internal DBParameter GetParameter(SchemaColumn oColumn)
         {
-            DbType eType;
-            switch (oColumn.DataType)
-            {
-                case "I": eType = DbType.Int32; break;
-                case "G": eType = DbType.Int64; break;
-                case "S": eType = DbType.Int16; break;
-                case "C":
-                case "D": eType = DbType.Decimal; break;
-                case "F": eType = DbType.Double; break;
-                case "T": eType = DbType.DateTime; break;
-                case "Y": eType = DbType.Binary; break;
-                default: eType = DbType.String; break;
-            }
-            return new DBParameter("@" + oColumn.Name, IsNull(oColumn.Name) ? DBNull.Value : UnderlyingDataStore.GetValue(oColumn.Name), eType);
+            return GetParameter(oColumn, IsNull(oColumn.Name) ? DBNull.Value : UnderlyingDataStore.GetValue(oColumn.Name));
         }
 
-        private static string GetTableName(SchemaTable oTable)
+        /// <summary>oValue as the parameter @column of the column's type; a text value is converted to that type.</summary>
+        internal static DBParameter GetParameter(SchemaColumn oColumn, object oValue)
+        {
+            DbType eType;
+            Type oType;
+            switch (oColumn.DataType)
+            {
+                case "I": eType = DbType.Int32; oType = typeof(int); break;
+                case "G": eType = DbType.Int64; oType = typeof(long); break;
+                case "S": eType = DbType.Int16; oType = typeof(short); break;
+                case "C":
+                case "D": eType = DbType.Decimal; oType = typeof(decimal); break;
+                case "F": eType = DbType.Double; oType = typeof(double); break;
+                case "T": eType = DbType.DateTime; oType = typeof(DateTime); break;
+                case "Y": eType = DbType.Binary; oType = typeof(byte[]); break;
+                default: eType = DbType.String; oType = typeof(string); break;
+            }
+            if (oValue is string && oType != typeof(string) && oType != typeof(byte[]))
+            {
+                oValue = Convert.ChangeType(oValue, oType, CultureInfo.InvariantCulture);
+            }
+            return new DBParameter("@" + oColumn.Name, oValue, eType);
+        }
+
+        internal static string GetTableName(SchemaTable oTable)
         {
             return oTable.Owner.Replace('.', '_') + "." + oTable.Name;
         }
 
         private Result GetKeyClause(SchemaTable oTable, DBParameterCollection oParams, out string sWhere)
         {
+            return GetKeyClause(oTable, oTable.PrimaryKeyColl, oParams, out sWhere);
+        }
+
+        private Result GetKeyClause(SchemaTable oTable, List<string> aKeyColumns, DBParameterCollection oParams, out string sWhere)
+        {
             List<string> aConditions = new List<string>();
-            foreach (string sKey in oTable.PrimaryKeyColl)
+            foreach (string sKey in aKeyColumns)
             {
                 aConditions.Add(sKey + " = @" + sKey);
                 oParams.Add(GetParameter(oTable.Columns[sKey]));
