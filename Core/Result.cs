@@ -12,15 +12,17 @@ namespace Welririx.Core
         Info = 1,
         Warning = 2,
         UserError = 3,
+        // In this order ToString() gives Error, SevereError and FatalError (as log texts such as
+        // WebServicesCodeGen's "!! Error !!" read them) rather than an alias.
+        ERROR = 4,
         Error = 4,
-        ERROR = Error,
+        ERROR_SEVERE = 5,
         SevereError = 5,
-        ERROR_SEVERE = SevereError,
         SystemError = 6,
         Critical = 7,
+        Fatal = 8,
         FatalError = 8,
-        Fatal = FatalError,
-        Fatal_Error = FatalError,
+        Fatal_Error = 8,
         Abort = 9,
         Close = 10
     }
