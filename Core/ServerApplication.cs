@@ -82,8 +82,8 @@ namespace Welririx.Core
 
         /// <summary>
         /// Creates the component whose class has the full name sComponentName, a Component with the
-        /// application's database as its Provider; null when no loaded assembly and no assembly beside
-        /// Core.dll holds it, or it cannot be created.
+        /// application's database as its Provider; null when no loaded assembly holds it, or it cannot be
+        /// created.
         /// </summary>
         public static IComponent NewComponent(string sComponentName, object oArg2, IAccessUser oUser)
         {
@@ -112,14 +112,14 @@ namespace Welririx.Core
         }
 
         /// <summary>
-        /// Creates the component whose class has the full name sComponentName, with no provider,
-        /// looking in the loaded assemblies and then in the assemblies beside Core.dll. Fails, and
+        /// Creates the component whose class has the full name sComponentName, with no provider, from
+        /// the program's loaded assemblies. Fails, and
         /// leaves oComponent null, when the class is not found, cannot be created or is no IComponent.
         /// </summary>
         public static Result NewProviderlessComponent(string sComponentName, ref IComponent oComponent)
         {
             oComponent = null;
-            Type oType = string.IsNullOrEmpty(sComponentName) ? null : FindComponentType(sComponentName);
+            Type oType = string.IsNullOrEmpty(sComponentName) ? null : FindLoadedType(sComponentName, false);
             if (oType == null)
             {
                 return new Result(ERR_ComponentNotFound, ResultSeverity.Error, "Component " + sComponentName + " was not found.");
@@ -128,10 +128,6 @@ namespace Welririx.Core
             try
             {
                 oInstance = Activator.CreateInstance(oType);
-            }
-            catch (TargetInvocationException oException)
-            {
-                return new Result(ERR_ComponentNotCreated, ResultSeverity.Error, "Component " + sComponentName + " could not be created.", oException.InnerException ?? oException);
             }
             catch (Exception oException)
             {
@@ -274,43 +270,6 @@ namespace Welririx.Core
             return Result.Success;
         }
 
-        /// <summary>
-        /// The class of that full name in the loaded assemblies, else in an assembly beside Core.dll
-        /// that is not loaded yet (those are loaded one by one until one holds it).
-        /// </summary>
-        private static Type FindComponentType(string sComponentName)
-        {
-            Type oType = FindLoadedType(sComponentName, false);
-            if (oType != null) { return oType; }
-
-            string[] aFiles;
-            try
-            {
-                aFiles = Directory.GetFiles(GetCoreFolder(), "*.dll");
-            }
-            catch (Exception)
-            {
-                return null;
-            }
-            Array.Sort(aFiles, StringComparer.OrdinalIgnoreCase);
-            foreach (string sFile in aFiles)
-            {
-                try
-                {
-                    AssemblyName oName = AssemblyName.GetAssemblyName(sFile);
-                    if (IsLoaded(oName, sFile)) { continue; }
-                    oType = Assembly.LoadFrom(sFile).GetType(sComponentName, false, false);
-                }
-                catch (Exception)
-                {
-                    // Not a managed assembly, or one that cannot be loaded here.
-                    continue;
-                }
-                if (oType != null) { return oType; }
-            }
-            return null;
-        }
-
         private static Type FindLoadedType(string sTypeName, bool bIgnoreCase)
         {
             Assembly[] aAssemblies = AppDomain.CurrentDomain.GetAssemblies();
@@ -328,20 +287,6 @@ namespace Welririx.Core
                 }
             }
             return null;
-        }
-
-        private static bool IsLoaded(AssemblyName oName, string sFile)
-        {
-            string sFullPath = System.IO.Path.GetFullPath(sFile);
-            foreach (Assembly oAssembly in AppDomain.CurrentDomain.GetAssemblies())
-            {
-                if (oAssembly.FullName == oName.FullName) { return true; }
-                if (!oAssembly.IsDynamic && string.Equals(GetLocation(oAssembly), sFullPath, StringComparison.OrdinalIgnoreCase))
-                {
-                    return true;
-                }
-            }
-            return false;
         }
 
         /// <summary>
