@@ -70,31 +70,17 @@ namespace Welririx.MetaData.Tests
         public MDInstallerImportTests(DeploymentSet oSet)
         {
             m_oSet = oSet;
-            foreach (DataRow oRow in QueryTarget("EXEC sp_tables").Rows)
+            foreach (DataRow oRow in TestDatabase.Query("EXEC sp_tables", m_oTarget).Rows)
             {
-                ExecuteTarget("DROP TABLE " + oRow["TABLE_OWNER"] + "." + oRow["TABLE_NAME"]);
+                TestDatabase.Execute("DROP TABLE " + oRow["TABLE_OWNER"] + "." + oRow["TABLE_NAME"], m_oTarget);
             }
             foreach (string sSchema in new[] { "METADATA", "PARTS" })
             {
-                if (QueryTarget("SELECT name FROM sys.schemas WHERE name = '" + sSchema + "'").Rows.Count > 0)
+                if (TestDatabase.Query("SELECT name FROM sys.schemas WHERE name = '" + sSchema + "'", m_oTarget).Rows.Count > 0)
                 {
-                    ExecuteTarget("DROP SCHEMA " + sSchema);
+                    TestDatabase.Execute("DROP SCHEMA " + sSchema, m_oTarget);
                 }
             }
-        }
-
-        private static void ExecuteTarget(string sSql)
-        {
-            Result oResult = DataServices.ExecSQLNonSelect(m_oTarget, sSql, null);
-            Assert.True(oResult.IsSuccess, oResult.Description);
-        }
-
-        private static DataTable QueryTarget(string sSql)
-        {
-            DataSet oDataSet;
-            Result oResult = DataServices.ExecSQL(m_oTarget, sSql, null, out oDataSet);
-            Assert.True(oResult.IsSuccess, oResult.Description);
-            return oDataSet.Tables[0];
         }
 
         /// <summary>
@@ -129,7 +115,7 @@ namespace Welririx.MetaData.Tests
 
         private static string[] Parts()
         {
-            return QueryTarget("SELECT PARTKEY, NAME FROM PARTS.PART ORDER BY PARTKEY").Rows.Cast<DataRow>().Select(r => r["PARTKEY"] + " " + r["NAME"]).ToArray();
+            return TestDatabase.Query("SELECT PARTKEY, NAME FROM PARTS.PART ORDER BY PARTKEY", m_oTarget).Rows.Cast<DataRow>().Select(r => r["PARTKEY"] + " " + r["NAME"]).ToArray();
         }
 
         [Fact]
@@ -143,11 +129,11 @@ namespace Welririx.MetaData.Tests
                 DataSet oFile;
                 Assert.True(new RC4Engine().ReadXml_ToDataSet(m_oSet.Folder + "\\ProductFamilies\\Parts\\" + sTable, out oFile).IsSuccess);
                 Assert.NotEmpty(oFile.Tables[0].Rows);
-                Assert.Equal(Rows(oFile.Tables[0], oFile.Tables[0]), Rows(QueryTarget("SELECT * FROM METADATA." + sTable), oFile.Tables[0]));
+                Assert.Equal(Rows(oFile.Tables[0], oFile.Tables[0]), Rows(TestDatabase.Query("SELECT * FROM METADATA." + sTable, m_oTarget), oFile.Tables[0]));
             }
             // ImportData: the rows keep their keys, and the identity goes on after them.
             Assert.Equal(new[] { "1 Bolt", "2 Nut" }, Parts());
-            ExecuteTarget("INSERT INTO PARTS.PART (NAME) VALUES ('Washer')");
+            TestDatabase.Execute("INSERT INTO PARTS.PART (NAME) VALUES ('Washer')", m_oTarget);
             Assert.Equal("3 Washer", Parts()[2]);
         }
 
@@ -155,7 +141,7 @@ namespace Welririx.MetaData.Tests
         public void ImportDataRestoresAChangedRow()
         {
             Assert.True(Program.ImportInTurn(TestDatabase.Provider, m_oSet.Folder, m_oTarget, m_aParts).IsSuccess);
-            ExecuteTarget("UPDATE PARTS.PART SET NAME = 'Washer' WHERE PARTKEY = 2");
+            TestDatabase.Execute("UPDATE PARTS.PART SET NAME = 'Washer' WHERE PARTKEY = 2", m_oTarget);
 
             Result oResult = new MDInstaller(m_oSet.Folder, null).ImportData(m_oTarget, m_aParts, new WebStatusInformer(), false);
 
@@ -167,36 +153,36 @@ namespace Welririx.MetaData.Tests
         public void EnumerationsBelow1000000AreReplacedAndThoseAboveKept()
         {
             Assert.True(Import(m_aParts, false, false).IsSuccess);
-            ExecuteTarget("UPDATE METADATA.DBENUM SET VALUE = '''X''', MODDTTM = GETDATE() WHERE ENUMKEY = 5001");
-            ExecuteTarget("INSERT INTO METADATA.DBENUMCOLL (ENUMCOLLKEY, NAME) VALUES (501, 'Shapes'), (1000501, 'Sizes')");
-            ExecuteTarget("INSERT INTO METADATA.DBENUM (ENUMKEY, ENUMCOLLKEY, VALUE) VALUES (5002, 500, '''G'''), (10005011, 1000501, '''S''')");
+            TestDatabase.Execute("UPDATE METADATA.DBENUM SET VALUE = '''X''', MODDTTM = GETDATE() WHERE ENUMKEY = 5001", m_oTarget);
+            TestDatabase.Execute("INSERT INTO METADATA.DBENUMCOLL (ENUMCOLLKEY, NAME) VALUES (501, 'Shapes'), (1000501, 'Sizes')", m_oTarget);
+            TestDatabase.Execute("INSERT INTO METADATA.DBENUM (ENUMKEY, ENUMCOLLKEY, VALUE) VALUES (5002, 500, '''G'''), (10005011, 1000501, '''S''')", m_oTarget);
 
             Result oResult = Import(m_aParts, false, false);
 
             Assert.True(oResult.IsSuccess, oResult.Description);
-            Assert.Equal("'R'", QueryTarget("SELECT VALUE FROM METADATA.DBENUM WHERE ENUMKEY = 5001").Rows[0]["VALUE"]);
-            Assert.Equal(new[] { 5001, 10000101, 10000102, 10005011 }, QueryTarget("SELECT ENUMKEY FROM METADATA.DBENUM ORDER BY ENUMKEY").Rows.Cast<DataRow>().Select(r => (int)r["ENUMKEY"]).ToArray());
-            Assert.Equal(new[] { 500, 1000001, 1000501 }, QueryTarget("SELECT ENUMCOLLKEY FROM METADATA.DBENUMCOLL ORDER BY ENUMCOLLKEY").Rows.Cast<DataRow>().Select(r => (int)r["ENUMCOLLKEY"]).ToArray());
+            Assert.Equal("'R'", TestDatabase.Query("SELECT VALUE FROM METADATA.DBENUM WHERE ENUMKEY = 5001", m_oTarget).Rows[0]["VALUE"]);
+            Assert.Equal(new[] { 5001, 10000101, 10000102, 10005011 }, TestDatabase.Query("SELECT ENUMKEY FROM METADATA.DBENUM ORDER BY ENUMKEY", m_oTarget).Rows.Cast<DataRow>().Select(r => (int)r["ENUMKEY"]).ToArray());
+            Assert.Equal(new[] { 500, 1000001, 1000501 }, TestDatabase.Query("SELECT ENUMCOLLKEY FROM METADATA.DBENUMCOLL ORDER BY ENUMCOLLKEY", m_oTarget).Rows.Cast<DataRow>().Select(r => (int)r["ENUMCOLLKEY"]).ToArray());
         }
 
         [Fact]
         public void AVendorFamilyNoLongerInTheFilesIsDeletedWhenAllLicencesAreSelected()
         {
             Assert.True(Import(m_aParts, false, false).IsSuccess);
-            ExecuteTarget("INSERT INTO METADATA.PRODUCTFAMILY (PRODFAMILYKEY, NAME, OWNER) VALUES (900, 'Retired', 'WELRIRIX')");
-            ExecuteTarget("INSERT INTO METADATA.DBTABLE (TABLEKEY, PRODFAMILYKEY, NAME, TABLETYPE, STATUS) VALUES (9001, 900, 'OLD', 'T', 1)");
-            ExecuteTarget("INSERT INTO METADATA.DBCOLUMN (COLUMNKEY, TABLEKEY, NAME, SQLTYPE, NULLABLEFLAG, READYFORDEPLOYMENT, LOCALE) VALUES (90011, 9001, 'OLDKEY', 'I', 'N', 'Y', ' ')");
-            ExecuteTarget("INSERT INTO METADATA.DBCONSTRAINT (CONSTRAINTKEY, TABLEKEY, TYPE, NAME) VALUES (90011, 9001, 'P', 'PK_OLD')");
-            ExecuteTarget("INSERT INTO METADATA.DBCOLUMNCONSTRAINTLINK (CONSTRAINTKEY, COLUMNKEY, COLORDER) VALUES (90011, 90011, 1)");
+            TestDatabase.Execute("INSERT INTO METADATA.PRODUCTFAMILY (PRODFAMILYKEY, NAME, OWNER) VALUES (900, 'Retired', 'WELRIRIX')", m_oTarget);
+            TestDatabase.Execute("INSERT INTO METADATA.DBTABLE (TABLEKEY, PRODFAMILYKEY, NAME, TABLETYPE, STATUS) VALUES (9001, 900, 'OLD', 'T', 1)", m_oTarget);
+            TestDatabase.Execute("INSERT INTO METADATA.DBCOLUMN (COLUMNKEY, TABLEKEY, NAME, SQLTYPE, NULLABLEFLAG, READYFORDEPLOYMENT, LOCALE) VALUES (90011, 9001, 'OLDKEY', 'I', 'N', 'Y', ' ')", m_oTarget);
+            TestDatabase.Execute("INSERT INTO METADATA.DBCONSTRAINT (CONSTRAINTKEY, TABLEKEY, TYPE, NAME) VALUES (90011, 9001, 'P', 'PK_OLD')", m_oTarget);
+            TestDatabase.Execute("INSERT INTO METADATA.DBCOLUMNCONSTRAINTLINK (CONSTRAINTKEY, COLUMNKEY, COLORDER) VALUES (90011, 90011, 1)", m_oTarget);
 
             Result oResult = Import(m_aParts, true, true);
 
             Assert.True(oResult.IsSuccess, oResult.Description);
-            Assert.Equal(new[] { 1000131 }, QueryTarget("SELECT PRODFAMILYKEY FROM METADATA.PRODUCTFAMILY").Rows.Cast<DataRow>().Select(r => (int)r["PRODFAMILYKEY"]).ToArray());
-            Assert.Equal(new[] { 1001311 }, QueryTarget("SELECT TABLEKEY FROM METADATA.DBTABLE").Rows.Cast<DataRow>().Select(r => (int)r["TABLEKEY"]).ToArray());
-            Assert.Empty(QueryTarget("SELECT COLUMNKEY FROM METADATA.DBCOLUMN WHERE TABLEKEY = 9001").Rows);
-            Assert.Empty(QueryTarget("SELECT CONSTRAINTKEY FROM METADATA.DBCONSTRAINT WHERE TABLEKEY = 9001").Rows);
-            Assert.Empty(QueryTarget("SELECT CONSTRAINTKEY FROM METADATA.DBCOLUMNCONSTRAINTLINK WHERE CONSTRAINTKEY = 90011").Rows);
+            Assert.Equal(new[] { 1000131 }, TestDatabase.Query("SELECT PRODFAMILYKEY FROM METADATA.PRODUCTFAMILY", m_oTarget).Rows.Cast<DataRow>().Select(r => (int)r["PRODFAMILYKEY"]).ToArray());
+            Assert.Equal(new[] { 1001311 }, TestDatabase.Query("SELECT TABLEKEY FROM METADATA.DBTABLE", m_oTarget).Rows.Cast<DataRow>().Select(r => (int)r["TABLEKEY"]).ToArray());
+            Assert.Empty(TestDatabase.Query("SELECT COLUMNKEY FROM METADATA.DBCOLUMN WHERE TABLEKEY = 9001", m_oTarget).Rows);
+            Assert.Empty(TestDatabase.Query("SELECT CONSTRAINTKEY FROM METADATA.DBCONSTRAINT WHERE TABLEKEY = 9001", m_oTarget).Rows);
+            Assert.Empty(TestDatabase.Query("SELECT CONSTRAINTKEY FROM METADATA.DBCOLUMNCONSTRAINTLINK WHERE CONSTRAINTKEY = 90011", m_oTarget).Rows);
         }
 
         [Fact]
@@ -217,10 +203,10 @@ namespace Welririx.MetaData.Tests
 
             // The file is read after DBCOLUMNCONSTRAINTLINK and before DBCOLUMN, DBTABLE and PRODUCTFAMILY.
             Assert.True(oResult.IsSuccess, oResult.Description);
-            Assert.Single(QueryTarget("SELECT ERROR FROM METADATA.DBLOG WHERE ERROR LIKE 'WARNING: Failed to get file(s).%'").Rows);
-            Assert.Single(QueryTarget("SELECT TABLEKEY FROM METADATA.DBTABLE WHERE TABLEKEY = 1001311").Rows);
-            Assert.Equal(2, QueryTarget("SELECT COLUMNKEY FROM METADATA.DBCOLUMN WHERE TABLEKEY = 1001311").Rows.Count);
-            Assert.Single(QueryTarget("SELECT PRODFAMILYKEY FROM METADATA.PRODUCTFAMILY WHERE PRODFAMILYKEY = 1000131").Rows);
+            Assert.Single(TestDatabase.Query("SELECT ERROR FROM METADATA.DBLOG WHERE ERROR LIKE 'WARNING: Failed to get file(s).%'", m_oTarget).Rows);
+            Assert.Single(TestDatabase.Query("SELECT TABLEKEY FROM METADATA.DBTABLE WHERE TABLEKEY = 1001311", m_oTarget).Rows);
+            Assert.Equal(2, TestDatabase.Query("SELECT COLUMNKEY FROM METADATA.DBCOLUMN WHERE TABLEKEY = 1001311", m_oTarget).Rows.Count);
+            Assert.Single(TestDatabase.Query("SELECT PRODFAMILYKEY FROM METADATA.PRODUCTFAMILY WHERE PRODFAMILYKEY = 1000131", m_oTarget).Rows);
         }
     }
 }

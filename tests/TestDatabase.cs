@@ -32,16 +32,16 @@ namespace Welririx.MetaData.Tests
             }
         }
 
-        public static void Execute(string sSql)
+        public static void Execute(string sSql, CDBProvider oProvider = null)
         {
-            Result oResult = DataServices.ExecSQLNonSelect(Provider, sSql, null);
+            Result oResult = DataServices.ExecSQLNonSelect(oProvider ?? Provider, sSql, null);
             Assert.True(oResult.IsSuccess, oResult.Description);
         }
 
-        public static DataTable Query(string sSql)
+        public static DataTable Query(string sSql, CDBProvider oProvider = null)
         {
             DataSet oDataSet;
-            Result oResult = DataServices.ExecSQL(Provider, sSql, null, out oDataSet);
+            Result oResult = DataServices.ExecSQL(oProvider ?? Provider, sSql, null, out oDataSet);
             Assert.True(oResult.IsSuccess, oResult.Description);
             return oDataSet.Tables[0];
         }
