@@ -995,7 +995,10 @@ namespace Welririx.MetaData
             m_htMetaDataTableInfo.Clear();
             m_aMetaDataTableNames.Clear();
 
-            // A failed read leaves sMetaDataCreateStmts null, so this foreach would throw.
+            if (oResult.HasFailed)
+            {
+                return oResult;
+            }
             foreach (string sCreateStmt in sMetaDataCreateStmts)
             {
                 if (sCreateStmt.Trim().Length > 0) //Insure that we DO have an assumed create statement (as the split(~) may return an empty value).
@@ -3048,7 +3051,7 @@ namespace Welririx.MetaData
             // statements into it. If it is missing, its CREATE runs directly instead of being
             // queued.
             bDBPendingModifcationExist = DoesDBPendingModifcationExist(oInstallProvider);
-            if (bDBPendingModifcationExist)
+            if (oResult.IsSuccess && bDBPendingModifcationExist)
             {
                 oResult = ClearPendingModificationsTable(oInstallProvider);
             }

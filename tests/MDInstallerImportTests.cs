@@ -138,6 +138,18 @@ namespace Welririx.MetaData.Tests
         }
 
         [Fact]
+        public void AFolderWithoutTheCreateStatementFileIsRefusedWith31004AndUnlocked()
+        {
+            string sEmpty = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "importempty")).FullName;
+            Assert.True(Import(m_aParts, false, false).IsSuccess);
+
+            Result oResult = Program.ImportInTurn(TestDatabase.Provider, sEmpty, m_oTarget, m_aParts);
+
+            Assert.Equal(31004, oResult.Code);
+            Assert.True(Import(m_aParts, false, false).IsSuccess);
+        }
+
+        [Fact]
         public void ImportDataRestoresAChangedRow()
         {
             Assert.True(Program.ImportInTurn(TestDatabase.Provider, m_oSet.Folder, m_oTarget, m_aParts).IsSuccess);
