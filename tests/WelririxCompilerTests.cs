@@ -100,11 +100,12 @@ namespace Welririx.MetaData.Tests
         [Fact]
         public void BuildsTheInterfaceAssemblyFirstForTheWelririxOwner()
         {
+            // SHELF, and BOOK with a foreign key to it (child cardinality 2): BookBase calls IComponent's members on IShelf.
             TestDatabase.Execute("INSERT INTO METADATA.PRODUCTFAMILY (PRODFAMILYKEY, NAME, OWNER) VALUES (1000301, 'Catalog', 'WELRIRIX')");
-            TestDatabase.Execute("INSERT INTO METADATA.DBTABLE (TABLEKEY, PRODFAMILYKEY, NAME, COMMONID, TABLEDESC, TABLETYPE, STATUS, NULLRECFLAG) VALUES (1000311, 1000301, 'SHELF', 'Shelf', 'Shelves', 'T', 1, 'N')");
-            TestDatabase.Execute("INSERT INTO METADATA.DBCOLUMN (COLUMNKEY, TABLEKEY, NAME, COMMONID, DESCRIPTION, SQLTYPE, NULLABLEFLAG, READYFORDEPLOYMENT, LOCALE) VALUES (10003111, 1000311, 'SHELFKEY', 'ShelfKey', 'Key', 'I', 'N', 'Y', ' ')");
-            TestDatabase.Execute("INSERT INTO METADATA.DBCONSTRAINT (CONSTRAINTKEY, TABLEKEY, TYPE, NAME, COMMONID) VALUES (100031101, 1000311, 'P', 'PK_SHELF', 'ShelfPK')");
-            TestDatabase.Execute("INSERT INTO METADATA.DBCOLUMNCONSTRAINTLINK (CONSTRAINTKEY, COLUMNKEY, COLORDER) VALUES (100031101, 10003111, 1)");
+            TestDatabase.Execute("INSERT INTO METADATA.DBTABLE (TABLEKEY, PRODFAMILYKEY, NAME, COMMONID, TABLEDESC, TABLETYPE, STATUS, NULLRECFLAG) VALUES (1000311, 1000301, 'SHELF', 'Shelf', 'Shelves', 'T', 1, 'N'), (1000312, 1000301, 'BOOK', 'Book', 'Books', 'T', 1, 'N')");
+            TestDatabase.Execute("INSERT INTO METADATA.DBCOLUMN (COLUMNKEY, TABLEKEY, NAME, COMMONID, DESCRIPTION, SQLTYPE, NULLABLEFLAG, READYFORDEPLOYMENT, LOCALE) VALUES (10003111, 1000311, 'SHELFKEY', 'ShelfKey', 'Key', 'I', 'N', 'Y', ' '), (10003121, 1000312, 'BOOKKEY', 'BookKey', 'Key', 'I', 'N', 'Y', ' '), (10003122, 1000312, 'SHELFKEY', 'ShelfKey', 'Shelf', 'I', 'N', 'Y', ' ')");
+            TestDatabase.Execute("INSERT INTO METADATA.DBCONSTRAINT (CONSTRAINTKEY, TABLEKEY, TYPE, NAME, COMMONID, CARDINALITYCHILD, CARDINALITYPARENT, CARDINALITYUSEDBYAPP) VALUES (100031101, 1000311, 'P', 'PK_SHELF', 'ShelfPK', NULL, NULL, 'N'), (100031201, 1000312, 'P', 'PK_BOOK', 'BookPK', NULL, NULL, 'N'), (100031202, 1000312, 'F', 'FK_BOOK_SHELF', 'Books', '2', '1', 'Y')");
+            TestDatabase.Execute("INSERT INTO METADATA.DBCOLUMNCONSTRAINTLINK (CONSTRAINTKEY, COLUMNKEY, REFCOLUMNKEY, COLORDER) VALUES (100031101, 10003111, NULL, 1), (100031201, 10003121, NULL, 1), (100031202, 10003122, 10003111, 1)");
             try
             {
                 string sDll = Build("Catalog");
@@ -123,12 +124,18 @@ namespace Welririx.MetaData.Tests
             }
             finally
             {
-                TestDatabase.Execute("DELETE FROM METADATA.DBCOLUMNCONSTRAINTLINK WHERE CONSTRAINTKEY = 100031101");
-                TestDatabase.Execute("DELETE FROM METADATA.DBCONSTRAINT WHERE CONSTRAINTKEY = 100031101");
-                TestDatabase.Execute("DELETE FROM METADATA.DBCOLUMN WHERE COLUMNKEY = 10003111");
-                TestDatabase.Execute("DELETE FROM METADATA.DBTABLE WHERE TABLEKEY = 1000311");
+                TestDatabase.Execute("DELETE FROM METADATA.DBCOLUMNCONSTRAINTLINK WHERE CONSTRAINTKEY IN (100031101, 100031201, 100031202)");
+                TestDatabase.Execute("DELETE FROM METADATA.DBCONSTRAINT WHERE TABLEKEY IN (1000311, 1000312)");
+                TestDatabase.Execute("DELETE FROM METADATA.DBCOLUMN WHERE TABLEKEY IN (1000311, 1000312)");
+                TestDatabase.Execute("DELETE FROM METADATA.DBTABLE WHERE TABLEKEY IN (1000311, 1000312)");
                 TestDatabase.Execute("DELETE FROM METADATA.PRODUCTFAMILY WHERE PRODFAMILYKEY = 1000301");
             }
+        }
+
+        [Fact]
+        public void CompilesTheProductsOwnMetaDataFamilyFromTheShippedMetadata()
+        {
+            Assert.NotNull(Assembly.LoadFrom(AgencyConfig.PhysicalAssemblyPath + Build("MetaData")).GetType("WELRIRIX.MetaData.Table"));
         }
 
         [Fact]
