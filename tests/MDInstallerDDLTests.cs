@@ -9,7 +9,7 @@ namespace Welririx.MetaData.Tests
 {
     /// <summary>
     /// Job 6 and 7: the pending modifications queued from the metadata and their processing. The family
-    /// DdlTest (schema DDLTEST) has PARENT (identity key, unique CODE, check) and CHILD (identity key, foreign
+    /// DdlTest (schema DDLTEST) has PARENT (identity key, unique CODE, check, NVARCHAR(MAX) NOTES) and CHILD (identity key, foreign
     /// key to PARENT, two indexes).
     /// </summary>
     public class MDInstallerDDLTests
@@ -51,6 +51,7 @@ namespace Welririx.MetaData.Tests
             Column(10008111, PARENT, "PARENTKEY", "I", "NULL", "N");
             Column(10008112, PARENT, "CODE", "V", "10", "N");
             Column(10008113, PARENT, "NAME", "V", "20", "Y");
+            Column(10008114, PARENT, "NOTES", "N", "NULL", "Y");
             Column(10008121, CHILD, "CHILDKEY", "I", "NULL", "N");
             Column(10008122, CHILD, "PARENTKEY", "I", "NULL", "Y");
             Column(10008123, CHILD, "LABEL", "V", "20", "Y");
@@ -194,7 +195,7 @@ namespace Welririx.MetaData.Tests
             try
             {
                 Assert.True(QueueAndProcess(oInstaller).IsSuccess);
-                Assert.Equal("PARENTKEY int identity(4) NOT NULL, CODE nvarchar(20) NOT NULL, NAME nvarchar(40), PK(PARENTKEY), UNIQUE(CODE), CHECK CK_PARENT_NAME", Catalog("PARENT"));
+                Assert.Equal("PARENTKEY int identity(4) NOT NULL, CODE nvarchar(20) NOT NULL, NAME nvarchar(40), NOTES nvarchar(0), PK(PARENTKEY), UNIQUE(CODE), CHECK CK_PARENT_NAME", Catalog("PARENT"));
                 Assert.Equal("CHILDKEY int identity(4) NOT NULL, PARENTKEY int(4), LABEL nvarchar(40), NDX_CHILD_LABEL(LABEL), NDX_CHILD_PARENT(PARENTKEY), PK(CHILDKEY), FK(PARENTKEY) PARENT(PARENTKEY)", Catalog("CHILD"));
                 Assert.Empty(TestDatabase.Query("SELECT TABLEKEY FROM METADATA.DBTABLE WHERE PRODFAMILYKEY = " + FAMILY + " AND SYNCHRONIZEDDTTM IS NULL").Rows);
                 TestDatabase.Execute("INSERT INTO DDLTEST.PARENT (CODE, NAME) VALUES ('P1', 'First')");
@@ -213,12 +214,14 @@ namespace Welririx.MetaData.Tests
                 // The instance keeps the metadata it read until told to drop it.
                 oInstaller.ClearCacheOfMetaDataDefinitions();
                 Assert.True(QueueAndProcess(oInstaller).IsSuccess);
-                Assert.Equal("PARENTKEY int identity(4) NOT NULL, CODE nvarchar(20) NOT NULL, NAME nvarchar(80), PK(PARENTKEY), UNIQUE(CODE), CHECK CK_PARENT_NAME", Catalog("PARENT"));
+                Assert.Equal("PARENTKEY int identity(4) NOT NULL, CODE nvarchar(20) NOT NULL, NAME nvarchar(80), NOTES nvarchar(0), PK(PARENTKEY), UNIQUE(CODE), CHECK CK_PARENT_NAME", Catalog("PARENT"));
                 Assert.Equal("CHILDKEY int identity(4) NOT NULL, PARENTKEY int(4), LABEL nvarchar(40) NOT NULL, OTHERKEY int(4), NDX_CHILD_PARENT(PARENTKEY), PK(CHILDKEY), "
                     + "FK(OTHERKEY) PARENT(PARENTKEY), FK(PARENTKEY) PARENT(PARENTKEY), CHECK CK_CHILD_OTHER", Catalog("CHILD"));
                 // The row's NULL label is filled with a blank.
                 Assert.Equal(" ", TestDatabase.Query("SELECT LABEL FROM DDLTEST.CHILD").Rows[0]["LABEL"]);
                 Assert.Empty(TestDatabase.Query("SELECT SQLSTMT FROM METADATA.DBLOG WHERE ERROR <> 'Success' AND LOGKEY > " + iLastLogKey).Rows);
+                // NVARCHAR(MAX), which the catalog reports with length 0, is not altered again.
+                Assert.Empty(TestDatabase.Query("SELECT SQLSTMT FROM METADATA.DBLOG WHERE SQLSTMT LIKE '%ALTER COLUMN NOTES%' AND LOGKEY > " + iLastLogKey).Rows);
             }
             finally
             {
