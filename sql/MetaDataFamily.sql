@@ -12,7 +12,7 @@ INSERT INTO METADATA.DBTABLE (TABLEKEY, PRODFAMILYKEY, NAME, COMMONID, TABLEDESC
 (3, 3, 'DBENUM', 'Enum', 'Enumeration members', 'T', 1, 'Y', 'N', 'WELRIRIX', '2026-01-01 10:00:00', 'WELRIRIX', '2026-01-01 10:00:00'),
 (10, 3, 'DBENUMCOLL', 'EnumColl', 'Enumeration collections', 'T', 1, 'Y', 'N', 'WELRIRIX', '2026-01-01 10:00:00', 'WELRIRIX', '2026-01-01 10:00:00'),
 (3583, 3, 'SYSTEMLICENSE', 'SystemLicense', 'Licence codes', 'T', 1, 'Y', 'N', 'WELRIRIX', '2026-01-01 10:00:00', 'WELRIRIX', '2026-01-01 10:00:00'),
-(3781, 3, 'PRODUCTFAMILY', 'ProductFamily', 'Product families', 'T', 1, 'Y', 'N', 'WELRIRIX', '2026-01-01 10:00:00', 'WELRIRIX', '2026-01-01 10:00:00'),
+(3781, 3, 'PRODUCTFAMILY', 'ProdFamily', 'Product families', 'T', 1, 'Y', 'N', 'WELRIRIX', '2026-01-01 10:00:00', 'WELRIRIX', '2026-01-01 10:00:00'),
 (3782, 3, 'DBTABLE', 'Table', 'Tables', 'T', 1, 'Y', 'N', 'WELRIRIX', '2026-01-01 10:00:00', 'WELRIRIX', '2026-01-01 10:00:00'),
 (3783, 3, 'DBCOLUMN', 'Column', 'Columns', 'T', 1, 'Y', 'N', 'WELRIRIX', '2026-01-01 10:00:00', 'WELRIRIX', '2026-01-01 10:00:00'),
 (3784, 3, 'DBCONSTRAINT', 'Constraint', 'Keys and foreign keys', 'T', 1, 'Y', 'N', 'WELRIRIX', '2026-01-01 10:00:00', 'WELRIRIX', '2026-01-01 10:00:00'),
