@@ -28,8 +28,17 @@ namespace Welririx.MetaData.Tests
             return AgencyConfig.PhysicalGeneratedFilesPath + sFamily + "\\";
         }
 
+        /// <summary>The family's folder is compiled whole: web-service files left there would break a plain compile.</summary>
+        internal static void RemoveWebServiceFiles(string sFamily)
+        {
+            foreach (string sFile in Directory.GetFiles(Folder(sFamily), "*.asmx*"))
+            {
+                File.Delete(sFile);
+            }
+        }
+
         /// <summary>Generates the family's web services into the agency's generated-files folder (the constructor without a folder).</summary>
-        private static Result GenerateWebServices(string sFamily, out int nToGenerate, out int nProcessed, out WebServicesCodeGen oCodeGen)
+        internal static Result GenerateWebServices(string sFamily, out int nToGenerate, out int nProcessed, out WebServicesCodeGen oCodeGen)
         {
             int nFiles;
             string sOwner;
@@ -117,11 +126,7 @@ namespace Welririx.MetaData.Tests
             }
             finally
             {
-                // The family's folder is compiled whole: web-service files left there would break a plain compile.
-                foreach (string sFile in Directory.GetFiles(Folder("Inventory"), "*.asmx*"))
-                {
-                    File.Delete(sFile);
-                }
+                RemoveWebServiceFiles("Inventory");
             }
         }
 

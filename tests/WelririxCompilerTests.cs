@@ -141,24 +141,19 @@ namespace Welririx.MetaData.Tests
             Assert.NotNull(Assembly.LoadFrom(AgencyConfig.PhysicalAssemblyPath + RegisteredDll("MetaData")).GetType("WELRIRIX.MetaData.Table"));
 
             // Its web services: PRODUCTFAMILY's CommonID keeps the generator from taking the library's ProductFamily.
-            int nToGenerate, nProcessed, nFiles;
-            ArrayList aObjects;
+            int nToGenerate, nProcessed;
+            WebServicesCodeGen oCodeGen;
             StringCollection oErrors;
             try
             {
-                Result oResult = new WebServicesCodeGen(TestDatabase.Provider, DBCodeGen.CodingType.CSharp)
-                    .GenerateCodeByProductFamily("MetaData", out nToGenerate, out nProcessed, out nFiles, out sOwner, out aObjects);
+                Result oResult = WebServicesCodeGenTests.GenerateWebServices("MetaData", out nToGenerate, out nProcessed, out oCodeGen);
                 Assert.True(oResult.IsSuccess && nProcessed == nToGenerate, oResult.Description);
                 oResult = new WelririxCompiler().CompileWebServicesProductFamily("MetaData", sOwner, DBCodeGen.CodingType.CSharp, aReferenced, out oErrors);
                 Assert.True(oResult.IsSuccess && oErrors == null, oErrors == null ? oResult.Description : string.Join("\n", oErrors.Cast<string>()));
             }
             finally
             {
-                // The family's folder is compiled whole: web-service files left there would break a plain compile.
-                foreach (string sFile in Directory.GetFiles(AgencyConfig.PhysicalGeneratedFilesPath + "MetaData", "*.asmx*"))
-                {
-                    File.Delete(sFile);
-                }
+                WebServicesCodeGenTests.RemoveWebServiceFiles("MetaData");
             }
             Assert.NotNull(Assembly.LoadFrom(AgencyConfig.PhysicalAssemblyPath + RegisteredDll("MetaData")).GetType("WELRIRIX.MetaData.WebServices.ProdFamily"));
         }
