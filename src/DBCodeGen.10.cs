@@ -754,7 +754,6 @@ namespace Welririx.MetaData
         private Result CreateBaseClassInterface(DBCodeGen.TableType_Generic oOurTable)
         {
             Result oRes = Result.Success;
-            bool bConstructorExists = false;
 
             System.CodeDom.CodeTypeDeclaration oBaseInterfaceClass = new System.CodeDom.CodeTypeDeclaration();
             oBaseInterfaceClass.Attributes = this.m_oBaseClassDeclaration.Attributes;
@@ -786,19 +785,7 @@ namespace Welririx.MetaData
                      && oMember.Name.CompareTo("SetDefaultValues") != 0
                      && !(oMember is System.CodeDom.CodeConstructor))
                 {
-                    // The first member that passes the filter is never copied. A new empty
-                    // CodeConstructor takes its place, and only the later members are added.
-                    if (bConstructorExists == false)
-                    {
-                        System.CodeDom.CodeConstructor oNewConstructor = new System.CodeDom.CodeConstructor();
-                        oBaseInterfaceClass.Members.Add(oNewConstructor);
-                        bConstructorExists = true;
-                    }
-                    else
-                    {
-                        oBaseInterfaceClass.Members.Add(oMember);
-                    }
-
+                    oBaseInterfaceClass.Members.Add(oMember);
                 }
             }
             oBaseInterfaceClass.IsInterface = true;
@@ -830,7 +817,7 @@ namespace Welririx.MetaData
             {
                 //constructor does not need to be in derived interface
                 //public members in interface
-                if (!(oMember is System.CodeDom.CodeConstructor) && oMember.Attributes != System.CodeDom.MemberAttributes.Public)
+                if (!(oMember is System.CodeDom.CodeConstructor) && (oMember.Attributes & System.CodeDom.MemberAttributes.AccessMask) == System.CodeDom.MemberAttributes.Public)
                 {
                     oInterfaceClass.Members.Add(oMember);
                 }
@@ -890,8 +877,8 @@ namespace Welririx.MetaData
             foreach (System.Data.DataRow oRow in oOurTable.m_oConstraintInfo.m_oDataSet.Tables[0].Select(szWhere))
             {
                 oFKI = new ForeignKeyInfo();
-                // If any foreign key row fails Init, every later row is still visited, and the
-                // returned result is the one from the last row.
+                // The first foreign key row that fails Init stops the loop, and its result is
+                // returned.
                 oRes = oFKI.Init(oRow);
                 if (oRes.IsSuccess)
                 {
@@ -936,6 +923,10 @@ namespace Welririx.MetaData
                                             new CodePropertyReferenceExpression(
                                                     new CodeThisReferenceExpression(), oFKI.m_sColCommonID),
                                                                 oFKI.GetCastedKeyExpression(oOurTable, "oParentComponent")));
+                }
+                if (oRes.HasFailed)
+                {
+                    break;
                 }
             }
 
