@@ -218,9 +218,9 @@ namespace Welririx.MetaData
 
 					// m_sRepresentedValueOfTABLENAMEVARIABLE contains the actual table name.
 					String oStatement_SetTableName_TagValue = null;
-					// When the table's name equals the represented table-name value, the generated
-					// code refers to the TABLENAMEVARIABLE member instead of a quoted literal; any
-					// other table gets its name as a string literal.
+					// When the table's name equals the represented table-name value, the tag is the
+					// TABLENAMEVARIABLE member instead of a quoted literal; any other table's tag is
+					// its name as a string literal.
 					if (oOurTable.sTableName.CompareTo(m_sRepresentedValueOfTABLENAMEVARIABLE) == 0)
 					{
 						oStatement_SetTableName_TagValue = this.TABLENAMEVARIABLE;
@@ -230,13 +230,12 @@ namespace Welririx.MetaData
 						// The oOurTable.sTableName is sourced from MetaData
 						oStatement_SetTableName_TagValue = "\"" + oOurTable.sTableName + "\"";
 					}
-					// The value chosen above becomes the property-reference target of the
-					// assignment, and the represented table name, quoted, becomes the assigned
-					// value.
+					// Whatever the tag, the assignment's target is the TABLENAMEVARIABLE member
+					// and its value is the table's name, quoted.
 					oCodeConstructor.Statements.Add(
 						new CodeAssignStatement(
-						new CodePropertyReferenceExpression(null, oStatement_SetTableName_TagValue),
-						new CodeArgumentReferenceExpression("\"" + m_sRepresentedValueOfTABLENAMEVARIABLE + "\"")));
+						new CodePropertyReferenceExpression(null, this.TABLENAMEVARIABLE),
+						new CodeArgumentReferenceExpression("\"" + oOurTable.sTableName + "\"")));
 
 					// 2,3) Regenerate keys and the ParentLinkages collection
 					if (oResult.IsSuccess)
