@@ -396,7 +396,10 @@ namespace Welririx.MetaData
             }
             res = CreateSummaryComments(_oMethod.Comments, sSummaryText);
             _oMethod.Comments.Add(new CodeCommentStatement("<returns><see cref= \"Welririx.Core.Result\"/></returns>", true));
-            res = CreateMetaDataGeneratedComments(_oMethod.Comments);
+            if (res.IsSuccess)
+            {
+                res = CreateMetaDataGeneratedComments(_oMethod.Comments);
+            }
             
             //
             // Add the error handling, and save points (as applicable).
@@ -481,7 +484,7 @@ namespace Welririx.MetaData
 					// This iterates the column dictionary directly, so case order follows the
 					// dictionary rather than the column names.
 					IDictionaryEnumerator oIt = oOurTable.oColumns.GetEnumerator();
-					while (oIt.MoveNext())
+					while (res.IsSuccess && oIt.MoveNext())
 					{
 						ColumnType_Generic oColumn = (ColumnType_Generic)oIt.Value;
                         if (oColumn.bAlsoBelongsToCollectionClass || !oBaseClassDeclaration.Name.EndsWith("CollectionBase"))
@@ -489,8 +492,8 @@ namespace Welririx.MetaData
                             string sType, sCommonId;
                             bool isBool;
                             // This resolves whether the column is an enumeration (sCommonId) or a
-                            // boolean (isBool). A failure here skips the column's cases but the
-                            // loop keeps going.
+                            // boolean (isBool). A failure here skips the column's cases and ends
+                            // the loop, and is the result returned.
                             res = CreateEnumerationProperty(oColumn, out sCommonId, out isBool);
                             if (res.IsSuccess)
                             {
@@ -511,6 +514,7 @@ namespace Welririx.MetaData
                                 if (res == Result.NoDataFound)
                                 {
                                     foreignKeyConstraintInfo = null;
+                                    res = Result.Success;
                                 }
 
                                 // The property type is chosen in this order: boolean, enumeration

@@ -429,7 +429,7 @@ namespace Welririx.MetaData
                 if (oOurTable.oColumns != null)
                 {
                     IDictionaryEnumerator oEnumerator = oOurTable.oColumns.GetEnumerator();
-                    while (oEnumerator.MoveNext())
+                    while (oResult.IsSuccess && oEnumerator.MoveNext())
                     {
                         ColumnType_Generic oOurColumn = (ColumnType_Generic)oEnumerator.Value;
                         
@@ -440,6 +440,7 @@ namespace Welririx.MetaData
                         if (ReferenceEquals(oResult, Result.NoDataFound))
                         {
                             oFKInfo = null;
+                            oResult = Result.Success;
                         }
 
                         if (oOurColumn.bAlsoBelongsToCollectionClass || !oBaseClassDeclaration.Name.EndsWith("CollectionBase"))
