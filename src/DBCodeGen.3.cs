@@ -195,10 +195,10 @@ namespace Welririx.MetaData {
                 }
             }
 
-            // This runs even if CreateTableType failed. In that case oOurTable may be null and
-            // this line can throw before the failed result is returned.
-            m_PrimitiveDataClassVariableName = GetPrimitiveDataClassVariableName(oOurTable);
-            m_sRepresentedValueOfTABLENAMEVARIABLE = oOurTable.sTableName;
+            if (res.IsSuccess) {
+                m_PrimitiveDataClassVariableName = GetPrimitiveDataClassVariableName(oOurTable);
+                m_sRepresentedValueOfTABLENAMEVARIABLE = oOurTable.sTableName;
+            }
 
             //------------ Read in the table info 
             if (res.IsSuccess) { res = LoadTableData(int.Parse(oOurTable.sDBTableKeyValue)); }
@@ -313,12 +313,14 @@ namespace Welririx.MetaData {
             m_sRepresentedValueOfTABLENAMEVARIABLE = "";
 
             //-------------------Sort------------------------
-            SortTypeDeclarationMembers(m_oBaseClassDeclaration);
-            SortTypeDeclarationMembers(m_oBaseClassCollection);
-            SortTypeDeclarationMembers(m_oBaseDataClassDeclaration);
-            // The derived class is sorted, but the derived collection and the interfaces are not.
-            // They keep the order in which members were added.
-            SortTypeDeclarationMembers(m_oClassDeclaration);
+            if (res.IsSuccess) {
+                SortTypeDeclarationMembers(m_oBaseClassDeclaration);
+                SortTypeDeclarationMembers(m_oBaseClassCollection);
+                SortTypeDeclarationMembers(m_oBaseDataClassDeclaration);
+                // The derived class is sorted, but the derived collection and the interfaces are not.
+                // They keep the order in which members were added.
+                SortTypeDeclarationMembers(m_oClassDeclaration);
+            }
 
             //-------------------Add Region Directives------------------------
             if (res.IsSuccess) {
@@ -350,10 +352,11 @@ namespace Welririx.MetaData {
             TableType_Generic oOurTable = null;
             res = DBCodeGen.TableType_Generic.CreateTableType(m_oProvider, iAddressTableKey, out oOurTable, MetadataCacheService.Current);
 
-            // Unlike CreateACodeFile, there is no deployable check here, and oOurTable is used
-            // without first checking the result of CreateTableType.
-            m_PrimitiveDataClassVariableName = GetPrimitiveDataClassVariableName(oOurTable);
-            m_sRepresentedValueOfTABLENAMEVARIABLE = oOurTable.sTableName;
+            // Unlike CreateACodeFile, there is no deployable check here.
+            if (res.IsSuccess) {
+                m_PrimitiveDataClassVariableName = GetPrimitiveDataClassVariableName(oOurTable);
+                m_sRepresentedValueOfTABLENAMEVARIABLE = oOurTable.sTableName;
+            }
 
             //------------ Read in the table info 
             if (res.IsSuccess) { res = LoadTableData(int.Parse(oOurTable.sDBTableKeyValue)); }
@@ -444,13 +447,16 @@ namespace Welririx.MetaData {
             m_sRepresentedValueOfTABLENAMEVARIABLE = "";
 
             //-------------------Sort------------------------
-            CodeTypeDeclarationCollection oTypes = new CodeTypeDeclarationCollection(new CodeTypeDeclaration[]
-            { m_oBaseClassDeclaration, m_oBaseClassCollection, m_oBaseDataClassDeclaration });
+            CodeTypeDeclarationCollection oTypes = null;
+            if (res.IsSuccess) {
+                oTypes = new CodeTypeDeclarationCollection(new CodeTypeDeclaration[]
+                { m_oBaseClassDeclaration, m_oBaseClassCollection, m_oBaseDataClassDeclaration });
 
-            SortTypeDeclarationMembers(m_oBaseClassDeclaration);
-            SortTypeDeclarationMembers(m_oBaseClassCollection);
-            SortTypeDeclarationMembers(m_oBaseDataClassDeclaration);
-            SortTypeDeclarationMembers(m_oClassDeclaration);
+                SortTypeDeclarationMembers(m_oBaseClassDeclaration);
+                SortTypeDeclarationMembers(m_oBaseClassCollection);
+                SortTypeDeclarationMembers(m_oBaseDataClassDeclaration);
+                SortTypeDeclarationMembers(m_oClassDeclaration);
+            }
 
             //-------------------Add Region Directives------------------------
             if (res.IsSuccess) {
