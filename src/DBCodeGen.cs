@@ -373,10 +373,12 @@ namespace Welririx.MetaData
 						if (sTableName == "ADDRESS")
 						{
 							// Of the tables handled by core, only ADDRESS still produces a file, a
-							// generic one. Its result is not checked before the counter is
-							// incremented, so a failure here is overwritten by the next row or
-							// returned at the end.
+							// generic one. A failure here stops the loop like any other table's.
 							rtrnValue = CreateGenericAddressCodeFile(iTableKey);
+							if (!rtrnValue.IsSuccess)
+							{
+								break;
+							}
                             iCounter++;
 						}
 					}
@@ -444,6 +446,9 @@ namespace Welririx.MetaData
 			catch(Exception)
 			{
 			}
+			m_oBaseInterface_File = null;
+			m_oDerivedInterface_File = null;
+			m_oError_File = null;
 			
 			nRtrnProcessedCount = iCounter;
 				
