@@ -1440,11 +1440,11 @@ namespace Welririx.MetaData
 
                             if (bNeedsToBeReset || bNewRecord)
                             {
-                                oResult = oDataEngine.Provider.BeginTransaction("POPULATEWITHDATA");
-                                if (oResult.IsSuccess)
+                                Result oWriteResult = oDataEngine.Provider.BeginTransaction("POPULATEWITHDATA");
+                                if (oWriteResult.IsSuccess)
                                 {
-                                    oResult = oDataEngine.ADONETUpdate(ref oResetDataSet, sTableName, 100);
-                                    if (oResult.IsSuccess)
+                                    oWriteResult = oDataEngine.ADONETUpdate(ref oResetDataSet, sTableName, 100);
+                                    if (oWriteResult.IsSuccess)
                                     {
                                         oDataEngine.Provider.Commit("POPULATEWITHDATA");
                                     }
@@ -1457,6 +1457,7 @@ namespace Welririx.MetaData
                                 {
                                     oDataEngine.Provider.Rollback("POPULATEWITHDATA");
                                 }
+                                oResult += oWriteResult;
                             }
                             else if(!sTableName.EndsWith("LINK")) //In the case of the linkage tables, there will probably be an error "ORA-02291: integrity constraint" because (for instance) in the DBCOLUMNINDEXLINK, the referenced change constraint may not exist in the import table, BUT, it MIGHT exist, BECAUSE there is no delete mechanism for removing items from the table.
                             {
@@ -1551,11 +1552,11 @@ namespace Welririx.MetaData
                     }
                     if (oResetDataSet.Tables.Count > 0)
                     {
-                        oResult = oDataEngine.Provider.BeginTransaction("POPULATEWITHDATA");
-                        if (oResult.IsSuccess)
+                        Result oWriteResult = oDataEngine.Provider.BeginTransaction("POPULATEWITHDATA");
+                        if (oWriteResult.IsSuccess)
                         {
-                            oResult = oDataEngine.ADONETUpdate(ref oResetDataSet, sTableName, 100);
-                            if (oResult.IsSuccess)
+                            oWriteResult = oDataEngine.ADONETUpdate(ref oResetDataSet, sTableName, 100);
+                            if (oWriteResult.IsSuccess)
                             {
                                 oDataEngine.Provider.Commit("POPULATEWITHDATA");
                             }
@@ -1568,6 +1569,7 @@ namespace Welririx.MetaData
                         {
                             oDataEngine.Provider.Rollback("POPULATEWITHDATA");
                         }
+                        oResult += oWriteResult;
                     }
                 }
 
@@ -1827,11 +1829,11 @@ namespace Welririx.MetaData
                         }
                         if (bNeedsToBeReset || bNewRecord)
                         {
-                            oResult = oDataEngine.Provider.BeginTransaction("POPULATEWITHDATA");
-                            if (oResult.IsSuccess)
+                            Result oWriteResult = oDataEngine.Provider.BeginTransaction("POPULATEWITHDATA");
+                            if (oWriteResult.IsSuccess)
                             {
-                                oResult = oDataEngine.ADONETUpdate(ref oCoreDataSet, sTableName, 100);
-                                if (oResult.IsSuccess)
+                                oWriteResult = oDataEngine.ADONETUpdate(ref oCoreDataSet, sTableName, 100);
+                                if (oWriteResult.IsSuccess)
                                 {
                                     oDataEngine.Provider.Commit("POPULATEWITHDATA");
                                 }
@@ -1844,6 +1846,7 @@ namespace Welririx.MetaData
                             {
                                 oDataEngine.Provider.Rollback("POPULATEWITHDATA");
                             }
+                            oResult += oWriteResult;
                         }
                     }
                     catch (Exception ex)
@@ -2490,11 +2493,11 @@ namespace Welririx.MetaData
                     }
                     try
                     {
-                        oResult = oDataEngine.Provider.BeginTransaction("POPULATEWITHDATA");
-                        if (oResult.IsSuccess)
+                        Result oWriteResult = oDataEngine.Provider.BeginTransaction("POPULATEWITHDATA");
+                        if (oWriteResult.IsSuccess)
                         {
-                            oResult = oDataEngine.ADONETUpdate(ref oResetDataSet, sTableName, 100);
-                            if (oResult.IsSuccess)
+                            oWriteResult = oDataEngine.ADONETUpdate(ref oResetDataSet, sTableName, 100);
+                            if (oWriteResult.IsSuccess)
                             {
                                 oDataEngine.Provider.Commit("POPULATEWITHDATA");
                             }
@@ -2507,6 +2510,7 @@ namespace Welririx.MetaData
                         {
                             oDataEngine.Provider.Rollback("POPULATEWITHDATA");
                         }
+                        oResult += oWriteResult;
 
                     }
                     catch (Exception ex)
@@ -2868,11 +2872,11 @@ namespace Welririx.MetaData
                         }
                         if (bNeedsToBeReset || bNewRecord)
                         {
-                            oResult = oDataEngine.Provider.BeginTransaction("POPULATEWITHDATA");
-                            if (oResult.IsSuccess)
+                            Result oWriteResult = oDataEngine.Provider.BeginTransaction("POPULATEWITHDATA");
+                            if (oWriteResult.IsSuccess)
                             {
-                                oResult = oDataEngine.ADONETUpdate(ref oCoreDataSet, sTableName, 100);
-                                if (oResult.IsSuccess)
+                                oWriteResult = oDataEngine.ADONETUpdate(ref oCoreDataSet, sTableName, 100);
+                                if (oWriteResult.IsSuccess)
                                 {
                                     oDataEngine.Provider.Commit("POPULATEWITHDATA");
                                 }
@@ -2885,6 +2889,7 @@ namespace Welririx.MetaData
                             {
                                 oDataEngine.Provider.Rollback("POPULATEWITHDATA");
                             }
+                            oResult += oWriteResult;
 
                             //Get parent for flagging as out of synch.....
                             if (sOwner.ToUpper().CompareTo("METADATA") == 0 && sTableName.ToUpper().CompareTo("PRODUCTFAMILY") != 0 && sTableName.ToUpper().CompareTo("SYSTEMLICENSE") != 0)

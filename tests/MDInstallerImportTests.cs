@@ -150,7 +150,7 @@ namespace Welririx.MetaData.Tests
         }
 
         [Fact]
-        public void ImportDataRestoresAChangedRow()
+        public void ImportDataRestoresAChangedRowAndReportsARowItCannotWrite()
         {
             Assert.True(Program.ImportInTurn(TestDatabase.Provider, m_oSet.Folder, m_oTarget, m_aParts).IsSuccess);
             TestDatabase.Execute("UPDATE PARTS.PART SET NAME = 'Washer' WHERE PARTKEY = 2", m_oTarget);
@@ -159,6 +159,13 @@ namespace Welririx.MetaData.Tests
 
             Assert.True(oResult.IsSuccess, oResult.Description);
             Assert.Equal(new[] { "1 Bolt", "2 Nut" }, Parts());
+
+            // The table refuses the first row; the second is still restored, and the failure is reported.
+            TestDatabase.Execute("UPDATE PARTS.PART SET NAME = 'Washer'", m_oTarget);
+            TestDatabase.Execute("ALTER TABLE PARTS.PART ADD CONSTRAINT CK_PART_NAME CHECK (NAME <> 'Bolt')", m_oTarget);
+
+            Assert.True(new MDInstaller(m_oSet.Folder, null).ImportData(m_oTarget, m_aParts, new WebStatusInformer(), false).HasFailed);
+            Assert.Equal(new[] { "1 Washer", "2 Nut" }, Parts());
         }
 
         [Fact]
