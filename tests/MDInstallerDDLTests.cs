@@ -237,6 +237,10 @@ namespace Welririx.MetaData.Tests
             int iLastLogKey = LastLogKey();
             try
             {
+                // None of the rows is checked, so asking for checked rows only runs nothing.
+                Assert.True(new MDInstaller().ProcessAllPendingModifications(Provider, false, true, new WebStatusInformer()).IsSuccess);
+                Assert.Equal(7, Unprocessed().Length);
+
                 Assert.True(new MDInstaller().ProcessAllPendingModifications(Provider, false, false, new WebStatusInformer()).IsSuccess);
                 // The second row failed before the table existed and passed on its retry; neither is logged.
                 Assert.Equal(new[] {
