@@ -3108,11 +3108,11 @@ namespace Welririx.MetaData
                     {
                         StaticHelpers.ExecuteANonQuery("CREATE INDEX NDX_DBCOLUMN_TEMP ON METADATA.DBCOLUMN(COLUMNKEY)", oInstallProvider, false);
                         StaticHelpers.ExecuteANonQuery("CREATE INDEX NDX_DBCOLUMN_TEMP2 ON METADATA.DBCOLUMN(TABLEKEY)", oInstallProvider, false);
-                        StaticHelpers.ExecuteANonQuery("CREATE INDEX NDX_PRODUCTFAMILY_TEMP ON METADATA.DBCOLUMN(PRODFAMILYKEY)", oInstallProvider, false);
-                        StaticHelpers.ExecuteANonQuery("CREATE INDEX NDX_DBTABLE_TEMP ON METADATA.DBCOLUMN(TABLEKEY)", oInstallProvider, false);
-                        StaticHelpers.ExecuteANonQuery("CREATE INDEX NDX_DBCONSTRAINT_TEMP ON METADATA.DBCOLUMN(CONSTRAINTKEY)", oInstallProvider, false);
-                        StaticHelpers.ExecuteANonQuery("CREATE INDEX NDX_DBINDEX_TEMP ON METADATA.DBCOLUMN(INDEXKEY)", oInstallProvider, false);
-                        StaticHelpers.ExecuteANonQuery("CREATE INDEX NDX_DBCHECKCONSTRAINT_TEMP ON METADATA.DBCOLUMN(CHECKCONSTRAINTKEY)", oInstallProvider, false);
+                        StaticHelpers.ExecuteANonQuery("CREATE INDEX NDX_PRODUCTFAMILY_TEMP ON METADATA.PRODUCTFAMILY(PRODFAMILYKEY)", oInstallProvider, false);
+                        StaticHelpers.ExecuteANonQuery("CREATE INDEX NDX_DBTABLE_TEMP ON METADATA.DBTABLE(TABLEKEY)", oInstallProvider, false);
+                        StaticHelpers.ExecuteANonQuery("CREATE INDEX NDX_DBCONSTRAINT_TEMP ON METADATA.DBCONSTRAINT(CONSTRAINTKEY)", oInstallProvider, false);
+                        StaticHelpers.ExecuteANonQuery("CREATE INDEX NDX_DBINDEX_TEMP ON METADATA.DBINDEX(INDEXKEY)", oInstallProvider, false);
+                        StaticHelpers.ExecuteANonQuery("CREATE INDEX NDX_DBCHECKCONSTRAINT_TEMP ON METADATA.DBCHECKCONSTRAINT(CHECKCONSTRAINTKEY)", oInstallProvider, false);
                     }
                 }
             }
