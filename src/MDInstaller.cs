@@ -180,10 +180,8 @@ namespace Welririx.MetaData
         public Result ImportMetaData(string sLocal, CDBProvider oProvider, ArrayList oAgencyPFPurchases, IStatusInformer oStatusInformer, bool bForceFullColumnCheck, bool bAllLicensesSelected, DataSet LicensedTables)
         {
             Result oResult = Result.Success;
-            // IndexOf(...) > 0 misses a connection string that starts with "ZEUS". That position
-            // only is not matched.
-            if (oProvider.Name.ToUpper().CompareTo("HITS") == 0 && oProvider.ConnectionString.ToUpper().IndexOf("ZEUS") > 0 ||
-             oProvider.Name.ToUpper().StartsWith("METADATA_") && oProvider.ConnectionString.ToUpper().IndexOf("ZEUS") > 0)
+            if (oProvider.Name.ToUpper().CompareTo("HITS") == 0 && oProvider.ConnectionString.ToUpper().IndexOf("ZEUS") > -1 ||
+             oProvider.Name.ToUpper().StartsWith("METADATA_") && oProvider.ConnectionString.ToUpper().IndexOf("ZEUS") > -1)
             {
                 oResult = new Result(31013, ResultSeverity.Error, "You may not import into this database.");
             }
