@@ -4101,14 +4101,14 @@ namespace Welririx.MetaData
 
             if (oResult.IsSuccess)
             {
+                SetDeletedColumnsToAllowNull(oProvider);
+
                 string sDelete = "DELETE METADATA.DBTABLE WHERE ADDBY LIKE 'TODELETE' OR " +
                                  "(STATUS <> 3 AND STATUS <> 1 AND TABLEKEY < 1000000)";
                 oResult = StaticHelpers.ExecuteANonQuery(sDelete, oProvider, true);
             }
             if (oResult.IsSuccess)
             {
-                SetDeletedColumnsToAllowNull(oProvider);
-
                 string sDelete = "DELETE METADATA.DBCOLUMN WHERE " +
                    "( METADATA.DBCOLUMN.TABLEKEY > 1 " +
                            "AND METADATA.DBCOLUMN.COLUMNKEY < 1000000 " +
