@@ -1166,6 +1166,10 @@ namespace Welririx.MetaData
                       result = WriteOutAsXmlFile(this.m_sPath_ProductFamilies + sProductFamilyName + 
                                                   "\\" + sLocale + "DBCOLUMN", oDataSet, sProductFamilyName, bEncrypt);              
                     }
+                    if (result.HasFailed)
+                    {
+                      break;
+                    }
                   }
                 }
               }
