@@ -64,7 +64,7 @@ namespace Welririx.MetaData
 			if(sLocal != null && sLocal.Length > 0 )
 			{
 				int index = sFilePathAndName.LastIndexOf("\\");
-				sFilePathAndName_Local = sFilePathAndName.Replace(sFilePathAndName.Substring(index+1 ), sLocal+sFilePathAndName.Substring(index+1));
+				sFilePathAndName_Local = sFilePathAndName.Substring(0, index+1) + sLocal + sFilePathAndName.Substring(index+1);
 				oResult = ReadXml_ToDataSet(sFilePathAndName_Local, out oDataSet);
 				if(oResult.IsNoDataFound && sLocal != null)
 				{
@@ -175,9 +175,11 @@ namespace Welririx.MetaData
             }
 			
 			oResult = Decrypt();
+			m_bOldEncryption = false;
 			if(!oResult.IsSuccess)
 			{
 				oResult = new Result(31012, ResultSeverity.ERROR, "Decryption failed");
+				return null;
 			}
             return m_sCryptedFile;
 		}
