@@ -180,10 +180,8 @@ namespace Welririx.MetaData
         public Result ImportMetaData(string sLocal, CDBProvider oProvider, ArrayList oAgencyPFPurchases, IStatusInformer oStatusInformer, bool bForceFullColumnCheck, bool bAllLicensesSelected, DataSet LicensedTables)
         {
             Result oResult = Result.Success;
-            // IndexOf(...) > 0 misses a connection string that starts with "ZEUS". That position
-            // only is not matched.
-            if (oProvider.Name.ToUpper().CompareTo("HITS") == 0 && oProvider.ConnectionString.ToUpper().IndexOf("ZEUS") > 0 ||
-             oProvider.Name.ToUpper().StartsWith("METADATA_") && oProvider.ConnectionString.ToUpper().IndexOf("ZEUS") > 0)
+            if (oProvider.Name.ToUpper().CompareTo("HITS") == 0 && oProvider.ConnectionString.ToUpper().IndexOf("ZEUS") > -1 ||
+             oProvider.Name.ToUpper().StartsWith("METADATA_") && oProvider.ConnectionString.ToUpper().IndexOf("ZEUS") > -1)
             {
                 oResult = new Result(31013, ResultSeverity.Error, "You may not import into this database.");
             }
@@ -1440,11 +1438,11 @@ namespace Welririx.MetaData
 
                             if (bNeedsToBeReset || bNewRecord)
                             {
-                                oResult = oDataEngine.Provider.BeginTransaction("POPULATEWITHDATA");
-                                if (oResult.IsSuccess)
+                                Result oWriteResult = oDataEngine.Provider.BeginTransaction("POPULATEWITHDATA");
+                                if (oWriteResult.IsSuccess)
                                 {
-                                    oResult = oDataEngine.ADONETUpdate(ref oResetDataSet, sTableName, 100);
-                                    if (oResult.IsSuccess)
+                                    oWriteResult = oDataEngine.ADONETUpdate(ref oResetDataSet, sTableName, 100);
+                                    if (oWriteResult.IsSuccess)
                                     {
                                         oDataEngine.Provider.Commit("POPULATEWITHDATA");
                                     }
@@ -1457,6 +1455,7 @@ namespace Welririx.MetaData
                                 {
                                     oDataEngine.Provider.Rollback("POPULATEWITHDATA");
                                 }
+                                oResult += oWriteResult;
                             }
                             else if(!sTableName.EndsWith("LINK")) //In the case of the linkage tables, there will probably be an error "ORA-02291: integrity constraint" because (for instance) in the DBCOLUMNINDEXLINK, the referenced change constraint may not exist in the import table, BUT, it MIGHT exist, BECAUSE there is no delete mechanism for removing items from the table.
                             {
@@ -1551,11 +1550,11 @@ namespace Welririx.MetaData
                     }
                     if (oResetDataSet.Tables.Count > 0)
                     {
-                        oResult = oDataEngine.Provider.BeginTransaction("POPULATEWITHDATA");
-                        if (oResult.IsSuccess)
+                        Result oWriteResult = oDataEngine.Provider.BeginTransaction("POPULATEWITHDATA");
+                        if (oWriteResult.IsSuccess)
                         {
-                            oResult = oDataEngine.ADONETUpdate(ref oResetDataSet, sTableName, 100);
-                            if (oResult.IsSuccess)
+                            oWriteResult = oDataEngine.ADONETUpdate(ref oResetDataSet, sTableName, 100);
+                            if (oWriteResult.IsSuccess)
                             {
                                 oDataEngine.Provider.Commit("POPULATEWITHDATA");
                             }
@@ -1568,6 +1567,7 @@ namespace Welririx.MetaData
                         {
                             oDataEngine.Provider.Rollback("POPULATEWITHDATA");
                         }
+                        oResult += oWriteResult;
                     }
                 }
 
@@ -1827,11 +1827,11 @@ namespace Welririx.MetaData
                         }
                         if (bNeedsToBeReset || bNewRecord)
                         {
-                            oResult = oDataEngine.Provider.BeginTransaction("POPULATEWITHDATA");
-                            if (oResult.IsSuccess)
+                            Result oWriteResult = oDataEngine.Provider.BeginTransaction("POPULATEWITHDATA");
+                            if (oWriteResult.IsSuccess)
                             {
-                                oResult = oDataEngine.ADONETUpdate(ref oCoreDataSet, sTableName, 100);
-                                if (oResult.IsSuccess)
+                                oWriteResult = oDataEngine.ADONETUpdate(ref oCoreDataSet, sTableName, 100);
+                                if (oWriteResult.IsSuccess)
                                 {
                                     oDataEngine.Provider.Commit("POPULATEWITHDATA");
                                 }
@@ -1844,6 +1844,7 @@ namespace Welririx.MetaData
                             {
                                 oDataEngine.Provider.Rollback("POPULATEWITHDATA");
                             }
+                            oResult += oWriteResult;
                         }
                     }
                     catch (Exception ex)
@@ -2490,11 +2491,11 @@ namespace Welririx.MetaData
                     }
                     try
                     {
-                        oResult = oDataEngine.Provider.BeginTransaction("POPULATEWITHDATA");
-                        if (oResult.IsSuccess)
+                        Result oWriteResult = oDataEngine.Provider.BeginTransaction("POPULATEWITHDATA");
+                        if (oWriteResult.IsSuccess)
                         {
-                            oResult = oDataEngine.ADONETUpdate(ref oResetDataSet, sTableName, 100);
-                            if (oResult.IsSuccess)
+                            oWriteResult = oDataEngine.ADONETUpdate(ref oResetDataSet, sTableName, 100);
+                            if (oWriteResult.IsSuccess)
                             {
                                 oDataEngine.Provider.Commit("POPULATEWITHDATA");
                             }
@@ -2507,6 +2508,7 @@ namespace Welririx.MetaData
                         {
                             oDataEngine.Provider.Rollback("POPULATEWITHDATA");
                         }
+                        oResult += oWriteResult;
 
                     }
                     catch (Exception ex)
@@ -2868,11 +2870,11 @@ namespace Welririx.MetaData
                         }
                         if (bNeedsToBeReset || bNewRecord)
                         {
-                            oResult = oDataEngine.Provider.BeginTransaction("POPULATEWITHDATA");
-                            if (oResult.IsSuccess)
+                            Result oWriteResult = oDataEngine.Provider.BeginTransaction("POPULATEWITHDATA");
+                            if (oWriteResult.IsSuccess)
                             {
-                                oResult = oDataEngine.ADONETUpdate(ref oCoreDataSet, sTableName, 100);
-                                if (oResult.IsSuccess)
+                                oWriteResult = oDataEngine.ADONETUpdate(ref oCoreDataSet, sTableName, 100);
+                                if (oWriteResult.IsSuccess)
                                 {
                                     oDataEngine.Provider.Commit("POPULATEWITHDATA");
                                 }
@@ -2885,6 +2887,7 @@ namespace Welririx.MetaData
                             {
                                 oDataEngine.Provider.Rollback("POPULATEWITHDATA");
                             }
+                            oResult += oWriteResult;
 
                             //Get parent for flagging as out of synch.....
                             if (sOwner.ToUpper().CompareTo("METADATA") == 0 && sTableName.ToUpper().CompareTo("PRODUCTFAMILY") != 0 && sTableName.ToUpper().CompareTo("SYSTEMLICENSE") != 0)
@@ -3103,11 +3106,11 @@ namespace Welririx.MetaData
                     {
                         StaticHelpers.ExecuteANonQuery("CREATE INDEX NDX_DBCOLUMN_TEMP ON METADATA.DBCOLUMN(COLUMNKEY)", oInstallProvider, false);
                         StaticHelpers.ExecuteANonQuery("CREATE INDEX NDX_DBCOLUMN_TEMP2 ON METADATA.DBCOLUMN(TABLEKEY)", oInstallProvider, false);
-                        StaticHelpers.ExecuteANonQuery("CREATE INDEX NDX_PRODUCTFAMILY_TEMP ON METADATA.DBCOLUMN(PRODFAMILYKEY)", oInstallProvider, false);
-                        StaticHelpers.ExecuteANonQuery("CREATE INDEX NDX_DBTABLE_TEMP ON METADATA.DBCOLUMN(TABLEKEY)", oInstallProvider, false);
-                        StaticHelpers.ExecuteANonQuery("CREATE INDEX NDX_DBCONSTRAINT_TEMP ON METADATA.DBCOLUMN(CONSTRAINTKEY)", oInstallProvider, false);
-                        StaticHelpers.ExecuteANonQuery("CREATE INDEX NDX_DBINDEX_TEMP ON METADATA.DBCOLUMN(INDEXKEY)", oInstallProvider, false);
-                        StaticHelpers.ExecuteANonQuery("CREATE INDEX NDX_DBCHECKCONSTRAINT_TEMP ON METADATA.DBCOLUMN(CHECKCONSTRAINTKEY)", oInstallProvider, false);
+                        StaticHelpers.ExecuteANonQuery("CREATE INDEX NDX_PRODUCTFAMILY_TEMP ON METADATA.PRODUCTFAMILY(PRODFAMILYKEY)", oInstallProvider, false);
+                        StaticHelpers.ExecuteANonQuery("CREATE INDEX NDX_DBTABLE_TEMP ON METADATA.DBTABLE(TABLEKEY)", oInstallProvider, false);
+                        StaticHelpers.ExecuteANonQuery("CREATE INDEX NDX_DBCONSTRAINT_TEMP ON METADATA.DBCONSTRAINT(CONSTRAINTKEY)", oInstallProvider, false);
+                        StaticHelpers.ExecuteANonQuery("CREATE INDEX NDX_DBINDEX_TEMP ON METADATA.DBINDEX(INDEXKEY)", oInstallProvider, false);
+                        StaticHelpers.ExecuteANonQuery("CREATE INDEX NDX_DBCHECKCONSTRAINT_TEMP ON METADATA.DBCHECKCONSTRAINT(CHECKCONSTRAINTKEY)", oInstallProvider, false);
                     }
                 }
             }
@@ -4098,14 +4101,14 @@ namespace Welririx.MetaData
 
             if (oResult.IsSuccess)
             {
+                SetDeletedColumnsToAllowNull(oProvider);
+
                 string sDelete = "DELETE METADATA.DBTABLE WHERE ADDBY LIKE 'TODELETE' OR " +
                                  "(STATUS <> 3 AND STATUS <> 1 AND TABLEKEY < 1000000)";
                 oResult = StaticHelpers.ExecuteANonQuery(sDelete, oProvider, true);
             }
             if (oResult.IsSuccess)
             {
-                SetDeletedColumnsToAllowNull(oProvider);
-
                 string sDelete = "DELETE METADATA.DBCOLUMN WHERE " +
                    "( METADATA.DBCOLUMN.TABLEKEY > 1 " +
                            "AND METADATA.DBCOLUMN.COLUMNKEY < 1000000 " +
