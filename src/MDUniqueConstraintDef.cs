@@ -114,9 +114,12 @@ namespace Welririx.MetaData
 		
 			foreach (DataRow oRow in dssetResults.Tables[0].Rows)
 			{
-				// One entry per constraint column, so a constraint spanning two columns appears
-				// twice in the name list and is dropped twice.
-				m_oDBUniqueConstraintNames.Add(oRow["UNIQ_NAME"].ToString());
+				// One row per constraint column, but each name is listed once, so a constraint
+				// spanning two columns is dropped once.
+				if (!m_oDBUniqueConstraintNames.Contains(oRow["UNIQ_NAME"].ToString()))
+				{
+					m_oDBUniqueConstraintNames.Add(oRow["UNIQ_NAME"].ToString());
+				}
 			}
 			foreach (DataRow oRow in dssetResults.Tables[0].Rows)
 			{
@@ -158,7 +161,10 @@ namespace Welririx.MetaData
 
 			foreach (DataRow oRow in dssetResults.Tables[0].Rows)
 			{
-				m_oDBUniqueConstraintNames.Add(oRow["UNIQ_NAME"].ToString());
+				if (!m_oDBUniqueConstraintNames.Contains(oRow["UNIQ_NAME"].ToString()))
+				{
+					m_oDBUniqueConstraintNames.Add(oRow["UNIQ_NAME"].ToString());
+				}
 			}
 			foreach (DataRow oRow in dssetResults.Tables[0].Rows)
 			{
