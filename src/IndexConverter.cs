@@ -75,6 +75,7 @@ namespace Welririx.MetaData
                     {
                         oIndexesCreated.Add(sIndexName);
                     }
+                    bAreColumnsUpdating = false;
                     if ( mBestResult.IsSuccess && !bNewTable && oColumnsChanging != null)
                     {
                         string [] asColumnsInIndex = asColumnsCommaSeparated.Split(new char[] {','});

@@ -231,6 +231,38 @@ namespace Welririx.MetaData.Tests
         }
 
         [Fact]
+        public void AlteringAColumnRecreatesOnlyItsIndexesAndDropsAKeyOfTwoColumnsOnce()
+        {
+            CreateFamilyMetadata();
+            // UQ_PARENT_CODE spans CODE and NAME.
+            TestDatabase.Execute("INSERT INTO METADATA.DBCOLUMNCONSTRAINTLINK (CONSTRAINTKEY, COLUMNKEY, REFCOLUMNKEY, COLORDER) VALUES (100081102, 10008113, NULL, 2)");
+            MDInstaller oInstaller = new MDInstaller();
+            Assert.True(oInstaller.Lock("MDInstallerDDLTests", Provider).IsSuccess);
+            try
+            {
+                Assert.True(QueueAndProcess(oInstaller).IsSuccess);
+                int iLastLogKey = LastLogKey();
+
+                // PARENTKEY made NOT NULL: its index NDX_CHILD_PARENT, queued before NDX_CHILD_LABEL, is recreated.
+                TestDatabase.Execute("UPDATE METADATA.DBCOLUMN SET NULLABLEFLAG = 'N' WHERE COLUMNKEY = 10008122");
+                TestDatabase.Execute("UPDATE METADATA.DBTABLE SET LATESTCHANGEDTTM = GETDATE() WHERE PRODFAMILYKEY = " + FAMILY);
+                oInstaller.ClearCacheOfMetaDataDefinitions();
+                Assert.True(QueueAndProcess(oInstaller).IsSuccess);
+                Assert.Equal("PARENTKEY int identity(4) NOT NULL, CODE nvarchar(20) NOT NULL, NAME nvarchar(40), NOTES nvarchar(0), PK(PARENTKEY), UNIQUE(CODE, NAME), CHECK CK_PARENT_NAME", Catalog("PARENT"));
+                Assert.Equal("CHILDKEY int identity(4) NOT NULL, PARENTKEY int(4) NOT NULL, LABEL nvarchar(40), NDX_CHILD_LABEL(LABEL), NDX_CHILD_PARENT(PARENTKEY), PK(CHILDKEY), FK(PARENTKEY) PARENT(PARENTKEY)", Catalog("CHILD"));
+                Assert.Empty(TestDatabase.Query("SELECT SQLSTMT FROM METADATA.DBLOG WHERE ERROR <> 'Success' AND LOGKEY > " + iLastLogKey).Rows);
+                Assert.Empty(TestDatabase.Query("SELECT SQLSTMT FROM METADATA.DBLOG WHERE SQLSTMT LIKE '%INDEX%NDX_CHILD_LABEL%' AND LOGKEY > " + iLastLogKey).Rows);
+                // The unique key is dropped once, not once for each of its columns.
+                Assert.Single(TestDatabase.Query("SELECT SQLSTMT FROM METADATA.DBLOG WHERE SQLSTMT LIKE '%PARENT DROP CONSTRAINT PARENT_CODE_NAME_KEY' AND LOGKEY > " + iLastLogKey).Rows);
+            }
+            finally
+            {
+                oInstaller.UnLock(Provider);
+                DropFamily();
+            }
+        }
+
+        [Fact]
         public void RunsTheQueueInItsOrderRetriesAFailureOnceAndLogsWhatStillFails()
         {
             QueueAgainstTheOrder();
