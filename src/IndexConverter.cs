@@ -91,10 +91,9 @@ namespace Welririx.MetaData
 
                     bool forceDrop = false;
 
-                    // The database index list is loaded only once, for the first statement. So the
-                    // Oracle forceDrop check only ever sees the first index name, and later
-                    // statements keep forceDrop false.
-                    if (mBestResult.IsSuccess && !bNewTable && m_oDBDefinedIndexes == null)
+                    // The database index list is loaded for the first statement. On Oracle it is
+                    // loaded again for each statement, so the forceDrop check sees every index name.
+                    if (mBestResult.IsSuccess && !bNewTable && (m_oDBDefinedIndexes == null || m_oProvider.PlatformVendor == PlatformVendor.Oracle))
                     {
                         mBestResult = PopulateDBIndexList(sDatabaseOwner, sObjectName, sIndexName, out forceDrop);
                     }
@@ -110,6 +109,10 @@ namespace Welririx.MetaData
                             if(forceDroppedIndexes != null && forceDroppedIndexes.Contains(sIndexName))
                             {
                                 mBestResult = StaticHelpers.AddCommand(sDatabaseOwner, sObjectName, "A", sCreateIndex, PendingModOrder.CreateIndex, m_oProvider);
+                                if (mBestResult.HasFailed)
+                                {
+                                    break;
+                                }
                             }
                             //Otherwise skip adding this
                             continue;
@@ -144,7 +147,7 @@ namespace Welririx.MetaData
 				}
             }
             // Now loop through the rest of the shit.
-            if (m_oDBDefinedIndexes != null)
+            if (mBestResult.IsSuccess && m_oDBDefinedIndexes != null)
             {
                 // Only indexes that are missing from metadata and touch a changing column are
                 // dropped. Each drop is preceded by a "W" warning command.
@@ -154,6 +157,10 @@ namespace Welririx.MetaData
                     mBestResult = StaticHelpers.AddCommand(sDatabaseOwner, sObjectName, "W",
                         "WARNING: THE FOLLOWING STATEMENT IS NOT DEFINED BY METADATA AND CANNOT BE RECREATED.", PendingModOrder.CreateIndex, m_oProvider);
 
+                    if (mBestResult.HasFailed)
+                    {
+                        break;
+                    }
                     if (m_oProvider.PlatformVendor == PlatformVendor.Oracle)
                     {
                         mBestResult = StaticHelpers.AddCommand(sDatabaseOwner, sObjectName, "D",
@@ -164,7 +171,10 @@ namespace Welririx.MetaData
                         mBestResult = StaticHelpers.AddCommand(sDatabaseOwner, sObjectName, "D",
                             "DROP INDEX " + sDatabaseOwner + "." + sObjectName + "." + sExtraIndex, PendingModOrder.DropIndex, m_oProvider);
                     }
-
+                    if (mBestResult.HasFailed)
+                    {
+                        break;
+                    }
                 }
             }
 			return mBestResult;
