@@ -147,7 +147,7 @@ namespace Welririx.MetaData
 							+ EscapeLiteral(sTableOwner) + "'";
 
 						result = StaticHelpers.ExecuteAQuery(stmt, provider, out dssetResults);
-						if (oRet.IsSuccess && !oRet.IsNoDataFound)
+						if (result.IsSuccess && !result.IsNoDataFound)
 						{
 							foreach (DataRow row in dssetResults.Tables[0].Rows)
 							{
@@ -160,7 +160,7 @@ namespace Welririx.MetaData
 							+ EscapeLiteral(sTableOwner) + "'";
 
 						result = StaticHelpers.ExecuteAQuery(stmt, provider, out dssetResults);
-						if (oRet.IsSuccess && !oRet.IsNoDataFound)
+						if (result.IsSuccess && !result.IsNoDataFound)
 						{
 							foreach (DataRow row in dssetResults.Tables[0].Rows)
 							{
