@@ -217,12 +217,12 @@ namespace Welririx.MetaData
 					}
 					// A key that differs only in cascade counts as not in the metadata. It is
 					// dropped, and the metadata version is added again.
-					if (bMatch && bCascade == oFKDef.m_bCascade)
+					if (bMatch && bCascade == oFKDef.m_bCascade && !oFKDef.m_bAlreadyInTheDatabase)
 					{	
 						// we have match
 						bFound = true;
-						// A definition that has already been matched stays a candidate for later
-						// database keys.
+						// A definition that has already been matched is no candidate for later
+						// database keys, so a duplicate key counts as not in the metadata.
 						oFKDef.m_bAlreadyInTheDatabase = true;
 						oFKDef.m_sFKNameInTheDatabase = sFKConstraintName;
 						break;
