@@ -316,8 +316,8 @@ namespace Welririx.MetaData
             /// <param name="sColumnsCommaSeparated"></param>
             public void AddIndexFromSqlServer(string sIndexName, string sSqlServerDesc, string sColumnsCommaSeparated)
             {
-                // Ignore primary keys...
-                if (sSqlServerDesc.IndexOf("primary key") == -1)
+                // Ignore primary keys and unique keys; their indexes go with their constraints...
+                if (sSqlServerDesc.IndexOf("primary key") == -1 && sSqlServerDesc.IndexOf("unique key") == -1)
                 {
                     DBIndexProperty props = new DBIndexProperty(sIndexName, sColumnsCommaSeparated);
                     this.m_oIndexes.Add(props);

@@ -231,11 +231,12 @@ namespace Welririx.MetaData.Tests
         }
 
         [Fact]
-        public void AlteringAColumnRecreatesOnlyItsIndexesAndDropsAKeyOfTwoColumnsOnce()
+        public void AlteringAColumnRecreatesOnlyItsIndexesAndDropsEachUniqueKeyOnce()
         {
             CreateFamilyMetadata();
-            // UQ_PARENT_CODE spans CODE and NAME.
+            // UQ_PARENT_CODE spans CODE and NAME; CHILD's PARENTKEY is unique too.
             TestDatabase.Execute("INSERT INTO METADATA.DBCOLUMNCONSTRAINTLINK (CONSTRAINTKEY, COLUMNKEY, REFCOLUMNKEY, COLORDER) VALUES (100081102, 10008113, NULL, 2)");
+            Constraint(100081204, CHILD, "U", "UQ_CHILD_PARENT", 10008122, "NULL");
             MDInstaller oInstaller = new MDInstaller();
             Assert.True(oInstaller.Lock("MDInstallerDDLTests", Provider).IsSuccess);
             try
@@ -243,13 +244,14 @@ namespace Welririx.MetaData.Tests
                 Assert.True(QueueAndProcess(oInstaller).IsSuccess);
                 int iLastLogKey = LastLogKey();
 
-                // PARENTKEY made NOT NULL: its index NDX_CHILD_PARENT, queued before NDX_CHILD_LABEL, is recreated.
+                // PARENTKEY made NOT NULL: its index NDX_CHILD_PARENT, queued before NDX_CHILD_LABEL, is recreated, and
+                // its unique key is dropped as a constraint, not as an index.
                 TestDatabase.Execute("UPDATE METADATA.DBCOLUMN SET NULLABLEFLAG = 'N' WHERE COLUMNKEY = 10008122");
                 TestDatabase.Execute("UPDATE METADATA.DBTABLE SET LATESTCHANGEDTTM = GETDATE() WHERE PRODFAMILYKEY = " + FAMILY);
                 oInstaller.ClearCacheOfMetaDataDefinitions();
                 Assert.True(QueueAndProcess(oInstaller).IsSuccess);
                 Assert.Equal("PARENTKEY int identity(4) NOT NULL, CODE nvarchar(20) NOT NULL, NAME nvarchar(40), NOTES nvarchar(0), PK(PARENTKEY), UNIQUE(CODE, NAME), CHECK CK_PARENT_NAME", Catalog("PARENT"));
-                Assert.Equal("CHILDKEY int identity(4) NOT NULL, PARENTKEY int(4) NOT NULL, LABEL nvarchar(40), NDX_CHILD_LABEL(LABEL), NDX_CHILD_PARENT(PARENTKEY), PK(CHILDKEY), FK(PARENTKEY) PARENT(PARENTKEY)", Catalog("CHILD"));
+                Assert.Equal("CHILDKEY int identity(4) NOT NULL, PARENTKEY int(4) NOT NULL, LABEL nvarchar(40), NDX_CHILD_LABEL(LABEL), NDX_CHILD_PARENT(PARENTKEY), PK(CHILDKEY), UNIQUE(PARENTKEY), FK(PARENTKEY) PARENT(PARENTKEY)", Catalog("CHILD"));
                 Assert.Empty(TestDatabase.Query("SELECT SQLSTMT FROM METADATA.DBLOG WHERE ERROR <> 'Success' AND LOGKEY > " + iLastLogKey).Rows);
                 Assert.Empty(TestDatabase.Query("SELECT SQLSTMT FROM METADATA.DBLOG WHERE SQLSTMT LIKE '%INDEX%NDX_CHILD_LABEL%' AND LOGKEY > " + iLastLogKey).Rows);
                 // The unique key is dropped once, not once for each of its columns.
