@@ -716,15 +716,15 @@ namespace Welririx.MetaData
         string sIdentity = null;
         sAlterPart = StaticHelpers.StripOutParenthesisSection(m_sFullDef, " IDENTITY", out sIdentity);
 
-        // A primary key column lacking NOT NULL always gets it. A column already handled by
-        // GetAlterStmt gets an empty string, so no second statement is issued.
-        if ((m_bPKey) && (sAlterPart.IndexOf(" NOT NULL") == -1))
-        {
-          sAlterPart = sAlterPart + " NOT NULL";
-        }
-        else if (m_bNeedToAlter || (!NameFound))
+        // A column already handled by GetAlterStmt gets an empty string, so no second statement
+        // is issued. Any other primary key column lacking NOT NULL gets it.
+        if (m_bNeedToAlter || (!NameFound))
         {
           sAlterPart = "";
+        }
+        else if ((m_bPKey) && (sAlterPart.IndexOf(" NOT NULL") == -1))
+        {
+          sAlterPart = sAlterPart + " NOT NULL";
         }
 
         return oResult;

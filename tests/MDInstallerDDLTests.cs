@@ -231,6 +231,36 @@ namespace Welririx.MetaData.Tests
         }
 
         [Fact]
+        public void AddsANewNullableKeyColumnOnceWhenThePrimaryKeyTakesIt()
+        {
+            CreateFamilyMetadata();
+            TestDatabase.Execute("UPDATE METADATA.DBCONSTRAINT SET IDENTITYSEED = 0 WHERE CONSTRAINTKEY = 100081201");
+            int iLastLogKey = LastLogKey();
+            MDInstaller oInstaller = new MDInstaller();
+            Assert.True(oInstaller.Lock("MDInstallerDDLTests", Provider).IsSuccess);
+            try
+            {
+                Assert.True(QueueAndProcess(oInstaller).IsSuccess);
+
+                // CHILD's key takes a new column that the metadata leaves nullable.
+                Column(10008125, CHILD, "NEWKEY", "I", "NULL", "Y");
+                TestDatabase.Execute("INSERT INTO METADATA.DBCOLUMNCONSTRAINTLINK (CONSTRAINTKEY, COLUMNKEY, REFCOLUMNKEY, COLORDER) VALUES (100081201, 10008125, NULL, 2)");
+                TestDatabase.Execute("UPDATE METADATA.DBTABLE SET LATESTCHANGEDTTM = GETDATE() WHERE PRODFAMILYKEY = " + FAMILY);
+
+                oInstaller.ClearCacheOfMetaDataDefinitions();
+                Assert.True(QueueAndProcess(oInstaller).IsSuccess);
+                Assert.Equal("CHILDKEY int(4) NOT NULL, PARENTKEY int(4), LABEL nvarchar(40), NEWKEY int(4) NOT NULL, NDX_CHILD_LABEL(LABEL), NDX_CHILD_PARENT(PARENTKEY), PK(CHILDKEY, NEWKEY), "
+                    + "FK(PARENTKEY) PARENT(PARENTKEY)", Catalog("CHILD"));
+                Assert.Empty(TestDatabase.Query("SELECT SQLSTMT FROM METADATA.DBLOG WHERE ERROR <> 'Success' AND LOGKEY > " + iLastLogKey).Rows);
+            }
+            finally
+            {
+                oInstaller.UnLock(Provider);
+                DropFamily();
+            }
+        }
+
+        [Fact]
         public void RunsTheQueueInItsOrderRetriesAFailureOnceAndLogsWhatStillFails()
         {
             QueueAgainstTheOrder();
