@@ -1328,8 +1328,7 @@ namespace Welririx.MetaData
         /// <summary>
         /// Builds single-column ADD FOREIGN KEY statements from the metadata links between the two
         /// tables, one per linked column pair. Only delete rule "C" becomes ON DELETE CASCADE.
-        /// Owners are not part of the query, so tables with the same names in other families also
-        /// match.
+        /// Each table is matched within the family whose schema name is given for it.
         /// </summary>
         public Result Get_ReAddDroppedForeignKey(string sDrivingProdFamily,
                                                  string sDrivingTable,
@@ -1349,14 +1348,19 @@ namespace Welririx.MetaData
                 "CON.DELETERULE " +
                 "FROM METADATA.DBCOLUMN COL, METADATA.DBCOLUMNCONSTRAINTLINK LINK, " +
                 "METADATA.DBCONSTRAINT CON, METADATA.DBCOLUMN REFCOL, " +
-                "METADATA.DBTABLE TBL, METADATA.DBTABLE REFTBL " +
+                "METADATA.DBTABLE TBL, METADATA.DBTABLE REFTBL, " +
+                "METADATA.PRODUCTFAMILY PF, METADATA.PRODUCTFAMILY REFPF " +
                 "WHERE LINK.CONSTRAINTKEY = CON.CONSTRAINTKEY " +
                 "AND COL.COLUMNKEY = LINK.COLUMNKEY " +
                 "AND REFCOL.COLUMNKEY = LINK.REFCOLUMNKEY " +
                 "AND COL.TABLEKEY = TBL.TABLEKEY " +
                 "AND REFCOL.TABLEKEY = REFTBL.TABLEKEY " +
                 "AND TBL.NAME LIKE '" + EscapeSqlLiteral(sAffectedTable) + "' " +
-                "AND REFTBL.NAME LIKE '" + EscapeSqlLiteral(sDrivingTable) + "' ";
+                "AND REFTBL.NAME LIKE '" + EscapeSqlLiteral(sDrivingTable) + "' " +
+                "AND PF.PRODFAMILYKEY = TBL.PRODFAMILYKEY " +
+                "AND REFPF.PRODFAMILYKEY = REFTBL.PRODFAMILYKEY " +
+                "AND REPLACE(UPPER(PF.NAME), '.', '_') LIKE '" + EscapeSqlLiteral(sAffectedProdFamily.ToUpper()) + "' " +
+                "AND REPLACE(UPPER(REFPF.NAME), '.', '_') LIKE '" + EscapeSqlLiteral(sDrivingProdFamily.ToUpper()) + "' ";
 
             ret = StaticHelpers.ExecuteAQuery(sSQLStmt, m_oProvider, out oDataSet, false);
 

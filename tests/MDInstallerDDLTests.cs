@@ -261,6 +261,35 @@ namespace Welririx.MetaData.Tests
         }
 
         [Fact]
+        public void TableConverterReAddsOnlyItsOwnFamilysForeignKeys()
+        {
+            CreateFamilyMetadata();
+            // A second family with tables of the same names, linked through other columns.
+            TestDatabase.Execute("INSERT INTO METADATA.PRODUCTFAMILY (PRODFAMILYKEY, NAME, OWNER) VALUES (1000082, 'DdlOther', 'ACME')");
+            TestDatabase.Execute("INSERT INTO METADATA.DBTABLE (TABLEKEY, PRODFAMILYKEY, NAME, COMMONID, TABLETYPE, STATUS, READYFORRELEASE, NULLRECFLAG) VALUES (1000821, 1000082, 'PARENT', 'Parent', 'C', 1, 'Y', 'N')");
+            TestDatabase.Execute("INSERT INTO METADATA.DBTABLE (TABLEKEY, PRODFAMILYKEY, NAME, COMMONID, TABLETYPE, STATUS, READYFORRELEASE, NULLRECFLAG) VALUES (1000822, 1000082, 'CHILD', 'Child', 'T', 1, 'Y', 'N')");
+            Column(10008211, 1000821, "OTHERKEY", "I", "NULL", "N");
+            Column(10008221, 1000822, "OTHERREF", "I", "NULL", "Y");
+            Constraint(100082201, 1000822, "F", "FK_OTHER", 10008221, "10008211");
+            TableConverter oConverter = new TableConverter(false, Provider);
+            try
+            {
+                ArrayList aReAdds;
+                Assert.True(oConverter.Get_ReAddDroppedForeignKey("DDLTEST", "PARENT", "DDLTEST", "CHILD", out aReAdds).IsSuccess);
+                Assert.Equal(new object[] { "ALTER TABLE DDLTEST.CHILD ADD FOREIGN KEY (PARENTKEY) REFERENCES DDLTEST.PARENT(PARENTKEY)" }, aReAdds.ToArray());
+            }
+            finally
+            {
+                TestDatabase.Execute("DELETE FROM METADATA.DBCOLUMNCONSTRAINTLINK WHERE CONSTRAINTKEY = 100082201");
+                TestDatabase.Execute("DELETE FROM METADATA.DBCONSTRAINT WHERE CONSTRAINTKEY = 100082201");
+                TestDatabase.Execute("DELETE FROM METADATA.DBCOLUMN WHERE TABLEKEY IN (1000821, 1000822)");
+                TestDatabase.Execute("DELETE FROM METADATA.DBTABLE WHERE TABLEKEY IN (1000821, 1000822)");
+                TestDatabase.Execute("DELETE FROM METADATA.PRODUCTFAMILY WHERE PRODFAMILYKEY = 1000082");
+                DropFamily();
+            }
+        }
+
+        [Fact]
         public void RunsTheQueueInItsOrderRetriesAFailureOnceAndLogsWhatStillFails()
         {
             QueueAgainstTheOrder();
