@@ -167,9 +167,8 @@ namespace Welririx.MetaData
                                                              forceDroppedIndexes);
                     }
 
-                    // sNullRecInsertStmt is trimmed without a null check, so a null value throws
-                    // here. On the alter path an empty value is accepted.
-                    if (ret.IsSuccess && 0 < sNullRecInsertStmt.Trim().Length)
+                    // A null or empty null-record statement means the table has no null record.
+                    if (ret.IsSuccess && null != sNullRecInsertStmt && 0 < sNullRecInsertStmt.Trim().Length)
                     {
                         ret = StaticHelpers.AddCommand(sTableOwner,
                                            sMDTableName,

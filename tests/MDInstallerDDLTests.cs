@@ -261,7 +261,7 @@ namespace Welririx.MetaData.Tests
         }
 
         [Fact]
-        public void TableConverterReAddsOnlyItsOwnFamilysForeignKeys()
+        public void TableConverterReAddsOnlyItsOwnFamilysForeignKeysAndCreatesATableWithoutANullRecord()
         {
             CreateFamilyMetadata();
             // A second family with tables of the same names, linked through other columns.
@@ -277,6 +277,10 @@ namespace Welririx.MetaData.Tests
                 ArrayList aReAdds;
                 Assert.True(oConverter.Get_ReAddDroppedForeignKey("DDLTEST", "PARENT", "DDLTEST", "CHILD", out aReAdds).IsSuccess);
                 Assert.Equal(new object[] { "ALTER TABLE DDLTEST.CHILD ADD FOREIGN KEY (PARENTKEY) REFERENCES DDLTEST.PARENT(PARENTKEY)" }, aReAdds.ToArray());
+
+                // No null-record statements at all for a new table.
+                Assert.True(oConverter.AddCreateOrAlterCommands("CREATE TABLE DDLTEST.PLAIN\r\n(\r\nID INTEGER)", "", "", null, null, false).IsSuccess);
+                Assert.Contains("CREATE TABLE DDLTEST.PLAIN\r\n(\r\nID INTEGER)", Unprocessed());
             }
             finally
             {
