@@ -86,8 +86,8 @@ namespace Welririx.MetaData
             }
 
             // Stripping keys never applies to the three bookkeeping tables named below; their
-            // create statements are used unchanged.
-            if (true == bRemoveAllDBLinkage)
+            // create statements are used unchanged. It runs only when the steps above succeeded.
+            if (true == ret.IsSuccess && true == bRemoveAllDBLinkage)
             {
                 if (sMDTableName.ToUpper().CompareTo("DBLOG") != 0 &&
                     sMDTableName.ToUpper().CompareTo("DBINPROCESSSTATE") != 0 &&
@@ -313,10 +313,8 @@ namespace Welririx.MetaData
                                         sNullRecUpdateStmt, bCheckConstraintsPending);
             }
 
-            // The Result of AddSequenceCommand is discarded here, so a failure to queue the
-            // sequence still returns success. In the create path the same failure is returned.
             if (ret.IsSuccess && null != sZequenceStmt && 0 < sZequenceStmt.Length)
-                AddSequenceCommand(sMDTableName, sZequenceStmt, m_oProvider);
+                ret = AddSequenceCommand(sMDTableName, sZequenceStmt, m_oProvider);
 
             return ret;
 
@@ -796,9 +794,8 @@ namespace Welririx.MetaData
                 }
             }
 
-            // "+=" keeps an earlier failure in ret, but the AddCommand calls below overwrite ret,
-            // so a failure from GetOracleUpperIndex can be lost. The drop, when there is one, is
-            // queued before the re-create.
+            // A failure from GetOracleUpperIndex queues nothing and is returned. The drop, when
+            // there is one, is queued before the re-create.
             if (true == ret.IsSuccess && m_oProvider.PlatformVendor == PlatformVendor.Oracle)
             { //Okay, this is for Oracle as you cannot Enable a disabled index
                 //without running the DBI for the database.  It won't work
@@ -817,7 +814,7 @@ namespace Welririx.MetaData
                                            out bActivePKIdx,
                                            out bDropPKIdx);
 
-                if (bActivePKIdx)
+                if (true == ret.IsSuccess && bActivePKIdx)
                 {
                     if (true == bDropPKIdx)
                     {
@@ -1095,9 +1092,8 @@ namespace Welririx.MetaData
             ret = m_oMDCheckConstraints.Init(m_oProvider, sTableOwner, sMDTableName,
                                      sCreateTableStmt);
 
-            // The Init result is overwritten here, so a failed Init is not reported and
-            // GetAlterStmts runs anyway.
-            ret = m_oMDCheckConstraints.GetAlterStmts(sTableOwner, sMDTableName,
+            if (true == ret.IsSuccess)
+                ret = m_oMDCheckConstraints.GetAlterStmts(sTableOwner, sMDTableName,
                                      out oCCAlter);
             if (true == ret.IsSuccess && null != oCCAlter)
             {
@@ -1312,6 +1308,9 @@ namespace Welririx.MetaData
                                                    sPKAffectedStmt,
                                                    PendingModOrder.AddFK,
                                                    m_oProvider);
+
+                                if (ret.HasFailed)
+                                    break;
                             }
                         }
                         if (ret.HasFailed)
