@@ -1095,7 +1095,7 @@ namespace Welririx.MetaData
         Result oResult = Result.Success;
 
         DataSet oDataSet = null;
-        string sStmt = string.Format(@"Select DATA_DEFAULT From all_tab_columns where owner = '{0}' and table_name = '{1}' and column_name = '{2}'", m_sOwner.Replace("'", "''"), m_sTableName.Replace("'", "''"), m_sName.Replace("'", "''"));
+        string sStmt = string.Format(@"Select DATA_DEFAULT From all_tab_columns where owner = '{0}' and table_name = '{1}' and column_name = '{2}'", m_sOwner.ToUpper().Replace("'", "''"), m_sTableName.ToUpper().Replace("'", "''"), m_sName.Replace("'", "''"));
 
         oResult = StaticHelpers.ExecuteAQuery(sStmt, oProvider, out oDataSet, false);
         if (oResult.IsSuccess && !oResult.IsNoDataFound)

@@ -578,13 +578,12 @@ namespace Welririx.MetaData
                                         "DATA_SCALE SCALE, " +
                                         "DATA_LENGTH LENGTH, " +
                                         "DATA_TYPE TYPE_NAME " +
-                                        "FROM ALL_TAB_COLUMNS WHERE OWNER LIKE '" + EscapeSqlLiteral(sTableOwner) + "'" +
-                                        " AND TABLE_NAME LIKE '" + EscapeSqlLiteral(sMDTableName) + "'",
+                                        "FROM ALL_TAB_COLUMNS WHERE OWNER LIKE '" + EscapeSqlLiteral(sTableOwner.ToUpper()) + "'" +
+                                        " AND TABLE_NAME LIKE '" + EscapeSqlLiteral(sMDTableName.ToUpper()) + "'",
                                         m_oProvider, out oDBColumnsDS, false);
             }
 
-            // A table that exists but reports no columns is treated as an error. This usually
-            // comes from an owner or name case mismatch in the catalogue query.
+            // A table that exists but reports no columns is treated as an error.
             if (ret.IsSuccess && 0 == oDBColumnsDS.Tables[0].Rows.Count)
             {
                 // Result code 666 is used for the missing-columns error.
@@ -715,8 +714,8 @@ namespace Welririx.MetaData
                                                       "FROM ALL_CONSTRAINTS CON, ALL_CONS_COLUMNS CONCOL " +
                                                       "WHERE CON.OWNER = CONCOL.OWNER" +
                                                       " AND CON.CONSTRAINT_NAME = CONCOL.CONSTRAINT_NAME " +
-                                                      "AND CON.OWNER LIKE '" + EscapeSqlLiteral(sTableOwner) + "'" +
-                                                      " AND CON.TABLE_NAME LIKE '" + EscapeSqlLiteral(sMDTableName) + "'" +
+                                                      "AND CON.OWNER LIKE '" + EscapeSqlLiteral(sTableOwner.ToUpper()) + "'" +
+                                                      " AND CON.TABLE_NAME LIKE '" + EscapeSqlLiteral(sMDTableName.ToUpper()) + "'" +
                                                       " AND CON.CONSTRAINT_TYPE LIKE 'P' ORDER BY CONCOL.POSITION", m_oProvider, out pPKConstraintDataSet, false);
                 }
             }
@@ -1016,8 +1015,8 @@ namespace Welririx.MetaData
                                                     "CON.DELETE_RULE DELETE_RULE " +
                                                     "FROM ALL_CONSTRAINTS CON, ALL_CONS_COLUMNS CONCOL, " +
                                                     "ALL_CONS_COLUMNS PKCONCOL " +
-                                                    "WHERE CON.OWNER LIKE '" + EscapeSqlLiteral(sTableOwner) + "' " +
-                                                    "AND CON.TABLE_NAME LIKE '" + EscapeSqlLiteral(sMDTableName) +
+                                                    "WHERE CON.OWNER LIKE '" + EscapeSqlLiteral(sTableOwner.ToUpper()) + "' " +
+                                                    "AND CON.TABLE_NAME LIKE '" + EscapeSqlLiteral(sMDTableName.ToUpper()) +
                                                     "' AND CON.CONSTRAINT_TYPE LIKE 'R' " +
                                                     "AND CONCOL.OWNER = CON.OWNER " +
                                                     "AND CONCOL.CONSTRAINT_NAME = CON.CONSTRAINT_NAME " +
@@ -1229,10 +1228,10 @@ namespace Welririx.MetaData
                                               "WHERE FKCON.R_CONSTRAINT_NAME = PKCON.CONSTRAINT_NAME " +
                                               "AND (PKCON.CONSTRAINT_TYPE = 'P' OR " +
                                               "PKCON.CONSTRAINT_TYPE = 'U') " +
-                                              "AND PKCON.OWNER LIKE '" + EscapeSqlLiteral(sOwnerIn) + "' " +
+                                              "AND PKCON.OWNER LIKE '" + EscapeSqlLiteral(sOwnerIn.ToUpper()) + "' " +
                                               "AND PKCOLS.CONSTRAINT_NAME = PKCON.CONSTRAINT_NAME " +
                                               "AND PKCOLS.OWNER = PKCON.OWNER " +
-                                              "AND PKCON.TABLE_NAME LIKE '" + EscapeSqlLiteral(sTableIn) + "'",
+                                              "AND PKCON.TABLE_NAME LIKE '" + EscapeSqlLiteral(sTableIn.ToUpper()) + "'",
                                               m_oProvider, out oDataSet, false);
             }
 
