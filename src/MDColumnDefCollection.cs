@@ -780,8 +780,10 @@ namespace Welririx.MetaData
             // In MD, we're going to ignore 'bytes' or 'chars' and just tell char len, so lets divide the len by 2 for unicode fields.
             int o = int.Parse(sTemp);
             // Example: NVARCHAR(50) reports 100 in LENGTH, giving "(50)"; NVARCHAR(MAX) reports 0,
-            // giving "(MAX)". int.Parse throws if LENGTH is not numeric.
-            o /= 2;
+            // giving "(MAX)". Only the N types (VARCHAR after the N) are halved, so VARCHAR(50)
+            // reports 50 and gives "(50)". int.Parse throws if LENGTH is not numeric.
+            if (iMDVarcharLoc > 0)
+              o /= 2;
             sTemp = o == 0 ? "MAX" : o.ToString();
 
             if (md_sColDef.IndexOf("(" + sTemp + ")") == -1)
