@@ -322,8 +322,7 @@ namespace Welririx.MetaData
 
         /// <summary>
         /// Runs the create statement at once when no sequence with that owner and name exists,
-        /// rather than queuing it. Only the owner is upper-cased, so the sequence name must already
-        /// match the case stored in the catalogue.
+        /// rather than queuing it. Owner and name are upper-cased, as the catalogue stores them.
         /// </summary>
         public Result AddSequence(string sZequenceCreate, 
                                   CDBProvider oProvider)
@@ -341,7 +340,7 @@ namespace Welririx.MetaData
             if (ret.IsSuccess)
                 ret = StaticHelpers.ExecuteAQuery("SELECT SEQUENCE_NAME FROM ALL_SEQUENCES " +
                                 "WHERE SEQUENCE_OWNER LIKE '" + EscapeSqlLiteral(sSequenceOwner.ToUpper()) +
-                                "' AND SEQUENCE_NAME LIKE '" + EscapeSqlLiteral(sSequenceName) + "'",
+                                "' AND SEQUENCE_NAME LIKE '" + EscapeSqlLiteral(sSequenceName.ToUpper()) + "'",
                                 oProvider, out poResultSet, false);
 
             // The create runs only when the lookup succeeded with no rows. Any other failure is
@@ -378,7 +377,7 @@ namespace Welririx.MetaData
             if (ret.IsSuccess)
                 ret = StaticHelpers.ExecuteAQuery("SELECT SEQUENCE_NAME FROM ALL_SEQUENCES " +
                                 "WHERE SEQUENCE_OWNER LIKE '" + EscapeSqlLiteral(sSequenceOwner.ToUpper()) +
-                                                 "' AND SEQUENCE_NAME LIKE '" + EscapeSqlLiteral(sSequenceName) + "'",
+                                                 "' AND SEQUENCE_NAME LIKE '" + EscapeSqlLiteral(sSequenceName.ToUpper()) + "'",
                                                  oProvider, out poResultSet, false);
 
             if (ret.IsSuccess && ret.IsNoDataFound)
