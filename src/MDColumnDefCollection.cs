@@ -811,7 +811,9 @@ namespace Welririx.MetaData
             }
             else
             {
-              if (md_sColDef.IndexOf("(" + sTemp + ")") == -1)
+              // With no decimal places the metadata may write "(10)" or, as generated, "(10, 0)".
+              if ((md_sColDef.IndexOf("(" + sTemp + ")") == -1)
+                && (md_sColDef.IndexOf("(" + sTemp + ", " + sTemp2 + ")") == -1))
               {
                 // Only Oracle has these errors - SqlServer is a defualt of 18/0  but no presision is the same as 18/0 in SqlServer..
                 if (string.Compare(db_sColType_CompareFirstPart, "DECIMAL", StringComparison.OrdinalIgnoreCase) == 0)

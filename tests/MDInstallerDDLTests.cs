@@ -261,6 +261,27 @@ namespace Welririx.MetaData.Tests
         }
 
         [Fact]
+        public void LeavesADecimalColumnWithoutDecimalPlacesAsItIs()
+        {
+            CreateFamilyMetadata();
+            Column(10008115, PARENT, "QUANTITY", "D", "NULL", "Y");
+            TestDatabase.Execute("UPDATE METADATA.DBCOLUMN SET DATAPRECISION = 10, DATASCALE = 0 WHERE COLUMNKEY = 10008115");
+            MDInstaller oInstaller = new MDInstaller();
+            Assert.True(oInstaller.Lock("MDInstallerDDLTests", Provider).IsSuccess);
+            try
+            {
+                Assert.True(QueueAndProcess(oInstaller).IsSuccess);
+                Assert.True(oInstaller.CreateDBAlterationForProductFamilies(new ArrayList { "DdlTest" }, true, Provider, new WebStatusInformer(), false, false, null).IsSuccess);
+                Assert.Empty(TestDatabase.Query("SELECT SQLSTMT FROM METADATA.DBPENDINGMODIFICATIONS WHERE SQLSTMT LIKE '%QUANTITY%'").Rows);
+            }
+            finally
+            {
+                oInstaller.UnLock(Provider);
+                DropFamily();
+            }
+        }
+
+        [Fact]
         public void TableConverterReAddsOnlyItsOwnFamilysForeignKeysAndCreatesATableWithoutANullRecord()
         {
             CreateFamilyMetadata();
