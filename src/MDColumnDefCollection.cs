@@ -716,15 +716,15 @@ namespace Welririx.MetaData
         string sIdentity = null;
         sAlterPart = StaticHelpers.StripOutParenthesisSection(m_sFullDef, " IDENTITY", out sIdentity);
 
-        // A primary key column lacking NOT NULL always gets it. A column already handled by
-        // GetAlterStmt gets an empty string, so no second statement is issued.
-        if ((m_bPKey) && (sAlterPart.IndexOf(" NOT NULL") == -1))
-        {
-          sAlterPart = sAlterPart + " NOT NULL";
-        }
-        else if (m_bNeedToAlter || (!NameFound))
+        // A column already handled by GetAlterStmt gets an empty string, so no second statement
+        // is issued. Any other primary key column lacking NOT NULL gets it.
+        if (m_bNeedToAlter || (!NameFound))
         {
           sAlterPart = "";
+        }
+        else if ((m_bPKey) && (sAlterPart.IndexOf(" NOT NULL") == -1))
+        {
+          sAlterPart = sAlterPart + " NOT NULL";
         }
 
         return oResult;
@@ -780,8 +780,10 @@ namespace Welririx.MetaData
             // In MD, we're going to ignore 'bytes' or 'chars' and just tell char len, so lets divide the len by 2 for unicode fields.
             int o = int.Parse(sTemp);
             // Example: NVARCHAR(50) reports 100 in LENGTH, giving "(50)"; NVARCHAR(MAX) reports 0,
-            // giving "(MAX)". int.Parse throws if LENGTH is not numeric.
-            o /= 2;
+            // giving "(MAX)". Only the N types (VARCHAR after the N) are halved, so VARCHAR(50)
+            // reports 50 and gives "(50)". int.Parse throws if LENGTH is not numeric.
+            if (iMDVarcharLoc > 0)
+              o /= 2;
             sTemp = o == 0 ? "MAX" : o.ToString();
 
             if (md_sColDef.IndexOf("(" + sTemp + ")") == -1)
@@ -809,7 +811,9 @@ namespace Welririx.MetaData
             }
             else
             {
-              if (md_sColDef.IndexOf("(" + sTemp + ")") == -1)
+              // With no decimal places the metadata may write "(10)" or, as generated, "(10, 0)".
+              if ((md_sColDef.IndexOf("(" + sTemp + ")") == -1)
+                && (md_sColDef.IndexOf("(" + sTemp + ", " + sTemp2 + ")") == -1))
               {
                 // Only Oracle has these errors - SqlServer is a defualt of 18/0  but no presision is the same as 18/0 in SqlServer..
                 if (string.Compare(db_sColType_CompareFirstPart, "DECIMAL", StringComparison.OrdinalIgnoreCase) == 0)
@@ -1095,7 +1099,7 @@ namespace Welririx.MetaData
         Result oResult = Result.Success;
 
         DataSet oDataSet = null;
-        string sStmt = string.Format(@"Select DATA_DEFAULT From all_tab_columns where owner = '{0}' and table_name = '{1}' and column_name = '{2}'", m_sOwner.Replace("'", "''"), m_sTableName.Replace("'", "''"), m_sName.Replace("'", "''"));
+        string sStmt = string.Format(@"Select DATA_DEFAULT From all_tab_columns where owner = '{0}' and table_name = '{1}' and column_name = '{2}'", m_sOwner.ToUpper().Replace("'", "''"), m_sTableName.ToUpper().Replace("'", "''"), m_sName.Replace("'", "''"));
 
         oResult = StaticHelpers.ExecuteAQuery(sStmt, oProvider, out oDataSet, false);
         if (oResult.IsSuccess && !oResult.IsNoDataFound)

@@ -86,8 +86,8 @@ namespace Welririx.MetaData
             }
 
             // Stripping keys never applies to the three bookkeeping tables named below; their
-            // create statements are used unchanged.
-            if (true == bRemoveAllDBLinkage)
+            // create statements are used unchanged. It runs only when the steps above succeeded.
+            if (true == ret.IsSuccess && true == bRemoveAllDBLinkage)
             {
                 if (sMDTableName.ToUpper().CompareTo("DBLOG") != 0 &&
                     sMDTableName.ToUpper().CompareTo("DBINPROCESSSTATE") != 0 &&
@@ -167,9 +167,8 @@ namespace Welririx.MetaData
                                                              forceDroppedIndexes);
                     }
 
-                    // sNullRecInsertStmt is trimmed without a null check, so a null value throws
-                    // here. On the alter path an empty value is accepted.
-                    if (ret.IsSuccess && 0 < sNullRecInsertStmt.Trim().Length)
+                    // A null or empty null-record statement means the table has no null record.
+                    if (ret.IsSuccess && null != sNullRecInsertStmt && 0 < sNullRecInsertStmt.Trim().Length)
                     {
                         ret = StaticHelpers.AddCommand(sTableOwner,
                                            sMDTableName,
@@ -314,10 +313,8 @@ namespace Welririx.MetaData
                                         sNullRecUpdateStmt, bCheckConstraintsPending);
             }
 
-            // The Result of AddSequenceCommand is discarded here, so a failure to queue the
-            // sequence still returns success. In the create path the same failure is returned.
             if (ret.IsSuccess && null != sZequenceStmt && 0 < sZequenceStmt.Length)
-                AddSequenceCommand(sMDTableName, sZequenceStmt, m_oProvider);
+                ret = AddSequenceCommand(sMDTableName, sZequenceStmt, m_oProvider);
 
             return ret;
 
@@ -325,8 +322,7 @@ namespace Welririx.MetaData
 
         /// <summary>
         /// Runs the create statement at once when no sequence with that owner and name exists,
-        /// rather than queuing it. Only the owner is upper-cased, so the sequence name must already
-        /// match the case stored in the catalogue.
+        /// rather than queuing it. Owner and name are upper-cased, as the catalogue stores them.
         /// </summary>
         public Result AddSequence(string sZequenceCreate, 
                                   CDBProvider oProvider)
@@ -344,7 +340,7 @@ namespace Welririx.MetaData
             if (ret.IsSuccess)
                 ret = StaticHelpers.ExecuteAQuery("SELECT SEQUENCE_NAME FROM ALL_SEQUENCES " +
                                 "WHERE SEQUENCE_OWNER LIKE '" + EscapeSqlLiteral(sSequenceOwner.ToUpper()) +
-                                "' AND SEQUENCE_NAME LIKE '" + EscapeSqlLiteral(sSequenceName) + "'",
+                                "' AND SEQUENCE_NAME LIKE '" + EscapeSqlLiteral(sSequenceName.ToUpper()) + "'",
                                 oProvider, out poResultSet, false);
 
             // The create runs only when the lookup succeeded with no rows. Any other failure is
@@ -381,7 +377,7 @@ namespace Welririx.MetaData
             if (ret.IsSuccess)
                 ret = StaticHelpers.ExecuteAQuery("SELECT SEQUENCE_NAME FROM ALL_SEQUENCES " +
                                 "WHERE SEQUENCE_OWNER LIKE '" + EscapeSqlLiteral(sSequenceOwner.ToUpper()) +
-                                                 "' AND SEQUENCE_NAME LIKE '" + EscapeSqlLiteral(sSequenceName) + "'",
+                                                 "' AND SEQUENCE_NAME LIKE '" + EscapeSqlLiteral(sSequenceName.ToUpper()) + "'",
                                                  oProvider, out poResultSet, false);
 
             if (ret.IsSuccess && ret.IsNoDataFound)
@@ -581,13 +577,12 @@ namespace Welririx.MetaData
                                         "DATA_SCALE SCALE, " +
                                         "DATA_LENGTH LENGTH, " +
                                         "DATA_TYPE TYPE_NAME " +
-                                        "FROM ALL_TAB_COLUMNS WHERE OWNER LIKE '" + EscapeSqlLiteral(sTableOwner) + "'" +
-                                        " AND TABLE_NAME LIKE '" + EscapeSqlLiteral(sMDTableName) + "'",
+                                        "FROM ALL_TAB_COLUMNS WHERE OWNER LIKE '" + EscapeSqlLiteral(sTableOwner.ToUpper()) + "'" +
+                                        " AND TABLE_NAME LIKE '" + EscapeSqlLiteral(sMDTableName.ToUpper()) + "'",
                                         m_oProvider, out oDBColumnsDS, false);
             }
 
-            // A table that exists but reports no columns is treated as an error. This usually
-            // comes from an owner or name case mismatch in the catalogue query.
+            // A table that exists but reports no columns is treated as an error.
             if (ret.IsSuccess && 0 == oDBColumnsDS.Tables[0].Rows.Count)
             {
                 // Result code 666 is used for the missing-columns error.
@@ -718,8 +713,8 @@ namespace Welririx.MetaData
                                                       "FROM ALL_CONSTRAINTS CON, ALL_CONS_COLUMNS CONCOL " +
                                                       "WHERE CON.OWNER = CONCOL.OWNER" +
                                                       " AND CON.CONSTRAINT_NAME = CONCOL.CONSTRAINT_NAME " +
-                                                      "AND CON.OWNER LIKE '" + EscapeSqlLiteral(sTableOwner) + "'" +
-                                                      " AND CON.TABLE_NAME LIKE '" + EscapeSqlLiteral(sMDTableName) + "'" +
+                                                      "AND CON.OWNER LIKE '" + EscapeSqlLiteral(sTableOwner.ToUpper()) + "'" +
+                                                      " AND CON.TABLE_NAME LIKE '" + EscapeSqlLiteral(sMDTableName.ToUpper()) + "'" +
                                                       " AND CON.CONSTRAINT_TYPE LIKE 'P' ORDER BY CONCOL.POSITION", m_oProvider, out pPKConstraintDataSet, false);
                 }
             }
@@ -797,9 +792,8 @@ namespace Welririx.MetaData
                 }
             }
 
-            // "+=" keeps an earlier failure in ret, but the AddCommand calls below overwrite ret,
-            // so a failure from GetOracleUpperIndex can be lost. The drop, when there is one, is
-            // queued before the re-create.
+            // A failure from GetOracleUpperIndex queues nothing and is returned. The drop, when
+            // there is one, is queued before the re-create.
             if (true == ret.IsSuccess && m_oProvider.PlatformVendor == PlatformVendor.Oracle)
             { //Okay, this is for Oracle as you cannot Enable a disabled index
                 //without running the DBI for the database.  It won't work
@@ -818,7 +812,7 @@ namespace Welririx.MetaData
                                            out bActivePKIdx,
                                            out bDropPKIdx);
 
-                if (bActivePKIdx)
+                if (true == ret.IsSuccess && bActivePKIdx)
                 {
                     if (true == bDropPKIdx)
                     {
@@ -1020,8 +1014,8 @@ namespace Welririx.MetaData
                                                     "CON.DELETE_RULE DELETE_RULE " +
                                                     "FROM ALL_CONSTRAINTS CON, ALL_CONS_COLUMNS CONCOL, " +
                                                     "ALL_CONS_COLUMNS PKCONCOL " +
-                                                    "WHERE CON.OWNER LIKE '" + EscapeSqlLiteral(sTableOwner) + "' " +
-                                                    "AND CON.TABLE_NAME LIKE '" + EscapeSqlLiteral(sMDTableName) +
+                                                    "WHERE CON.OWNER LIKE '" + EscapeSqlLiteral(sTableOwner.ToUpper()) + "' " +
+                                                    "AND CON.TABLE_NAME LIKE '" + EscapeSqlLiteral(sMDTableName.ToUpper()) +
                                                     "' AND CON.CONSTRAINT_TYPE LIKE 'R' " +
                                                     "AND CONCOL.OWNER = CON.OWNER " +
                                                     "AND CONCOL.CONSTRAINT_NAME = CON.CONSTRAINT_NAME " +
@@ -1096,9 +1090,8 @@ namespace Welririx.MetaData
             ret = m_oMDCheckConstraints.Init(m_oProvider, sTableOwner, sMDTableName,
                                      sCreateTableStmt);
 
-            // The Init result is overwritten here, so a failed Init is not reported and
-            // GetAlterStmts runs anyway.
-            ret = m_oMDCheckConstraints.GetAlterStmts(sTableOwner, sMDTableName,
+            if (true == ret.IsSuccess)
+                ret = m_oMDCheckConstraints.GetAlterStmts(sTableOwner, sMDTableName,
                                      out oCCAlter);
             if (true == ret.IsSuccess && null != oCCAlter)
             {
@@ -1234,10 +1227,10 @@ namespace Welririx.MetaData
                                               "WHERE FKCON.R_CONSTRAINT_NAME = PKCON.CONSTRAINT_NAME " +
                                               "AND (PKCON.CONSTRAINT_TYPE = 'P' OR " +
                                               "PKCON.CONSTRAINT_TYPE = 'U') " +
-                                              "AND PKCON.OWNER LIKE '" + EscapeSqlLiteral(sOwnerIn) + "' " +
+                                              "AND PKCON.OWNER LIKE '" + EscapeSqlLiteral(sOwnerIn.ToUpper()) + "' " +
                                               "AND PKCOLS.CONSTRAINT_NAME = PKCON.CONSTRAINT_NAME " +
                                               "AND PKCOLS.OWNER = PKCON.OWNER " +
-                                              "AND PKCON.TABLE_NAME LIKE '" + EscapeSqlLiteral(sTableIn) + "'",
+                                              "AND PKCON.TABLE_NAME LIKE '" + EscapeSqlLiteral(sTableIn.ToUpper()) + "'",
                                               m_oProvider, out oDataSet, false);
             }
 
@@ -1313,6 +1306,9 @@ namespace Welririx.MetaData
                                                    sPKAffectedStmt,
                                                    PendingModOrder.AddFK,
                                                    m_oProvider);
+
+                                if (ret.HasFailed)
+                                    break;
                             }
                         }
                         if (ret.HasFailed)
@@ -1328,8 +1324,7 @@ namespace Welririx.MetaData
         /// <summary>
         /// Builds single-column ADD FOREIGN KEY statements from the metadata links between the two
         /// tables, one per linked column pair. Only delete rule "C" becomes ON DELETE CASCADE.
-        /// Owners are not part of the query, so tables with the same names in other families also
-        /// match.
+        /// Each table is matched within the family whose schema name is given for it.
         /// </summary>
         public Result Get_ReAddDroppedForeignKey(string sDrivingProdFamily,
                                                  string sDrivingTable,
@@ -1349,14 +1344,19 @@ namespace Welririx.MetaData
                 "CON.DELETERULE " +
                 "FROM METADATA.DBCOLUMN COL, METADATA.DBCOLUMNCONSTRAINTLINK LINK, " +
                 "METADATA.DBCONSTRAINT CON, METADATA.DBCOLUMN REFCOL, " +
-                "METADATA.DBTABLE TBL, METADATA.DBTABLE REFTBL " +
+                "METADATA.DBTABLE TBL, METADATA.DBTABLE REFTBL, " +
+                "METADATA.PRODUCTFAMILY PF, METADATA.PRODUCTFAMILY REFPF " +
                 "WHERE LINK.CONSTRAINTKEY = CON.CONSTRAINTKEY " +
                 "AND COL.COLUMNKEY = LINK.COLUMNKEY " +
                 "AND REFCOL.COLUMNKEY = LINK.REFCOLUMNKEY " +
                 "AND COL.TABLEKEY = TBL.TABLEKEY " +
                 "AND REFCOL.TABLEKEY = REFTBL.TABLEKEY " +
                 "AND TBL.NAME LIKE '" + EscapeSqlLiteral(sAffectedTable) + "' " +
-                "AND REFTBL.NAME LIKE '" + EscapeSqlLiteral(sDrivingTable) + "' ";
+                "AND REFTBL.NAME LIKE '" + EscapeSqlLiteral(sDrivingTable) + "' " +
+                "AND PF.PRODFAMILYKEY = TBL.PRODFAMILYKEY " +
+                "AND REFPF.PRODFAMILYKEY = REFTBL.PRODFAMILYKEY " +
+                "AND REPLACE(UPPER(PF.NAME), '.', '_') LIKE '" + EscapeSqlLiteral(sAffectedProdFamily.ToUpper()) + "' " +
+                "AND REPLACE(UPPER(REFPF.NAME), '.', '_') LIKE '" + EscapeSqlLiteral(sDrivingProdFamily.ToUpper()) + "' ";
 
             ret = StaticHelpers.ExecuteAQuery(sSQLStmt, m_oProvider, out oDataSet, false);
 

@@ -265,6 +265,90 @@ namespace Welririx.MetaData.Tests
         }
 
         [Fact]
+        public void AddsANewNullableKeyColumnOnceWhenThePrimaryKeyTakesIt()
+        {
+            CreateFamilyMetadata();
+            TestDatabase.Execute("UPDATE METADATA.DBCONSTRAINT SET IDENTITYSEED = 0 WHERE CONSTRAINTKEY = 100081201");
+            int iLastLogKey = LastLogKey();
+            MDInstaller oInstaller = new MDInstaller();
+            Assert.True(oInstaller.Lock("MDInstallerDDLTests", Provider).IsSuccess);
+            try
+            {
+                Assert.True(QueueAndProcess(oInstaller).IsSuccess);
+
+                // CHILD's key takes a new column that the metadata leaves nullable.
+                Column(10008125, CHILD, "NEWKEY", "I", "NULL", "Y");
+                TestDatabase.Execute("INSERT INTO METADATA.DBCOLUMNCONSTRAINTLINK (CONSTRAINTKEY, COLUMNKEY, REFCOLUMNKEY, COLORDER) VALUES (100081201, 10008125, NULL, 2)");
+                TestDatabase.Execute("UPDATE METADATA.DBTABLE SET LATESTCHANGEDTTM = GETDATE() WHERE PRODFAMILYKEY = " + FAMILY);
+
+                oInstaller.ClearCacheOfMetaDataDefinitions();
+                Assert.True(QueueAndProcess(oInstaller).IsSuccess);
+                Assert.Equal("CHILDKEY int(4) NOT NULL, PARENTKEY int(4), LABEL nvarchar(40), NEWKEY int(4) NOT NULL, NDX_CHILD_LABEL(LABEL), NDX_CHILD_PARENT(PARENTKEY), PK(CHILDKEY, NEWKEY), "
+                    + "FK(PARENTKEY) PARENT(PARENTKEY)", Catalog("CHILD"));
+                Assert.Empty(TestDatabase.Query("SELECT SQLSTMT FROM METADATA.DBLOG WHERE ERROR <> 'Success' AND LOGKEY > " + iLastLogKey).Rows);
+            }
+            finally
+            {
+                oInstaller.UnLock(Provider);
+                DropFamily();
+            }
+        }
+
+        [Fact]
+        public void LeavesADecimalColumnWithoutDecimalPlacesAsItIs()
+        {
+            CreateFamilyMetadata();
+            Column(10008115, PARENT, "QUANTITY", "D", "NULL", "Y");
+            TestDatabase.Execute("UPDATE METADATA.DBCOLUMN SET DATAPRECISION = 10, DATASCALE = 0 WHERE COLUMNKEY = 10008115");
+            MDInstaller oInstaller = new MDInstaller();
+            Assert.True(oInstaller.Lock("MDInstallerDDLTests", Provider).IsSuccess);
+            try
+            {
+                Assert.True(QueueAndProcess(oInstaller).IsSuccess);
+                Assert.True(oInstaller.CreateDBAlterationForProductFamilies(new ArrayList { "DdlTest" }, true, Provider, new WebStatusInformer(), false, false, null).IsSuccess);
+                Assert.Empty(TestDatabase.Query("SELECT SQLSTMT FROM METADATA.DBPENDINGMODIFICATIONS WHERE SQLSTMT LIKE '%QUANTITY%'").Rows);
+            }
+            finally
+            {
+                oInstaller.UnLock(Provider);
+                DropFamily();
+            }
+        }
+
+        [Fact]
+        public void TableConverterReAddsOnlyItsOwnFamilysForeignKeysAndCreatesATableWithoutANullRecord()
+        {
+            CreateFamilyMetadata();
+            // A second family with tables of the same names, linked through other columns.
+            TestDatabase.Execute("INSERT INTO METADATA.PRODUCTFAMILY (PRODFAMILYKEY, NAME, OWNER) VALUES (1000082, 'DdlOther', 'ACME')");
+            TestDatabase.Execute("INSERT INTO METADATA.DBTABLE (TABLEKEY, PRODFAMILYKEY, NAME, COMMONID, TABLETYPE, STATUS, READYFORRELEASE, NULLRECFLAG) VALUES (1000821, 1000082, 'PARENT', 'Parent', 'C', 1, 'Y', 'N')");
+            TestDatabase.Execute("INSERT INTO METADATA.DBTABLE (TABLEKEY, PRODFAMILYKEY, NAME, COMMONID, TABLETYPE, STATUS, READYFORRELEASE, NULLRECFLAG) VALUES (1000822, 1000082, 'CHILD', 'Child', 'T', 1, 'Y', 'N')");
+            Column(10008211, 1000821, "OTHERKEY", "I", "NULL", "N");
+            Column(10008221, 1000822, "OTHERREF", "I", "NULL", "Y");
+            Constraint(100082201, 1000822, "F", "FK_OTHER", 10008221, "10008211");
+            TableConverter oConverter = new TableConverter(false, Provider);
+            try
+            {
+                ArrayList aReAdds;
+                Assert.True(oConverter.Get_ReAddDroppedForeignKey("DDLTEST", "PARENT", "DDLTEST", "CHILD", out aReAdds).IsSuccess);
+                Assert.Equal(new object[] { "ALTER TABLE DDLTEST.CHILD ADD FOREIGN KEY (PARENTKEY) REFERENCES DDLTEST.PARENT(PARENTKEY)" }, aReAdds.ToArray());
+
+                // No null-record statements at all for a new table.
+                Assert.True(oConverter.AddCreateOrAlterCommands("CREATE TABLE DDLTEST.PLAIN\r\n(\r\nID INTEGER)", "", "", null, null, false).IsSuccess);
+                Assert.Contains("CREATE TABLE DDLTEST.PLAIN\r\n(\r\nID INTEGER)", Unprocessed());
+            }
+            finally
+            {
+                TestDatabase.Execute("DELETE FROM METADATA.DBCOLUMNCONSTRAINTLINK WHERE CONSTRAINTKEY = 100082201");
+                TestDatabase.Execute("DELETE FROM METADATA.DBCONSTRAINT WHERE CONSTRAINTKEY = 100082201");
+                TestDatabase.Execute("DELETE FROM METADATA.DBCOLUMN WHERE TABLEKEY IN (1000821, 1000822)");
+                TestDatabase.Execute("DELETE FROM METADATA.DBTABLE WHERE TABLEKEY IN (1000821, 1000822)");
+                TestDatabase.Execute("DELETE FROM METADATA.PRODUCTFAMILY WHERE PRODFAMILYKEY = 1000082");
+                DropFamily();
+            }
+        }
+
+        [Fact]
         public void RunsTheQueueInItsOrderRetriesAFailureOnceAndLogsWhatStillFails()
         {
             QueueAgainstTheOrder();
