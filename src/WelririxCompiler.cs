@@ -464,8 +464,12 @@ namespace Welririx.MetaData
             string sTempFilePath = Welririx.Core.AgencyUtils.AgencyConfig.PhysicalTempFilePath;
 
             string mApplicationPath = Welririx.Core.ServerApplication.Path;
-            // The language is chosen from the first file only, so the list must hold at least one
-            // file. This indexing happens outside the try block.
+            // The language is chosen from the first file only; an empty list fails as a compile
+            // failure, since there is no first file to choose it from.
+            if (oFilesToCompile.Count == 0)
+            {
+                return new Result(28009L, ResultSeverity.Fatal, "Compile Failure: no source files to compile into " + sAssemblyPathAndName);
+            }
             if (oFilesToCompile[0].EndsWith("cs"))
             {
                 CSharpCodeProvider csc = new CSharpCodeProvider();

@@ -121,6 +121,13 @@ namespace Welririx.MetaData.Tests
                 Assert.NotEmpty(oErrors);
                 Assert.All(oErrors.Cast<string>(), sError => Assert.Contains("Catalog_BusObjs.csError #- CS", sError));
                 Assert.Equal(sDll, RegisteredDll("Catalog"));
+
+                // With neither interface file there is nothing to compile: a failed result, not an exception.
+                File.Delete(AgencyConfig.PhysicalGeneratedFilesPath + "Catalog\\Catalog_BusObjs.cs");
+                File.Delete(AgencyConfig.PhysicalGeneratedFilesPath + "Catalog\\Catalog_BusObjsDerived.cs");
+                Result oResult = new WelririxCompiler().CompileProductFamily("Catalog", sOwner, DBCodeGen.CodingType.CSharp, aReferenced, out oErrors);
+                Assert.True(oResult.HasFailed);
+                Assert.Equal(sDll, RegisteredDll("Catalog"));
             }
             finally
             {
