@@ -37,10 +37,10 @@ namespace Welririx.MetaData
 
         public static CodeAssignStatement GetStmt_AssignStringToProperty(string sTarget, string sProperty, string sValue)
         {
-            // The argument reference's name is emitted verbatim, so wrapping sValue in quotes
-            // makes it a string literal: "abc" becomes "abc" in the generated source.
+            // A primitive expression emits sValue as an escaped string literal, so a backslash,
+            // quote or newline in it stays part of the text; a null value gives "".
             return new CodeAssignStatement(new CodePropertyReferenceExpression(new CodeVariableReferenceExpression(sTarget), sProperty),
-                new CodeArgumentReferenceExpression("\"" + sValue + "\""));
+                new CodePrimitiveExpression(sValue ?? ""));
         }
 
         public static CodeAssignStatement GetStmt_AssignIntToProperty(string sTarget, string sProperty, int iValue)

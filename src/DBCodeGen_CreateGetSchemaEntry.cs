@@ -355,9 +355,9 @@ namespace Welririx.MetaData
 				//		TypeColumn.RefTable = "CODE.SQ_IPINTYPE_UNIQUE_KEY"
 				if (oOurColumn.sSequenceName!=null && oOurColumn.sSequenceName.Length>0)
 				{
-					// This RefTable assignment goes into m_mGetSchema rather than the null-guarded
-					// block, so it runs on every call, outside the lock.
-					m_mGetSchema.Statements.Add//We aren't adding this to m_mGetSchemaNull.TrueStatements because we don't want to add an excess of ZEQ_TABLE
+					// This RefTable assignment goes into the null-guarded block with the other column
+					// properties, where the column's local is declared.
+					m_mGetSchemaNull.TrueStatements.Add
 						(
 							CodeGenUtiliyMethods.GetStmt_AssignStringToProperty(sVarName, "RefTable", oOurColumn.sSequenceName)
 						);
