@@ -107,10 +107,10 @@ namespace Welririx.MetaData
                 {
                     oReturnValue = oColumnInfo.LoadData(int.Parse(sDBTableKeyValue));
                 }
-				// Columns and constraints are only built when the column lookup succeeded and
-				// found rows; on the cache path the result is still Success from the settings
-				// reads, so an empty column table still goes on.
-				if(oReturnValue.IsSuccess && oReturnValue.IsNoDataFound == false)
+				// Columns and constraints are built whenever the column lookup succeeded, also
+				// when it found no rows (as on the cache path, where the result is still Success
+				// from the settings reads), so a table with no columns gets an empty collection.
+				if(oReturnValue.IsSuccess)
 				{
 				    m_oConstraintInfo = new MDUtil_Constraint(oProvider);
                     if (metaData != null)
@@ -150,6 +150,10 @@ namespace Welririx.MetaData
 							return oReturnValue;
 						}
 					}
+				}
+				if(false == oReturnValue.IsSuccess)
+				{
+					return oReturnValue;
 				}
 
 				ArrayList constraintColumnNames = new ArrayList();
@@ -474,10 +478,11 @@ namespace Welririx.MetaData
 
 
 
-				// When the database path found no row, the type stays null and CompareTo below
-				// throws.
+				// When the database path found no row, or the row holds no type, the type is
+				// taken as "", which like a code outside the listed letters matches no class.
 				if(oReturnValue.IsSuccess)
 				{
+					sTableTypeValue = sTableTypeValue ?? "";
 					if(sTableTypeValue.CompareTo("S") == 0)
 					{
 						oTbl = new TableType_SimpleAsset();
@@ -527,8 +532,12 @@ namespace Welririx.MetaData
 						oTbl = new TableType_TransactionCore();
 					}
 
-					// A type code outside the listed letters leaves oTbl null, so this call throws
-					// a NullReferenceException.
+					// A type code outside the listed letters leaves oTbl null, which fails here
+					// instead of calling Init.
+					if(null == oTbl)
+					{
+						return new Result(28002, ResultSeverity.Error, "No table class for table type '" + sTableTypeValue + "' of table " + iTableKey);
+					}
 					oReturnValue = oTbl.Init(oProvider, oTableRow, metaData);
 					oTableInfo = null;
 				}

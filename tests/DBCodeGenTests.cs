@@ -90,6 +90,30 @@ namespace Welririx.MetaData.Tests
         }
 
         [Fact]
+        public void EscapesAPathDefaultAndWritesATableWithNoColumnsYet()
+        {
+            TestDatabase.Execute("INSERT INTO METADATA.PRODUCTFAMILY (PRODFAMILYKEY, NAME, OWNER) VALUES (1000102, 'Notes', 'ACME')");
+            TestDatabase.Execute("INSERT INTO METADATA.DBTABLE (TABLEKEY, PRODFAMILYKEY, NAME, COMMONID, TABLEDESC, TABLETYPE, STATUS, NULLRECFLAG) VALUES (1000121, 1000102, 'NOTE', 'Note', 'Notes', 'T', 1, 'N'), (1000122, 1000102, 'DRAFT', 'Draft', 'Drafts', 'T', 1, 'N')");
+            TestDatabase.Execute("INSERT INTO METADATA.DBCOLUMN (COLUMNKEY, TABLEKEY, NAME, COMMONID, DESCRIPTION, SQLTYPE, LENGTH, NULLABLEFLAG, DEFAULTVALUE, READYFORDEPLOYMENT, LOCALE) VALUES (10001211, 1000121, 'FOLDER', 'Folder', 'Folder', 'V', 100, 'Y', 'C:\\Notes\\', 'Y', ' ')");
+            try
+            {
+                string sRoot = NewRoot(null);
+                string sOwner;
+                ArrayList aReferenced;
+                Assert.Equal(2, Generate(NewGenerator(sRoot), "Notes", out sOwner, out aReferenced));
+                Assert.Contains(@"oFOLDER.DefaultValue = ""C:\\Notes\\"";", File.ReadAllText(sRoot + "Notes\\NoteBase.cs"));
+                Assert.Contains("public abstract class DraftBase : EnhancedComponent", File.ReadAllText(sRoot + "Notes\\DraftBase.cs"));
+                Directory.Delete(sRoot, true);
+            }
+            finally
+            {
+                TestDatabase.Execute("DELETE FROM METADATA.DBCOLUMN WHERE COLUMNKEY = 10001211");
+                TestDatabase.Execute("DELETE FROM METADATA.DBTABLE WHERE TABLEKEY IN (1000121, 1000122)");
+                TestDatabase.Execute("DELETE FROM METADATA.PRODUCTFAMILY WHERE PRODFAMILYKEY = 1000102");
+            }
+        }
+
+        [Fact]
         public void LeavesOutTablesHandledByCoreButWritesTheGenericAddress()
         {
             TestDatabase.Execute("INSERT INTO METADATA.PRODUCTFAMILY (PRODFAMILYKEY, NAME, OWNER) VALUES (1000101, 'Places', 'ACME')");
