@@ -2577,6 +2577,8 @@ namespace Welririx.MetaData
 			{
 				Result oResult = new Result(this, ERR_CouldNotRetrieveObjectMethods, ResultSeverity.FatalError,
 					string.Format("Error determining whether or not the object '{0}' is serializable", miObject.Name), ex);
+				LogMessage(oResult);
+				bHasNonSerializableTypes = true;
 			}
 			return bHasNonSerializableTypes;
 		}
