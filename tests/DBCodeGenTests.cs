@@ -90,7 +90,7 @@ namespace Welririx.MetaData.Tests
         }
 
         [Fact]
-        public void EscapesAPathDefaultAndWritesATableWithNoColumnsYet()
+        public void EscapesAPathDefaultWritesATableWithNoColumnsYetAndRefusesAnUnknownTableType()
         {
             TestDatabase.Execute("INSERT INTO METADATA.PRODUCTFAMILY (PRODFAMILYKEY, NAME, OWNER) VALUES (1000102, 'Notes', 'ACME')");
             TestDatabase.Execute("INSERT INTO METADATA.DBTABLE (TABLEKEY, PRODFAMILYKEY, NAME, COMMONID, TABLEDESC, TABLETYPE, STATUS, NULLRECFLAG) VALUES (1000121, 1000102, 'NOTE', 'Note', 'Notes', 'T', 1, 'N'), (1000122, 1000102, 'DRAFT', 'Draft', 'Drafts', 'T', 1, 'N')");
@@ -103,6 +103,14 @@ namespace Welririx.MetaData.Tests
                 Assert.Equal(2, Generate(NewGenerator(sRoot), "Notes", out sOwner, out aReferenced));
                 Assert.Contains(@"oFOLDER.DefaultValue = ""C:\\Notes\\"";", File.ReadAllText(sRoot + "Notes\\NoteBase.cs"));
                 Assert.Contains("public abstract class DraftBase : EnhancedComponent", File.ReadAllText(sRoot + "Notes\\DraftBase.cs"));
+                Directory.Delete(sRoot, true);
+
+                // A table type outside the known letters fails with 28002 instead of throwing.
+                TestDatabase.Execute("UPDATE METADATA.DBTABLE SET TABLETYPE = 'X' WHERE TABLEKEY = 1000122");
+                sRoot = NewRoot(null);
+                int nProcessed;
+                string sFinalFileName;
+                Assert.Equal(28002, NewGenerator(sRoot).GenerateCodeByProductFamily("Notes", out nProcessed, out sFinalFileName, out sOwner, out aReferenced).Code);
                 Directory.Delete(sRoot, true);
             }
             finally
