@@ -459,17 +459,17 @@ namespace Welririx.MetaData {
 						}
 					}
 					else if (sConstraintType == "U") {
-						// Only the first unique constraint starts a UNIQUE clause. Every later "U"
-						// row is treated as another column of that clause, even when its
-						// CONSTRAINTKEY differs. In that case the Replace finds no marker and the
-						// column is dropped.
-						if (!bFoundAK) {
+						// The first row of each unique constraint starts a UNIQUE clause. Rows of
+						// one constraint share a CONSTRAINTKEY and arrive together, so a repeat of
+						// the same key adds the column to that clause.
+						if (!bFoundAK || sConstrKey.CompareTo(sConstraintKeyPrevious) != 0) {
 							if (sAKreplace.Length != 0) {
 								sAKreplace = sAKreplace.Replace("#COLNAME#", "");
 								sAKreplace += "," + m_sCR;
 							}
 							sAKreplace += sAKTemplate;
 							sAKreplace = sAKreplace.Replace("#COLNAME#", sColumn + "#" + sConstrKey + "#");
+							sConstraintKeyPrevious = sConstrKey;
 							bFoundAK = true;
 						}
 						else {

@@ -85,6 +85,25 @@ namespace Welririx.MetaData.Tests
         }
 
         [Fact]
+        public void WritesEachUniqueConstraintAsItsOwnClause()
+        {
+            TestDatabase.Execute("INSERT INTO METADATA.DBCONSTRAINT (CONSTRAINTKEY, TABLEKEY, TYPE, NAME) VALUES (100001204, " + ITEM + ", 'U', 'UQ_ITEM_TYPEPRICE')");
+            TestDatabase.Execute("INSERT INTO METADATA.DBCOLUMNCONSTRAINTLINK (CONSTRAINTKEY, COLUMNKEY, COLORDER) VALUES (100001204, 10000123, 1)");
+            TestDatabase.Execute("INSERT INTO METADATA.DBCOLUMNCONSTRAINTLINK (CONSTRAINTKEY, COLUMNKEY, COLORDER) VALUES (100001204, 10000125, 2)");
+            try
+            {
+                string sCreate, sInsertNullRec, sUpdateNullRec;
+                NewGenerator().MakeCreateTableStmt(ITEM, PlatformVendor.SQLServer, out sCreate, out sInsertNullRec, out sUpdateNullRec);
+                Assert.Contains("UNIQUE (NAME),\r\nUNIQUE (ITEMTYPEKEY, PRICE),", sCreate);
+            }
+            finally
+            {
+                TestDatabase.Execute("DELETE FROM METADATA.DBCOLUMNCONSTRAINTLINK WHERE CONSTRAINTKEY = 100001204");
+                TestDatabase.Execute("DELETE FROM METADATA.DBCONSTRAINT WHERE CONSTRAINTKEY = 100001204");
+            }
+        }
+
+        [Fact]
         public void ReportsCircularReferencesAndFamiliesWithoutTables()
         {
             // A foreign key back from ITEMTYPE to ITEM closes a cycle.
