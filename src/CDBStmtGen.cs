@@ -339,7 +339,7 @@ namespace Welririx.MetaData {
 												// list.
 												sSub = sTemp.Replace(" NOT NULL", "");
 												int iTmp = sSub.IndexOf(",");
-												sSub = sSub.Replace(",", "");
+												sSub = sSub.TrimEnd(',');
 												sSub = "^^" + sSub + " IDENTITY(" + sIDSeed + "," + sIDStep + ") ^^,";
 												bFoundIdentity = true;
 											}
