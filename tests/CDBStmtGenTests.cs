@@ -32,6 +32,11 @@ namespace Welririx.MetaData.Tests
             Assert.Equal(new object[] { ITEMTYPE, ITEM }, TablesInOrder("Inventory", out aCircular).ToArray());
             Assert.Null(aCircular);
             Assert.Equal(new object[] { ORDERS, ORDERITEM }, TablesInOrder("Orders", out aCircular).ToArray());
+            // Ordering every table leaves out views such as ORDERSUMMARY.
+            ArrayList aAll;
+            Assert.True(NewGenerator().GetTablesInOrder(null, null, TestDatabase.Provider, out aAll, out aCircular, true, false, false).IsSuccess);
+            Assert.Contains(ORDERITEM, aAll.ToArray());
+            Assert.DoesNotContain(1000023, aAll.ToArray());
 
             CDBStmtGen oStmtGen = NewGenerator();
             string sCreate, sInsertNullRec, sUpdateNullRec, sIndexes, sDeleteNullRec;
