@@ -1157,14 +1157,15 @@ namespace Welririx.MetaData {
 						for (int i = 0; i < refTableKeys.Count; i++) {
 							refTableKey = refTableKeys[i];
 							// A reference to a table still in htTables blocks the move. A
-							// reference to a table already marked circular ends the walk without
-							// moving anything.
+							// reference to a table already marked circular is dropped, and the
+							// same table is checked again without it.
 							if (htTables.Contains(refTableKey)) {
 								bNoReferencedKeys = false;
 								break;
 							}
 							else if (aCircularRefTableKeys != null && aCircularRefTableKeys.Contains(refTableKey)) {
 								// Remove reference from tree, it is a circular reference
+								refTableKeys.Remove(refTableKey);
 								bFoundCircularRefTblKey = true;
 								break;
 							}
@@ -1186,19 +1187,17 @@ namespace Welririx.MetaData {
 						break;
 					}
 					if (bFoundCircularRefTblKey) {
-						break;
+						continue;
 					}
 				}
-				// If nothing could be moved, the first remaining table is taken out as a circular
-				// reference. It never enters the ordered list, and references to it stop blocking
-				// other tables.
+				// If nothing could be moved, the walk ended inside a cycle, and the table it ended
+				// on is taken out as a circular reference. It never enters the ordered list, and
+				// references to it stop blocking other tables.
 				if (!bFoundTableToMove) {
-					enumerator = htTables.GetEnumerator();
-					enumerator.MoveNext();
 					if (aCircularRefTableKeys == null)
 						aCircularRefTableKeys = new ArrayList();
-					aCircularRefTableKeys.Add(enumerator.Key);
-					htTables.Remove(enumerator.Key);
+					aCircularRefTableKeys.Add(tblKey);
+					htTables.Remove(tblKey);
 				}
 			}
 			return eReturn;

@@ -120,6 +120,11 @@ namespace Welririx.MetaData.Tests
                 ArrayList aKeys = TablesInOrder("Inventory", out aCircular);
                 Assert.NotNull(aCircular);
                 Assert.Equal(2, aKeys.Count + aCircular.Count);
+                // ORDERITEM, which takes a key to ITEM, is no part of the cycle and is ordered, as is
+                // whichever of ITEM and ITEMTYPE is left once the other breaks the cycle.
+                Assert.True(NewGenerator().GetTablesInOrderByProdFamilyName(new StringCollection { "Inventory", "Orders" }, TestDatabase.Provider, out aKeys, out aCircular, true, false, false).IsSuccess);
+                Assert.Single(aCircular);
+                Assert.Equal(ORDERITEM, aKeys[aKeys.Count - 1]);
             }
             finally
             {
