@@ -812,8 +812,7 @@ namespace Welririx.MetaData {
                 sIn = "UPPER(NAME) IN (" + KeyList.ToString() + ") ";
                 eReturn = StaticHelpers.ExecuteAQuery("Select prodfamilykey from metadata.productfamily where " + sIn, oProvider, out oKeysSet);
 
-                // If no family matches, sIn stays as the name-based filter "UPPER(NAME) IN (...)"
-                // and not the key list.
+                // If no family matches, sIn becomes a key list that matches no table.
                 if (eReturn.IsSuccess && eReturn.IsNoDataFound != true)
                 {
                     KeyList.Length = 0;
@@ -829,6 +828,10 @@ namespace Welririx.MetaData {
                         }
                     }
                     sIn = "TBL.PRODFAMILYKEY IN (" + KeyList.ToString() + ")";
+                }
+                else if (eReturn.IsSuccess)
+                {
+                    sIn = "TBL.PRODFAMILYKEY IN (NULL)";
                 }
             }
             if (LicensedTables != null && LicensedTables.Tables.Count > 0)
@@ -1062,7 +1065,7 @@ namespace Welririx.MetaData {
 					}
                     if (bReadyForReleaseOnly)
                     {
-                        sSQL = sSQL + "AND ( TBL.READYFORRELEASE LIKE 'Y' ) ";
+                        sSQL = sSQL + "AND ( TBL.READYFORRELEASE LIKE 'Y' ) AND ( REFTBL.READYFORRELEASE LIKE 'Y' )";
                     }
 				}
 			}
