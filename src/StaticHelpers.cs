@@ -617,7 +617,7 @@ namespace Welririx.MetaData
 
             Regex oRegEx = new Regex(@"(\w+)[.](\w+)", RegexOptions.Multiline);
             Match oMatch = oRegEx.Match(sCreateStmt.Substring("CREATE TABLE".Length));
-            if (oMatch != null)
+            if (oMatch.Success)
             {
                 sOwner = oMatch.Groups[1].ToString().ToUpper();
                 sTableName = oMatch.Groups[2].ToString().ToUpper();
@@ -643,7 +643,7 @@ namespace Welririx.MetaData
 
             Regex oRegEx = new Regex(@"(\w+)[.](\w+)", RegexOptions.Multiline);
             Match oMatch = oRegEx.Match(sSeqCreateStmt.Substring("CREATE SEQUENCE".Length));
-            if (oMatch != null)
+            if (oMatch.Success)
             {
                 sOwner = oMatch.Groups[1].ToString().ToUpper();
                 sSeqName = oMatch.Groups[2].ToString().ToUpper();
@@ -687,7 +687,7 @@ namespace Welririx.MetaData
                 oRegEx = new Regex(@"INDEX \w+[.](\w+) ON (\w+)[.](\w+)[(](.+)[)]", RegexOptions.Multiline);
             }
             Match oMatch = oRegEx.Match(sCreateStmt);
-            if (oMatch != null)
+            if (oMatch.Success)
             {
                 sOwner = oMatch.Groups[2].ToString().ToUpper();
                 sTableName = oMatch.Groups[3].ToString().ToUpper();
@@ -885,13 +885,13 @@ namespace Welririx.MetaData
             Regex oRegEx = new Regex(@"CONSTRAINT (\w+) CHECK[\(](.+)[\)]",
                 RegexOptions.Multiline);
             Match oMatch = oRegEx.Match(sCCLine);
-            if (oMatch != null)
+            if (oMatch.Success)
             {
                 sCCName = oMatch.Groups[1].ToString().ToUpper();
                 sCCText = oMatch.Groups[2].ToString().ToUpper();
                 oResult = Result.Success;
+                sCCText = StripUnmatchedEndingParen(sCCText);
             }
-            sCCText = StripUnmatchedEndingParen(sCCText);
 
             return oResult;
         }
@@ -1947,7 +1947,8 @@ namespace Welririx.MetaData
 
         #region Methods to delete constraints from a create statement.
         /// <summary>
-        /// Removes each "FOREIGN KEY(" clause along with the comma before it, up to the next comma.
+        /// Removes each "FOREIGN KEY(" clause along with the comma before it, up to the next comma
+        /// after its referenced columns.
         /// For the last clause it removes up to just before the final ")", so the closing
         /// parenthesis of the table stays.
         /// </summary>
@@ -1968,8 +1969,10 @@ namespace Welririx.MetaData
                 // The search goes back to the comma that starts the clause, so a foreign key must
                 // not be the first item in the list.
                 iIndex = sTemp.Substring(0, iIndex).LastIndexOf(",");
-                iIndex2 = (sTemp.Substring(iIndex + 1).IndexOf(",") + iIndex);
-                if (iIndex2 == -1 + iIndex)
+                // The clause ends at the next comma after its second ")", the one that closes its
+                // referenced columns, so the commas inside a multi-column key stay within it.
+                iIndex2 = sTemp.IndexOf(",", sTemp.IndexOf(")", sTemp.IndexOf(")", iIndex) + 1)) - 1;
+                if (iIndex2 == -2)
                 {
                     iIndex2 = sTemp.Substring(iIndex).LastIndexOf(")") - 1 + iIndex;
                 }

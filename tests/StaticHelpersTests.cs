@@ -43,5 +43,27 @@ namespace Welririx.MetaData.Tests
             oResult = StaticHelpers.ExecuteANonQuery("UPDATE METADATA.NOTATABLE SET NAME = 'X'", TestDatabase.Provider);
             Assert.Equal(6006, oResult.Code);
         }
+
+        [Fact]
+        public void CreateStatementsAreParsedAndCut()
+        {
+            string sOwner, sName, sIndex, sColumns;
+            Assert.True(StaticHelpers.GetNameAndOwnerFromGeneralizedSqlStmt("CREATE TABLE INVENTORY.ITEM (ITEMKEY INTEGER)", out sOwner, out sName).IsSuccess);
+            Assert.Equal("INVENTORY.ITEM", sOwner + "." + sName);
+            // Statements without the owner-qualified name they need fail to parse.
+            Assert.True(StaticHelpers.GetNameAndOwnerFromGeneralizedSqlStmt("CREATE TABLE ITEM (ITEMKEY INTEGER)", out sOwner, out sName).HasFailed);
+            Assert.True(StaticHelpers.GetNameAndOwnerFromGeneralizedSequenceStmt("CREATE SEQUENCE ZEQ_ITEM", out sOwner, out sName).HasFailed);
+            Assert.True(StaticHelpers.GetNameOwnerAndTableFromCreateIndexStmt(TestDatabase.Provider, "CREATE INDEX NDX_ITEM_TYPE ON ITEM(ITEMTYPEKEY)", out sOwner, out sName, out sIndex, out sColumns).HasFailed);
+            // A constraint line without a check is no check constraint.
+            Assert.True(StaticHelpers.GetCheckConstraintDefinition("CONSTRAINT CK_ITEM_PRICE CHECK(PRICE >= 0),", out sName, out sColumns).IsSuccess);
+            Assert.Equal("PRICE >= 0", sColumns);
+            Assert.True(StaticHelpers.GetCheckConstraintDefinition("CONSTRAINT PK_ITEM PRIMARY KEY(ITEMKEY),", out sName, out sColumns).IsNoDataFound);
+
+            // A multi-column foreign key is cut out whole.
+            string sCut;
+            StaticHelpers.RemoveForeignKeyConstraints("CREATE TABLE ORDERS.SHIPMENT\r\n(ORDERKEY INTEGER,\r\nITEMKEY INTEGER, \r\nPRIMARY KEY(ORDERKEY, ITEMKEY),\r\n"
+                + "FOREIGN KEY(ORDERKEY, ITEMKEY) REFERENCES ORDERS.ORDERITEM(ORDERKEY, ITEMKEY),\r\nFOREIGN KEY(ITEMKEY) REFERENCES INVENTORY.ITEM(ITEMKEY))", out sCut);
+            Assert.Equal("CREATE TABLE ORDERS.SHIPMENT\r\n(ORDERKEY INTEGER,\r\nITEMKEY INTEGER, \r\nPRIMARY KEY(ORDERKEY, ITEMKEY))", sCut);
+        }
     }
 }
