@@ -1839,7 +1839,7 @@ namespace Welririx.MetaData
                 // On Oracle the owner is normalised the same way GetTablespace does, upper case
                 // with dots as underscores. The table name is used as given.
                 oResult = StaticHelpers.ExecuteAQuery("SELECT FKCON.CONSTRAINT_NAME FK_NAME, FKCON.OWNER FKTABLE_OWNER, FKCON.TABLE_NAME FKTABLE_NAME FROM ALL_CONSTRAINTS FKCON WHERE R_CONSTRAINT_NAME IN (SELECT PKCON.CONSTRAINT_NAME FROM ALL_CONSTRAINTS PKCON WHERE (PKCON.CONSTRAINT_TYPE = 'P' OR PKCON.CONSTRAINT_TYPE = 'U') AND PKCON.OWNER LIKE '" +
-                    QuoteLiteral(sTableOwner.ToUpper().Replace(".", "_")) + "' AND PKCON.TABLE_NAME LIKE '" + QuoteLiteral(sDBTableName) + "')",
+                    QuoteLiteral(sTableOwner.ToUpper().Replace(".", "_")) + "' AND PKCON.TABLE_NAME LIKE '" + QuoteLiteral(sDBTableName) + "' AND PKCON.OWNER = FKCON.R_OWNER)",
                     oProvider, out oDataSetLinks, false);
             }
 
