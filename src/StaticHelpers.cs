@@ -131,7 +131,10 @@ namespace Welririx.MetaData
                     oResult = StaticHelpers.ExecuteANonQuery(sSqlStmtUpdate, oProvider);
                     // The cache changes only after a verified write. On any other path the old
                     // cached value stays.
-                    m_tablespaces[key] = tablespace;
+                    if (oResult.IsSuccess)
+                    {
+                        m_tablespaces[key] = tablespace;
+                    }
                 }
                 else
                 {
