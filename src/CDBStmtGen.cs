@@ -339,7 +339,7 @@ namespace Welririx.MetaData {
 												// list.
 												sSub = sTemp.Replace(" NOT NULL", "");
 												int iTmp = sSub.IndexOf(",");
-												sSub = sSub.Replace(",", "");
+												sSub = sSub.TrimEnd(',');
 												sSub = "^^" + sSub + " IDENTITY(" + sIDSeed + "," + sIDStep + ") ^^,";
 												bFoundIdentity = true;
 											}
@@ -459,17 +459,17 @@ namespace Welririx.MetaData {
 						}
 					}
 					else if (sConstraintType == "U") {
-						// Only the first unique constraint starts a UNIQUE clause. Every later "U"
-						// row is treated as another column of that clause, even when its
-						// CONSTRAINTKEY differs. In that case the Replace finds no marker and the
-						// column is dropped.
-						if (!bFoundAK) {
+						// The first row of each unique constraint starts a UNIQUE clause. Rows of
+						// one constraint share a CONSTRAINTKEY and arrive together, so a repeat of
+						// the same key adds the column to that clause.
+						if (!bFoundAK || sConstrKey.CompareTo(sConstraintKeyPrevious) != 0) {
 							if (sAKreplace.Length != 0) {
 								sAKreplace = sAKreplace.Replace("#COLNAME#", "");
 								sAKreplace += "," + m_sCR;
 							}
 							sAKreplace += sAKTemplate;
 							sAKreplace = sAKreplace.Replace("#COLNAME#", sColumn + "#" + sConstrKey + "#");
+							sConstraintKeyPrevious = sConstrKey;
 							bFoundAK = true;
 						}
 						else {
@@ -812,8 +812,7 @@ namespace Welririx.MetaData {
                 sIn = "UPPER(NAME) IN (" + KeyList.ToString() + ") ";
                 eReturn = StaticHelpers.ExecuteAQuery("Select prodfamilykey from metadata.productfamily where " + sIn, oProvider, out oKeysSet);
 
-                // If no family matches, sIn stays as the name-based filter "UPPER(NAME) IN (...)"
-                // and not the key list.
+                // If no family matches, sIn becomes a key list that matches no table.
                 if (eReturn.IsSuccess && eReturn.IsNoDataFound != true)
                 {
                     KeyList.Length = 0;
@@ -829,6 +828,10 @@ namespace Welririx.MetaData {
                         }
                     }
                     sIn = "TBL.PRODFAMILYKEY IN (" + KeyList.ToString() + ")";
+                }
+                else if (eReturn.IsSuccess)
+                {
+                    sIn = "TBL.PRODFAMILYKEY IN (NULL)";
                 }
             }
             if (LicensedTables != null && LicensedTables.Tables.Count > 0)
@@ -1062,21 +1065,19 @@ namespace Welririx.MetaData {
 					}
                     if (bReadyForReleaseOnly)
                     {
-                        sSQL = sSQL + "AND ( TBL.READYFORRELEASE LIKE 'Y' ) ";
+                        sSQL = sSQL + "AND ( TBL.READYFORRELEASE LIKE 'Y' ) AND ( REFTBL.READYFORRELEASE LIKE 'Y' )";
                     }
 				}
 			}
 			else {
-				sSQL = "SELECT TBL.TABLEKEY TBLKEY, NULL REFTBLKEY FROM METADATA.DBTABLE TBL ";
+				sSQL = "SELECT TBL.TABLEKEY TBLKEY, NULL REFTBLKEY FROM METADATA.DBTABLE TBL WHERE TBL.TABLETYPE <> 'V' ";
 				if (bReadyForDeploymentOnly)
 				{
-					sSQL = sSQL + "WHERE ( TBL.STATUS = 1 OR TBL.STATUS = 3 ) ";
+					sSQL = sSQL + "AND ( TBL.STATUS = 1 OR TBL.STATUS = 3 ) ";
 				}
         if (bReadyForReleaseOnly)
         {
-          // The release filter must use AND when the status WHERE is already present, and WHERE
-          // otherwise.
-          sSQL = sSQL + (bReadyForDeploymentOnly ? "AND" : "WHERE") + " ( TBL.READYFORRELEASE LIKE 'Y' ) ";
+          sSQL = sSQL + "AND ( TBL.READYFORRELEASE LIKE 'Y' ) ";
         }
 				sSQL = sSQL + "UNION SELECT TBL.TABLEKEY TBLKEY, REFTBL.TABLEKEY REFTBLKEY FROM METADATA.DBTABLE TBL, METADATA.DBCOLUMN COL, METADATA.DBCOLUMNCONSTRAINTLINK LINK, METADATA.DBCONSTRAINT CON, METADATA.DBTABLE REFTBL, METADATA.DBCOLUMN REFCOL ";
 				sSQL = sSQL + "WHERE COL.TABLEKEY = TBL.TABLEKEY AND LINK.COLUMNKEY = COL.COLUMNKEY AND CON.CONSTRAINTKEY = LINK.CONSTRAINTKEY AND COL.READYFORDEPLOYMENT = 'Y' AND REFCOL.READYFORDEPLOYMENT = 'Y' AND CON.TYPE LIKE 'F' AND TBL.TABLETYPE <> 'V' AND REFTBL.TABLETYPE <> 'V' AND REFCOL.COLUMNKEY = LINK.REFCOLUMNKEY AND REFTBL.TABLEKEY = REFCOL.TABLEKEY AND TBL.TABLEKEY <> REFTBL.TABLEKEY ";
@@ -1159,14 +1160,15 @@ namespace Welririx.MetaData {
 						for (int i = 0; i < refTableKeys.Count; i++) {
 							refTableKey = refTableKeys[i];
 							// A reference to a table still in htTables blocks the move. A
-							// reference to a table already marked circular ends the walk without
-							// moving anything.
+							// reference to a table already marked circular is dropped, and the
+							// same table is checked again without it.
 							if (htTables.Contains(refTableKey)) {
 								bNoReferencedKeys = false;
 								break;
 							}
 							else if (aCircularRefTableKeys != null && aCircularRefTableKeys.Contains(refTableKey)) {
 								// Remove reference from tree, it is a circular reference
+								refTableKeys.Remove(refTableKey);
 								bFoundCircularRefTblKey = true;
 								break;
 							}
@@ -1188,19 +1190,17 @@ namespace Welririx.MetaData {
 						break;
 					}
 					if (bFoundCircularRefTblKey) {
-						break;
+						continue;
 					}
 				}
-				// If nothing could be moved, the first remaining table is taken out as a circular
-				// reference. It never enters the ordered list, and references to it stop blocking
-				// other tables.
+				// If nothing could be moved, the walk ended inside a cycle, and the table it ended
+				// on is taken out as a circular reference. It never enters the ordered list, and
+				// references to it stop blocking other tables.
 				if (!bFoundTableToMove) {
-					enumerator = htTables.GetEnumerator();
-					enumerator.MoveNext();
 					if (aCircularRefTableKeys == null)
 						aCircularRefTableKeys = new ArrayList();
-					aCircularRefTableKeys.Add(enumerator.Key);
-					htTables.Remove(enumerator.Key);
+					aCircularRefTableKeys.Add(tblKey);
+					htTables.Remove(tblKey);
 				}
 			}
 			return eReturn;

@@ -131,7 +131,10 @@ namespace Welririx.MetaData
                     oResult = StaticHelpers.ExecuteANonQuery(sSqlStmtUpdate, oProvider);
                     // The cache changes only after a verified write. On any other path the old
                     // cached value stays.
-                    m_tablespaces[key] = tablespace;
+                    if (oResult.IsSuccess)
+                    {
+                        m_tablespaces[key] = tablespace;
+                    }
                 }
                 else
                 {
@@ -617,7 +620,7 @@ namespace Welririx.MetaData
 
             Regex oRegEx = new Regex(@"(\w+)[.](\w+)", RegexOptions.Multiline);
             Match oMatch = oRegEx.Match(sCreateStmt.Substring("CREATE TABLE".Length));
-            if (oMatch != null)
+            if (oMatch.Success)
             {
                 sOwner = oMatch.Groups[1].ToString().ToUpper();
                 sTableName = oMatch.Groups[2].ToString().ToUpper();
@@ -643,7 +646,7 @@ namespace Welririx.MetaData
 
             Regex oRegEx = new Regex(@"(\w+)[.](\w+)", RegexOptions.Multiline);
             Match oMatch = oRegEx.Match(sSeqCreateStmt.Substring("CREATE SEQUENCE".Length));
-            if (oMatch != null)
+            if (oMatch.Success)
             {
                 sOwner = oMatch.Groups[1].ToString().ToUpper();
                 sSeqName = oMatch.Groups[2].ToString().ToUpper();
@@ -687,7 +690,7 @@ namespace Welririx.MetaData
                 oRegEx = new Regex(@"INDEX \w+[.](\w+) ON (\w+)[.](\w+)[(](.+)[)]", RegexOptions.Multiline);
             }
             Match oMatch = oRegEx.Match(sCreateStmt);
-            if (oMatch != null)
+            if (oMatch.Success)
             {
                 sOwner = oMatch.Groups[2].ToString().ToUpper();
                 sTableName = oMatch.Groups[3].ToString().ToUpper();
@@ -885,13 +888,13 @@ namespace Welririx.MetaData
             Regex oRegEx = new Regex(@"CONSTRAINT (\w+) CHECK[\(](.+)[\)]",
                 RegexOptions.Multiline);
             Match oMatch = oRegEx.Match(sCCLine);
-            if (oMatch != null)
+            if (oMatch.Success)
             {
                 sCCName = oMatch.Groups[1].ToString().ToUpper();
                 sCCText = oMatch.Groups[2].ToString().ToUpper();
                 oResult = Result.Success;
+                sCCText = StripUnmatchedEndingParen(sCCText);
             }
-            sCCText = StripUnmatchedEndingParen(sCCText);
 
             return oResult;
         }
@@ -1839,7 +1842,7 @@ namespace Welririx.MetaData
                 // On Oracle the owner is normalised the same way GetTablespace does, upper case
                 // with dots as underscores. The table name is used as given.
                 oResult = StaticHelpers.ExecuteAQuery("SELECT FKCON.CONSTRAINT_NAME FK_NAME, FKCON.OWNER FKTABLE_OWNER, FKCON.TABLE_NAME FKTABLE_NAME FROM ALL_CONSTRAINTS FKCON WHERE R_CONSTRAINT_NAME IN (SELECT PKCON.CONSTRAINT_NAME FROM ALL_CONSTRAINTS PKCON WHERE (PKCON.CONSTRAINT_TYPE = 'P' OR PKCON.CONSTRAINT_TYPE = 'U') AND PKCON.OWNER LIKE '" +
-                    QuoteLiteral(sTableOwner.ToUpper().Replace(".", "_")) + "' AND PKCON.TABLE_NAME LIKE '" + QuoteLiteral(sDBTableName) + "')",
+                    QuoteLiteral(sTableOwner.ToUpper().Replace(".", "_")) + "' AND PKCON.TABLE_NAME LIKE '" + QuoteLiteral(sDBTableName) + "' AND PKCON.OWNER = FKCON.R_OWNER)",
                     oProvider, out oDataSetLinks, false);
             }
 
@@ -1947,7 +1950,8 @@ namespace Welririx.MetaData
 
         #region Methods to delete constraints from a create statement.
         /// <summary>
-        /// Removes each "FOREIGN KEY(" clause along with the comma before it, up to the next comma.
+        /// Removes each "FOREIGN KEY(" clause along with the comma before it, up to the next comma
+        /// after its referenced columns.
         /// For the last clause it removes up to just before the final ")", so the closing
         /// parenthesis of the table stays.
         /// </summary>
@@ -1968,8 +1972,10 @@ namespace Welririx.MetaData
                 // The search goes back to the comma that starts the clause, so a foreign key must
                 // not be the first item in the list.
                 iIndex = sTemp.Substring(0, iIndex).LastIndexOf(",");
-                iIndex2 = (sTemp.Substring(iIndex + 1).IndexOf(",") + iIndex);
-                if (iIndex2 == -1 + iIndex)
+                // The clause ends at the next comma after its second ")", the one that closes its
+                // referenced columns, so the commas inside a multi-column key stay within it.
+                iIndex2 = sTemp.IndexOf(",", sTemp.IndexOf(")", sTemp.IndexOf(")", iIndex) + 1)) - 1;
+                if (iIndex2 == -2)
                 {
                     iIndex2 = sTemp.Substring(iIndex).LastIndexOf(")") - 1 + iIndex;
                 }

@@ -32,6 +32,11 @@ namespace Welririx.MetaData.Tests
             Assert.Equal(new object[] { ITEMTYPE, ITEM }, TablesInOrder("Inventory", out aCircular).ToArray());
             Assert.Null(aCircular);
             Assert.Equal(new object[] { ORDERS, ORDERITEM }, TablesInOrder("Orders", out aCircular).ToArray());
+            // Ordering every table leaves out views such as ORDERSUMMARY.
+            ArrayList aAll;
+            Assert.True(NewGenerator().GetTablesInOrder(null, null, TestDatabase.Provider, out aAll, out aCircular, true, false, false).IsSuccess);
+            Assert.Contains(ORDERITEM, aAll.ToArray());
+            Assert.DoesNotContain(1000023, aAll.ToArray());
 
             CDBStmtGen oStmtGen = NewGenerator();
             string sCreate, sInsertNullRec, sUpdateNullRec, sIndexes, sDeleteNullRec;
@@ -85,6 +90,25 @@ namespace Welririx.MetaData.Tests
         }
 
         [Fact]
+        public void WritesEachUniqueConstraintAsItsOwnClause()
+        {
+            TestDatabase.Execute("INSERT INTO METADATA.DBCONSTRAINT (CONSTRAINTKEY, TABLEKEY, TYPE, NAME) VALUES (100001204, " + ITEM + ", 'U', 'UQ_ITEM_TYPEPRICE')");
+            TestDatabase.Execute("INSERT INTO METADATA.DBCOLUMNCONSTRAINTLINK (CONSTRAINTKEY, COLUMNKEY, COLORDER) VALUES (100001204, 10000123, 1)");
+            TestDatabase.Execute("INSERT INTO METADATA.DBCOLUMNCONSTRAINTLINK (CONSTRAINTKEY, COLUMNKEY, COLORDER) VALUES (100001204, 10000125, 2)");
+            try
+            {
+                string sCreate, sInsertNullRec, sUpdateNullRec;
+                NewGenerator().MakeCreateTableStmt(ITEM, PlatformVendor.SQLServer, out sCreate, out sInsertNullRec, out sUpdateNullRec);
+                Assert.Contains("UNIQUE (NAME),\r\nUNIQUE (ITEMTYPEKEY, PRICE),", sCreate);
+            }
+            finally
+            {
+                TestDatabase.Execute("DELETE FROM METADATA.DBCOLUMNCONSTRAINTLINK WHERE CONSTRAINTKEY = 100001204");
+                TestDatabase.Execute("DELETE FROM METADATA.DBCONSTRAINT WHERE CONSTRAINTKEY = 100001204");
+            }
+        }
+
+        [Fact]
         public void ReportsCircularReferencesAndFamiliesWithoutTables()
         {
             // A foreign key back from ITEMTYPE to ITEM closes a cycle.
@@ -96,6 +120,11 @@ namespace Welririx.MetaData.Tests
                 ArrayList aKeys = TablesInOrder("Inventory", out aCircular);
                 Assert.NotNull(aCircular);
                 Assert.Equal(2, aKeys.Count + aCircular.Count);
+                // ORDERITEM, which takes a key to ITEM, is no part of the cycle and is ordered, as is
+                // whichever of ITEM and ITEMTYPE is left once the other breaks the cycle.
+                Assert.True(NewGenerator().GetTablesInOrderByProdFamilyName(new StringCollection { "Inventory", "Orders" }, TestDatabase.Provider, out aKeys, out aCircular, true, false, false).IsSuccess);
+                Assert.Single(aCircular);
+                Assert.Equal(ORDERITEM, aKeys[aKeys.Count - 1]);
             }
             finally
             {
