@@ -189,13 +189,15 @@ namespace Welririx.MetaData.Tests
         public void CreatesAFamilyAndThenAltersItToMatchItsChangedMetadata()
         {
             CreateFamilyMetadata();
+            Column(10008115, PARENT, "QUANTITY", "D", "NULL", "Y");
+            TestDatabase.Execute("UPDATE METADATA.DBCOLUMN SET DATAPRECISION = 10, DATASCALE = 0 WHERE COLUMNKEY = 10008115");
             int iLastLogKey = LastLogKey();
             MDInstaller oInstaller = new MDInstaller();
             Assert.True(oInstaller.Lock("MDInstallerDDLTests", Provider).IsSuccess);
             try
             {
                 Assert.True(QueueAndProcess(oInstaller).IsSuccess);
-                Assert.Equal("PARENTKEY int identity(4) NOT NULL, CODE nvarchar(20) NOT NULL, NAME nvarchar(40), NOTES nvarchar(0), PK(PARENTKEY), UNIQUE(CODE), CHECK CK_PARENT_NAME", Catalog("PARENT"));
+                Assert.Equal("PARENTKEY int identity(4) NOT NULL, CODE nvarchar(20) NOT NULL, NAME nvarchar(40), NOTES nvarchar(0), QUANTITY decimal(12), PK(PARENTKEY), UNIQUE(CODE), CHECK CK_PARENT_NAME", Catalog("PARENT"));
                 Assert.Equal("CHILDKEY int identity(4) NOT NULL, PARENTKEY int(4), LABEL nvarchar(40), NDX_CHILD_LABEL(LABEL), NDX_CHILD_PARENT(PARENTKEY), PK(CHILDKEY), FK(PARENTKEY) PARENT(PARENTKEY)", Catalog("CHILD"));
                 Assert.Empty(TestDatabase.Query("SELECT TABLEKEY FROM METADATA.DBTABLE WHERE PRODFAMILYKEY = " + FAMILY + " AND SYNCHRONIZEDDTTM IS NULL").Rows);
                 TestDatabase.Execute("INSERT INTO DDLTEST.PARENT (CODE, NAME) VALUES ('P1', 'First')");
@@ -214,7 +216,7 @@ namespace Welririx.MetaData.Tests
                 // The instance keeps the metadata it read until told to drop it.
                 oInstaller.ClearCacheOfMetaDataDefinitions();
                 Assert.True(QueueAndProcess(oInstaller).IsSuccess);
-                Assert.Equal("PARENTKEY int identity(4) NOT NULL, CODE nvarchar(20) NOT NULL, NAME nvarchar(80), NOTES nvarchar(0), PK(PARENTKEY), UNIQUE(CODE), CHECK CK_PARENT_NAME", Catalog("PARENT"));
+                Assert.Equal("PARENTKEY int identity(4) NOT NULL, CODE nvarchar(20) NOT NULL, NAME nvarchar(80), NOTES nvarchar(0), QUANTITY decimal(12), PK(PARENTKEY), UNIQUE(CODE), CHECK CK_PARENT_NAME", Catalog("PARENT"));
                 Assert.Equal("CHILDKEY int identity(4) NOT NULL, PARENTKEY int(4), LABEL nvarchar(40) NOT NULL, OTHERKEY int(4), NDX_CHILD_PARENT(PARENTKEY), PK(CHILDKEY), "
                     + "FK(OTHERKEY) PARENT(PARENTKEY), FK(PARENTKEY) PARENT(PARENTKEY), CHECK CK_CHILD_OTHER", Catalog("CHILD"));
                 // The row's NULL label is filled with a blank.
@@ -222,6 +224,8 @@ namespace Welririx.MetaData.Tests
                 Assert.Empty(TestDatabase.Query("SELECT SQLSTMT FROM METADATA.DBLOG WHERE ERROR <> 'Success' AND LOGKEY > " + iLastLogKey).Rows);
                 // NVARCHAR(MAX), which the catalog reports with length 0, is not altered again.
                 Assert.Empty(TestDatabase.Query("SELECT SQLSTMT FROM METADATA.DBLOG WHERE SQLSTMT LIKE '%ALTER COLUMN NOTES%' AND LOGKEY > " + iLastLogKey).Rows);
+                // Nor is DECIMAL(10, 0), which the metadata writes with its zero decimal places.
+                Assert.Empty(TestDatabase.Query("SELECT SQLSTMT FROM METADATA.DBLOG WHERE SQLSTMT LIKE '%ALTER COLUMN QUANTITY%' AND LOGKEY > " + iLastLogKey).Rows);
             }
             finally
             {
@@ -286,27 +290,6 @@ namespace Welririx.MetaData.Tests
                 Assert.Equal("CHILDKEY int(4) NOT NULL, PARENTKEY int(4), LABEL nvarchar(40), NEWKEY int(4) NOT NULL, NDX_CHILD_LABEL(LABEL), NDX_CHILD_PARENT(PARENTKEY), PK(CHILDKEY, NEWKEY), "
                     + "FK(PARENTKEY) PARENT(PARENTKEY)", Catalog("CHILD"));
                 Assert.Empty(TestDatabase.Query("SELECT SQLSTMT FROM METADATA.DBLOG WHERE ERROR <> 'Success' AND LOGKEY > " + iLastLogKey).Rows);
-            }
-            finally
-            {
-                oInstaller.UnLock(Provider);
-                DropFamily();
-            }
-        }
-
-        [Fact]
-        public void LeavesADecimalColumnWithoutDecimalPlacesAsItIs()
-        {
-            CreateFamilyMetadata();
-            Column(10008115, PARENT, "QUANTITY", "D", "NULL", "Y");
-            TestDatabase.Execute("UPDATE METADATA.DBCOLUMN SET DATAPRECISION = 10, DATASCALE = 0 WHERE COLUMNKEY = 10008115");
-            MDInstaller oInstaller = new MDInstaller();
-            Assert.True(oInstaller.Lock("MDInstallerDDLTests", Provider).IsSuccess);
-            try
-            {
-                Assert.True(QueueAndProcess(oInstaller).IsSuccess);
-                Assert.True(oInstaller.CreateDBAlterationForProductFamilies(new ArrayList { "DdlTest" }, true, Provider, new WebStatusInformer(), false, false, null).IsSuccess);
-                Assert.Empty(TestDatabase.Query("SELECT SQLSTMT FROM METADATA.DBPENDINGMODIFICATIONS WHERE SQLSTMT LIKE '%QUANTITY%'").Rows);
             }
             finally
             {
