@@ -101,7 +101,8 @@ namespace Welririx.MetaData
                     if (true == ret.IsSuccess)
                         ret = StaticHelpers.RemovePKConstraint(sTemp, out sTemp);
 
-                    if (true == ret.IsSuccess)
+                    // RemoveUniqConstraint takes one UNIQUE clause a call, so it runs once for each.
+                    while (true == ret.IsSuccess && sTemp.IndexOf("UNIQUE (") > -1)
                         ret = StaticHelpers.RemoveUniqConstraint(sTemp, out sTemp);
 
                     sCreateTableStmt = sTemp;

@@ -299,7 +299,7 @@ namespace Welririx.MetaData.Tests
         }
 
         [Fact]
-        public void TableConverterReAddsOnlyItsOwnFamilysForeignKeysAndCreatesATableWithoutANullRecord()
+        public void TableConverterReAddsOnlyItsOwnFamilysForeignKeysAndCreatesTablesWithoutANullRecordOrLinkage()
         {
             CreateFamilyMetadata();
             // A second family with tables of the same names, linked through other columns.
@@ -319,6 +319,10 @@ namespace Welririx.MetaData.Tests
                 // No null-record statements at all for a new table.
                 Assert.True(oConverter.AddCreateOrAlterCommands("CREATE TABLE DDLTEST.PLAIN\r\n(\r\nID INTEGER)", "", "", null, null, false).IsSuccess);
                 Assert.Contains("CREATE TABLE DDLTEST.PLAIN\r\n(\r\nID INTEGER)", Unprocessed());
+
+                // Without its linkage a new table loses each of its unique keys.
+                Assert.True(oConverter.AddCreateOrAlterCommands("CREATE TABLE DDLTEST.PAIRS\r\n(\r\nA INTEGER,\r\nB INTEGER,\r\nUNIQUE (A),\r\nUNIQUE (B))", "", "", null, null, true).IsSuccess);
+                Assert.Contains("CREATE TABLE DDLTEST.PAIRS\r\n(\r\nA INTEGER,\r\nB INTEGER)", Unprocessed());
             }
             finally
             {
