@@ -3517,8 +3517,8 @@ namespace Welririx.MetaData
                 {
                     if (bOKToAttemptALock)
                     {
-                        // LockProcessState ignores its update result, so a failed update still
-                        // sets m_bAlreadyLocked.
+                        // A failed update, other than on a missing lock table, leaves
+                        // m_bAlreadyLocked unset.
                         oResult = LockProcessState(sUser, oProvider);
                     }
                 }
@@ -3626,7 +3626,12 @@ namespace Welririx.MetaData
 
             string sSQL = "UPDATE METADATA.DBINPROCESSSTATE SET STARTDTTM = " + sNow + ", " +
                           "MODBY = '" + (sUser ?? "").Replace("'", "''") + "'";
-            StaticHelpers.ExecuteANonQuery(sSQL, oProvider, false);
+            oResult = StaticHelpers.ExecuteANonQuery(sSQL, oProvider, false);
+            // A missing lock table counts as free, as in CanWeAttemptALock.
+            if (oResult.Code == 6006)
+            {
+                oResult = Result.Success;
+            }
 
             return oResult;
         }
