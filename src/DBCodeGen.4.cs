@@ -216,22 +216,8 @@ namespace Welririx.MetaData
 						new CodeCommentStatement(
 						"Set our component's table name to the name as it appears in the database.", false));
 
-					// m_sRepresentedValueOfTABLENAMEVARIABLE contains the actual table name.
-					String oStatement_SetTableName_TagValue = null;
-					// When the table's name equals the represented table-name value, the tag is the
-					// TABLENAMEVARIABLE member instead of a quoted literal; any other table's tag is
-					// its name as a string literal.
-					if (oOurTable.sTableName.CompareTo(m_sRepresentedValueOfTABLENAMEVARIABLE) == 0)
-					{
-						oStatement_SetTableName_TagValue = this.TABLENAMEVARIABLE;
-					}
-					else
-					{
-						// The oOurTable.sTableName is sourced from MetaData
-						oStatement_SetTableName_TagValue = "\"" + oOurTable.sTableName + "\"";
-					}
-					// Whatever the tag, the assignment's target is the TABLENAMEVARIABLE member
-					// and its value is the table's name, quoted.
+					// The assignment's target is the TABLENAMEVARIABLE member and its value is the
+					// table's name, quoted.
 					oCodeConstructor.Statements.Add(
 						new CodeAssignStatement(
 						new CodePropertyReferenceExpression(null, this.TABLENAMEVARIABLE),
