@@ -86,7 +86,7 @@ namespace Welririx.MetaData
 			string sFilePathAndName_Xml = sFilePathAndName + ".xml";
 			if (File.Exists(sFilePathAndName_Xml))
 			{
-				oDataSet = oDataSet = new DataSet();
+				oDataSet = new DataSet();
 				oDataSet.ReadXml(sFilePathAndName_Xml, XmlReadMode.ReadSchema); 
 			}
 			
@@ -128,7 +128,7 @@ namespace Welririx.MetaData
 				{
 					FileStream fileStream = new FileStream(sFilePathAndName + ".md", FileMode.Create);
 					BinaryWriter binaryWriter = new BinaryWriter(fileStream);
-					binaryWriter.Write((byte[]) this.m_oOutPut);
+					binaryWriter.Write(this.m_oOutPut);
 					fileStream.Flush();
 					fileStream.Close();
 					binaryWriter.Close();
@@ -228,23 +228,23 @@ namespace Welririx.MetaData
 				
 				// encrypt it
 				
-				byte [] arrSTateTable = new byte[m_nStateTableLen];
-                m_nStateTable.CopyTo(arrSTateTable, 0);
+				byte [] arrStateTable = new byte[m_nStateTableLen];
+                m_nStateTable.CopyTo(arrStateTable, 0);
 				
 				for(long index = 0; index < arrInputBytes.Length; ++index)
 				{
 					lIndex1 = ( lIndex1 + 1 ) % m_nStateTableLen;
-					lIndex2 = ( lIndex2 + arrSTateTable[lIndex1] ) % m_nStateTableLen;
+					lIndex2 = ( lIndex2 + arrStateTable[lIndex1] ) % m_nStateTableLen;
 					
 					// swap
 					
-					byte bTemp = arrSTateTable[lIndex1];
-					arrSTateTable[lIndex1] = arrSTateTable[lIndex2];
-					arrSTateTable[lIndex2] = bTemp;
+					byte bTemp = arrStateTable[lIndex1];
+					arrStateTable[lIndex1] = arrStateTable[lIndex2];
+					arrStateTable[lIndex2] = bTemp;
 					
 					byte oInput = arrInputBytes[index];
 
-					byte oKeyByte = arrSTateTable[(arrSTateTable[lIndex1] + arrSTateTable[lIndex2]) % m_nStateTableLen];
+					byte oKeyByte = arrStateTable[(arrStateTable[lIndex1] + arrStateTable[lIndex2]) % m_nStateTableLen];
 					
 					m_oOutPut[index] = (byte)(oInput ^ (oKeyByte));
 				}
