@@ -1259,11 +1259,11 @@ namespace Welririx.MetaData
       result = DataServices.ExecSQL(oProvider, sql, null, out oDataSet);
       if (result.IsSuccess && !result.IsNoDataFound)
       {
-        foreach (DataRow asDataRow in oDataSet.Tables[0].Rows)
+        foreach (DataRow oDataRow in oDataSet.Tables[0].Rows)
         {
-          string PFName = asDataRow["PFNAME"].ToString();
-          string tblName = asDataRow["TBLNAME"].ToString();
-          string wClause = asDataRow["WHERECLAUSE"].ToString();
+          string PFName = oDataRow["PFNAME"].ToString();
+          string tblName = oDataRow["TBLNAME"].ToString();
+          string wClause = oDataRow["WHERECLAUSE"].ToString();
           result = this.WriteTableAsXmlFile(PFName, tblName, wClause, oProvider, bEncrypt);
           if (result.HasFailed)
           {
