@@ -137,11 +137,11 @@ namespace Welririx.MetaData
 								{
 									// now determine where we are going to put the files
 									string sBusinessObjWebServiceOutputPath = m_sDestFilePath;
-									string deKeyNoPeriods = (string)deBusinessObject.Value;
+									string sProductFamily = (string)deBusinessObject.Value;
 									
 									// The product family name becomes nested folders: family
 									// "Fam.Sub" writes to <dest>\Fam\Sub.
-									sBusinessObjWebServiceOutputPath = sBusinessObjWebServiceOutputPath + "\\" +  deKeyNoPeriods.Replace(".", "\\");
+									sBusinessObjWebServiceOutputPath = sBusinessObjWebServiceOutputPath + "\\" +  sProductFamily.Replace(".", "\\");
 									LogMessage(string.Format("***** Class '{0}': Processing - Sending files to {1} *****", sBusinessObject, sBusinessObjWebServiceOutputPath));
 									
 									// generate base code file
