@@ -2515,18 +2515,18 @@ namespace Welririx.MetaData
 		///
 		private bool HasNonSerializableParams(MethodInfo miMethod)
 		{
-			bool bIsSerializable = false;
+			bool bHasNonSerializableParam = false;
 			foreach (ParameterInfo oPInfo in miMethod.GetParameters())
 			{
 				// The loop stops at the first non-serializable parameter; a method with no
 				// parameters returns false.
-				bIsSerializable = !this.IsSerializable(oPInfo.ParameterType.UnderlyingSystemType, true);
-				if (bIsSerializable)
+				bHasNonSerializableParam = !this.IsSerializable(oPInfo.ParameterType.UnderlyingSystemType, true);
+				if (bHasNonSerializableParam)
 				{
 					break;
 				}
 			}
-			return bIsSerializable;
+			return bHasNonSerializableParam;
 		}
 		
 		///
