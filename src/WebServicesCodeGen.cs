@@ -2565,8 +2565,7 @@ namespace Welririx.MetaData
 			{
 				foreach (Type tRefObj in tRefObjects)
 				{
-					Type tNextRefObj = tRefObj as Type;
-					if (!IsSerializable(tNextRefObj, true))
+					if (!IsSerializable(tRefObj, true))
 					{
 						bHasNonSerializableTypes = true;
 						break;
