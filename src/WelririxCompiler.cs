@@ -37,8 +37,6 @@ namespace Welririx.MetaData
             oErrors = null;
             CompilerResults mResults = null;
             string sAssemblyName = sProductFamily;
-            string mSourceCodePath = dstSourceCodePath;
-            string mOutputPath = dstAssemblyPath; 
 
             // The interface assembly is built only for the WELRIRIX owner, compared
             // case-insensitively, and never for web service builds. Every other owner compiles the
@@ -46,7 +44,7 @@ namespace Welririx.MetaData
             if (!bWebService && mBestResult.IsSuccess && (sAgencyOwner.ToUpper().CompareTo("WELRIRIX") == 0))
             {
 				mBestResult = CompileInterfaceAssembly(
-					sProductFamily, mSourceCodePath, mOutputPath, ref sAssemblyName, out mResults);
+					sProductFamily, dstSourceCodePath, dstAssemblyPath, ref sAssemblyName, out mResults);
             }
             
             if (mBestResult.IsSuccess)
@@ -57,7 +55,7 @@ namespace Welririx.MetaData
                 if (mResults == null || mResults.Errors.Count == 0)
                 {
                     mBestResult = CompileClassAssembly(
-                        sProductFamily, sAgencyOwner, mSourceCodePath, mOutputPath, ref sAssemblyName, aReferencedBusObjs,out mResults, bWebService);
+                        sProductFamily, sAgencyOwner, dstSourceCodePath, dstAssemblyPath, ref sAssemblyName, aReferencedBusObjs,out mResults, bWebService);
                 }
             }
 
