@@ -2910,12 +2910,12 @@ namespace Welririx.MetaData
 					if (oNode != null)
 					{
 						string[] sLines = oNode.InnerXml.Split('\n');
-						foreach (string sargLine in sLines)
+						foreach (string sLine in sLines)
 						{
 						    // Lines are trimmed and "//" removed before being used as both
 						    // description and doc comments.
-						    desc.Append(sargLine.Trim().Replace(@"//", string.Empty));
-							oCSC.Add(new CodeCommentStatement(sargLine.Trim().Replace(@"//", string.Empty), true));
+						    desc.Append(sLine.Trim().Replace(@"//", string.Empty));
+							oCSC.Add(new CodeCommentStatement(sLine.Trim().Replace(@"//", string.Empty), true));
 						}
 					}
 					else
