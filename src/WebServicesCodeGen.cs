@@ -137,11 +137,11 @@ namespace Welririx.MetaData
 								{
 									// now determine where we are going to put the files
 									string sBusinessObjWebServiceOutputPath = m_sDestFilePath;
-									string deKeyNoPeriods = (string)deBusinessObject.Value;
+									string sProductFamily = (string)deBusinessObject.Value;
 									
 									// The product family name becomes nested folders: family
 									// "Fam.Sub" writes to <dest>\Fam\Sub.
-									sBusinessObjWebServiceOutputPath = sBusinessObjWebServiceOutputPath + "\\" +  deKeyNoPeriods.Replace(".", "\\");
+									sBusinessObjWebServiceOutputPath = sBusinessObjWebServiceOutputPath + "\\" +  sProductFamily.Replace(".", "\\");
 									LogMessage(string.Format("***** Class '{0}': Processing - Sending files to {1} *****", sBusinessObject, sBusinessObjWebServiceOutputPath));
 									
 									// generate base code file
@@ -2515,18 +2515,18 @@ namespace Welririx.MetaData
 		///
 		private bool HasNonSerializableParams(MethodInfo miMethod)
 		{
-			bool bIsSerializable = false;
+			bool bHasNonSerializableParam = false;
 			foreach (ParameterInfo oPInfo in miMethod.GetParameters())
 			{
 				// The loop stops at the first non-serializable parameter; a method with no
 				// parameters returns false.
-				bIsSerializable = !this.IsSerializable(oPInfo.ParameterType.UnderlyingSystemType, true);
-				if (bIsSerializable)
+				bHasNonSerializableParam = !this.IsSerializable(oPInfo.ParameterType.UnderlyingSystemType, true);
+				if (bHasNonSerializableParam)
 				{
 					break;
 				}
 			}
-			return bIsSerializable;
+			return bHasNonSerializableParam;
 		}
 		
 		///
@@ -2565,8 +2565,7 @@ namespace Welririx.MetaData
 			{
 				foreach (Type tRefObj in tRefObjects)
 				{
-					Type tNextRefObj = tRefObj as Type;
-					if (!IsSerializable(tNextRefObj, true))
+					if (!IsSerializable(tRefObj, true))
 					{
 						bHasNonSerializableTypes = true;
 						break;
@@ -2911,12 +2910,12 @@ namespace Welririx.MetaData
 					if (oNode != null)
 					{
 						string[] sLines = oNode.InnerXml.Split('\n');
-						foreach (string sargLine in sLines)
+						foreach (string sLine in sLines)
 						{
 						    // Lines are trimmed and "//" removed before being used as both
 						    // description and doc comments.
-						    desc.Append(sargLine.Trim().Replace(@"//", string.Empty));
-							oCSC.Add(new CodeCommentStatement(sargLine.Trim().Replace(@"//", string.Empty), true));
+						    desc.Append(sLine.Trim().Replace(@"//", string.Empty));
+							oCSC.Add(new CodeCommentStatement(sLine.Trim().Replace(@"//", string.Empty), true));
 						}
 					}
 					else
