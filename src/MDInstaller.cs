@@ -3824,7 +3824,7 @@ namespace Welririx.MetaData
                 foreach (DataRow oDataRow in oDataSet.Tables[0].Rows)
                 {
                     string sType = oDataRow["TYPE"].ToString();
-                    int iOrdering = ServerApplication.GetInt(oDataRow["ORDERING"]);
+                    PendingModOrder eOrdering = (PendingModOrder)ServerApplication.GetInt(oDataRow["ORDERING"]);
                     bool bTransactionalStatement = false;
                     bool bTransaction2Statement = false;
                     bool bTransaction3Statement = false;
@@ -3849,17 +3849,17 @@ namespace Welririx.MetaData
                             }
                         }
                     }
-                    // Ordering 14 statements run through the once-only path, so an identical
+                    // AddPrivileges_Oracle statements run through the once-only path, so an identical
                     // statement text queued more than once goes to the database a single time.
                     // Later copies are still flagged as processed.
-                    if (iOrdering == 14) //Handles Foreign Keys created multiple times even when they have failed prior
+                    if (eOrdering == PendingModOrder.AddPrivileges_Oracle) //Handles Foreign Keys created multiple times even when they have failed prior
                     {
                         bTransactionalStatement = true;
                     }
-                    else if (iOrdering == 6 || iOrdering == 7 || iOrdering == 3 || iOrdering == 4 || iOrdering == 2 || iOrdering == 5) //Basic ddl statements (DBI, DBD, DBA)
+                    else if (eOrdering == PendingModOrder.DropCC || eOrdering == PendingModOrder.DropColumn || eOrdering == PendingModOrder.DropFK || eOrdering == PendingModOrder.DropIndex || eOrdering == PendingModOrder.DropNullRec || eOrdering == PendingModOrder.DropPKorU) //Basic ddl statements (DBI, DBD, DBA)
                     {
                         bTransaction2Statement = true;
-                    }else if(iOrdering == 13) //Unsure of when this would hit, but we know that it can't be done within a transaction
+                    }else if(eOrdering == PendingModOrder.AddPrivileges_SqlServer) //Unsure of when this would hit, but we know that it can't be done within a transaction
                     {
                         bTransaction3Statement = true;
                     }
