@@ -493,7 +493,6 @@ namespace Welririx.MetaData
             string sCheckStmts = "";
             string sCreateSequence="";
             TableConverter oTable = new TableConverter(bAllowColumnDropping, oProvider);
-            IndexConverter oIndex = new IndexConverter(oProvider);
             if (oResult.IsSuccess && m_oDBStmts == null)
             {
                 m_oDBStmts = new CDBStmtGen();
@@ -1205,7 +1204,6 @@ namespace Welririx.MetaData
                 string sWhere = "";
                 int iCounter = 0;
 
-                DateTime dtNow = ServerApplication.GetDateNow();
                 bool bResetRecord = true;
                 bool bModifyingAccessControl = false;
                 // CORE_LICENSE.LICENSE rows are matched on LICENSENAME plus LICENSETYPE, not on
@@ -1614,7 +1612,6 @@ namespace Welririx.MetaData
             string sWhere = "";
             int iCounter = 0;
 
-            DateTime dtNow = ServerApplication.GetDateNow();
             bool bResetRecord = true;
             bool bModifyingAccessControl = false;
             if ((sOwner.ToUpper().CompareTo("CORE_LICENSE") == 0) && (sTableName.ToUpper().CompareTo("LICENSE") == 0))
@@ -2078,7 +2075,6 @@ namespace Welririx.MetaData
             try
             {
                 string sWhere = "";
-                int iErrorCountForReporting = 0;
                 int iCounter = 0;
 
                 string sCustomInnerJoin = null;
@@ -2091,8 +2087,6 @@ namespace Welririx.MetaData
                 Hashtable oPrimaryKeysNeededForAuditing = null;
                 ArrayList oPrimaryKeysNeededForAuditing_ALL = new ArrayList(0);
 
-
-                DateTime dtNow = ServerApplication.GetDateNow();
 
                 if (oPKs == null)
                 {
@@ -2573,7 +2567,6 @@ namespace Welririx.MetaData
         {
             Result oResult = Result.Success;
             string sWhere = "";
-            int iErrorCountForReporting = 0;
             int iCounter = 0;
 
             string sCustomInnerJoin = null;
@@ -2585,8 +2578,6 @@ namespace Welririx.MetaData
             Object oModifiedParentColumnKey2 = null;
             Hashtable oPrimaryKeysNeededForAuditing = null;
             ArrayList oPrimaryKeysNeededForAuditing_ALL = new ArrayList(0);
-
-            DateTime dtNow = ServerApplication.GetDateNow();
 
             // A null key list falls back to the keys parsed from the create script for this table.
             if (oPKs == null)
@@ -3823,7 +3814,6 @@ namespace Welririx.MetaData
                 var exceptionlist = new List<SqlError>();
                 foreach (DataRow oDataRow in oDataSet.Tables[0].Rows)
                 {
-                    string sType = oDataRow["TYPE"].ToString();
                     PendingModOrder eOrdering = (PendingModOrder)ServerApplication.GetInt(oDataRow["ORDERING"]);
                     bool bTransactionalStatement = false;
                     bool bTransaction2Statement = false;
