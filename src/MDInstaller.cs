@@ -2530,10 +2530,10 @@ namespace Welririx.MetaData
 
                         foreach (string sPK in oPKs) 
                         {
-                            foreach (Hashtable var in oPrimaryKeysNeededForAuditing_ALL)
+                            foreach (Hashtable oRowPrimaryKeys in oPrimaryKeysNeededForAuditing_ALL)
                             {
                                 //newPK may have value...."9" but mayNOT be a STRING of "9".
-                                oCoreNeedsReset.Add(var[sPK].ToString(), var[sPK].ToString());
+                                oCoreNeedsReset.Add(oRowPrimaryKeys[sPK].ToString(), oRowPrimaryKeys[sPK].ToString());
                             }
                         }
                     }
@@ -3003,10 +3003,10 @@ namespace Welririx.MetaData
 
                     foreach (string sPK in oPKs)
                     {
-                        foreach(Hashtable var in oPrimaryKeysNeededForAuditing_ALL)
+                        foreach(Hashtable oRowPrimaryKeys in oPrimaryKeysNeededForAuditing_ALL)
                         { 
                             //newPK may have value...."9" but mayNOT be a STRING of "9".
-                            oCoreNeedsReset.Add(var[sPK].ToString(), var[sPK].ToString());
+                            oCoreNeedsReset.Add(oRowPrimaryKeys[sPK].ToString(), oRowPrimaryKeys[sPK].ToString());
                         }
                     }
                 }
@@ -3051,9 +3051,9 @@ namespace Welririx.MetaData
             }
             if (oResult.IsSuccess)
             {
-                for (int c = sMetaDataCreateStmts.Length,a=0; oResult.IsSuccess && a < c; a++)
+                for (int iStmtCount = sMetaDataCreateStmts.Length,iStmt=0; oResult.IsSuccess && iStmt < iStmtCount; iStmt++)
                 {
-                    string sCommand = sMetaDataCreateStmts[a];
+                    string sCommand = sMetaDataCreateStmts[iStmt];
                     if (oResult.IsSuccess && sCommand.Trim().Length > 0)
                     { //Insure that we DO have an assumed create statement (as the split(~) may return an empty value).
                         string sCreateTable = StaticHelpers.ExtractJustCreateTableTopSection(sCommand);
@@ -3816,8 +3816,8 @@ namespace Welririx.MetaData
                 {
                     PendingModOrder eOrdering = (PendingModOrder)ServerApplication.GetInt(oDataRow["ORDERING"]);
                     bool bTransactionalStatement = false;
-                    bool bTransaction2Statement = false;
-                    bool bTransaction3Statement = false;
+                    bool bWarnOnlyStatement = false;
+                    bool bNonTransactionalStatement = false;
                     int iKey = int.Parse(oDataRow["MODIFICATIONKEY"].ToString());
                     string sSql = oDataRow["SQLSTMT"].ToString();
                     string sTableName = (string)oDataRow["AFFECTEDTABLENAME"];
@@ -3848,10 +3848,10 @@ namespace Welririx.MetaData
                     }
                     else if (eOrdering == PendingModOrder.DropCC || eOrdering == PendingModOrder.DropColumn || eOrdering == PendingModOrder.DropFK || eOrdering == PendingModOrder.DropIndex || eOrdering == PendingModOrder.DropNullRec || eOrdering == PendingModOrder.DropPKorU) //Basic ddl statements (DBI, DBD, DBA)
                     {
-                        bTransaction2Statement = true;
+                        bWarnOnlyStatement = true;
                     }else if(eOrdering == PendingModOrder.AddPrivileges_SqlServer) //Unsure of when this would hit, but we know that it can't be done within a transaction
                     {
-                        bTransaction3Statement = true;
+                        bNonTransactionalStatement = true;
                     }
                     if (oInformer != null)
                     {
@@ -3861,11 +3861,11 @@ namespace Welririx.MetaData
                     {
                         oResult = ProcessThisCommandOnceOnly(iKey, sSql, oProvider, ref oProcessOnceOnly, bWarnOnly);
                     }
-                    else if (bTransaction2Statement)
+                    else if (bWarnOnlyStatement)
                     {
                         oResult = ProcessThisCommandOnceOnly(iKey, sSql, oProvider, ref oProcessOnceOnly, true);
                     }
-                    else if (bTransaction3Statement)
+                    else if (bNonTransactionalStatement)
                     {
                         oResult = ProcessThisCommandOnceOnlyWithoutATransaction(iKey, sSql, oProvider, ref oProcessOnceOnly, bWarnOnly);
                     }
@@ -4225,8 +4225,8 @@ namespace Welririx.MetaData
                             Hashtable oHashTableTablesInstalled = new Hashtable(0);
                             foreach (DataRow oDataRow in oInstalledTables.Tables[0].Rows)
                             {
-                                string var = oDataRow["NAME"].ToString().ToUpper();
-                                oHashTableTablesInstalled.Add(var, var);
+                                string sInstalledTableName = oDataRow["NAME"].ToString().ToUpper();
+                                oHashTableTablesInstalled.Add(sInstalledTableName, sInstalledTableName);
                             }
 
                             //Compare found tables against installed tables - and pull only for the NON-comparison list.
@@ -4415,13 +4415,13 @@ namespace Welririx.MetaData
         private Result InsertTwoItemPair(CDBProvider Provider, string OwnerAndTable, string Item1Name, string Item2Name, int Item1Value, int Item2Value)
         {
             Result oResult = Result.Success;
-            string sSQLStmt1 = "Select Count(*) As Count From " + OwnerAndTable + " Where " + Item1Name + " = " + Item1Value + " And " + Item2Name + " = " + Item2Value;
-            string sSQLStmt2 = "INSERT INTO " + OwnerAndTable + " (" + Item1Name + "," + Item2Name + ") VALUES (" + Item1Value.ToString() + "," + Item2Value.ToString() + ")";
+            string sCountStmt = "Select Count(*) As Count From " + OwnerAndTable + " Where " + Item1Name + " = " + Item1Value + " And " + Item2Name + " = " + Item2Value;
+            string sInsertStmt = "INSERT INTO " + OwnerAndTable + " (" + Item1Name + "," + Item2Name + ") VALUES (" + Item1Value.ToString() + "," + Item2Value.ToString() + ")";
 
-            bool bRecordsExist = RecordsExist(Provider, sSQLStmt1);
+            bool bRecordsExist = RecordsExist(Provider, sCountStmt);
             if (!bRecordsExist)
             {
-                oResult = StaticHelpers.ExecuteANonQuery(sSQLStmt2, Provider);
+                oResult = StaticHelpers.ExecuteANonQuery(sInsertStmt, Provider);
             }
             return oResult;
         }
