@@ -493,7 +493,6 @@ namespace Welririx.MetaData
             string sCheckStmts = "";
             string sCreateSequence="";
             TableConverter oTable = new TableConverter(bAllowColumnDropping, oProvider);
-            IndexConverter oIndex = new IndexConverter(oProvider);
             if (oResult.IsSuccess && m_oDBStmts == null)
             {
                 m_oDBStmts = new CDBStmtGen();
@@ -1205,7 +1204,6 @@ namespace Welririx.MetaData
                 string sWhere = "";
                 int iCounter = 0;
 
-                DateTime dtNow = ServerApplication.GetDateNow();
                 bool bResetRecord = true;
                 bool bModifyingAccessControl = false;
                 // CORE_LICENSE.LICENSE rows are matched on LICENSENAME plus LICENSETYPE, not on
@@ -1614,7 +1612,6 @@ namespace Welririx.MetaData
             string sWhere = "";
             int iCounter = 0;
 
-            DateTime dtNow = ServerApplication.GetDateNow();
             bool bResetRecord = true;
             bool bModifyingAccessControl = false;
             if ((sOwner.ToUpper().CompareTo("CORE_LICENSE") == 0) && (sTableName.ToUpper().CompareTo("LICENSE") == 0))
@@ -2078,7 +2075,6 @@ namespace Welririx.MetaData
             try
             {
                 string sWhere = "";
-                int iErrorCountForReporting = 0;
                 int iCounter = 0;
 
                 string sCustomInnerJoin = null;
@@ -2091,8 +2087,6 @@ namespace Welririx.MetaData
                 Hashtable oPrimaryKeysNeededForAuditing = null;
                 ArrayList oPrimaryKeysNeededForAuditing_ALL = new ArrayList(0);
 
-
-                DateTime dtNow = ServerApplication.GetDateNow();
 
                 if (oPKs == null)
                 {
@@ -2536,10 +2530,10 @@ namespace Welririx.MetaData
 
                         foreach (string sPK in oPKs) 
                         {
-                            foreach (Hashtable var in oPrimaryKeysNeededForAuditing_ALL)
+                            foreach (Hashtable oRowPrimaryKeys in oPrimaryKeysNeededForAuditing_ALL)
                             {
                                 //newPK may have value...."9" but mayNOT be a STRING of "9".
-                                oCoreNeedsReset.Add(var[sPK].ToString(), var[sPK].ToString());
+                                oCoreNeedsReset.Add(oRowPrimaryKeys[sPK].ToString(), oRowPrimaryKeys[sPK].ToString());
                             }
                         }
                     }
@@ -2573,7 +2567,6 @@ namespace Welririx.MetaData
         {
             Result oResult = Result.Success;
             string sWhere = "";
-            int iErrorCountForReporting = 0;
             int iCounter = 0;
 
             string sCustomInnerJoin = null;
@@ -2585,8 +2578,6 @@ namespace Welririx.MetaData
             Object oModifiedParentColumnKey2 = null;
             Hashtable oPrimaryKeysNeededForAuditing = null;
             ArrayList oPrimaryKeysNeededForAuditing_ALL = new ArrayList(0);
-
-            DateTime dtNow = ServerApplication.GetDateNow();
 
             // A null key list falls back to the keys parsed from the create script for this table.
             if (oPKs == null)
@@ -3012,10 +3003,10 @@ namespace Welririx.MetaData
 
                     foreach (string sPK in oPKs)
                     {
-                        foreach(Hashtable var in oPrimaryKeysNeededForAuditing_ALL)
+                        foreach(Hashtable oRowPrimaryKeys in oPrimaryKeysNeededForAuditing_ALL)
                         { 
                             //newPK may have value...."9" but mayNOT be a STRING of "9".
-                            oCoreNeedsReset.Add(var[sPK].ToString(), var[sPK].ToString());
+                            oCoreNeedsReset.Add(oRowPrimaryKeys[sPK].ToString(), oRowPrimaryKeys[sPK].ToString());
                         }
                     }
                 }
@@ -3060,9 +3051,9 @@ namespace Welririx.MetaData
             }
             if (oResult.IsSuccess)
             {
-                for (int c = sMetaDataCreateStmts.Length,a=0; oResult.IsSuccess && a < c; a++)
+                for (int iStmtCount = sMetaDataCreateStmts.Length,iStmt=0; oResult.IsSuccess && iStmt < iStmtCount; iStmt++)
                 {
-                    string sCommand = sMetaDataCreateStmts[a];
+                    string sCommand = sMetaDataCreateStmts[iStmt];
                     if (oResult.IsSuccess && sCommand.Trim().Length > 0)
                     { //Insure that we DO have an assumed create statement (as the split(~) may return an empty value).
                         string sCreateTable = StaticHelpers.ExtractJustCreateTableTopSection(sCommand);
@@ -3823,11 +3814,10 @@ namespace Welririx.MetaData
                 var exceptionlist = new List<SqlError>();
                 foreach (DataRow oDataRow in oDataSet.Tables[0].Rows)
                 {
-                    string sType = oDataRow["TYPE"].ToString();
-                    int iOrdering = ServerApplication.GetInt(oDataRow["ORDERING"]);
+                    PendingModOrder eOrdering = (PendingModOrder)ServerApplication.GetInt(oDataRow["ORDERING"]);
                     bool bTransactionalStatement = false;
-                    bool bTransaction2Statement = false;
-                    bool bTransaction3Statement = false;
+                    bool bWarnOnlyStatement = false;
+                    bool bNonTransactionalStatement = false;
                     int iKey = int.Parse(oDataRow["MODIFICATIONKEY"].ToString());
                     string sSql = oDataRow["SQLSTMT"].ToString();
                     string sTableName = (string)oDataRow["AFFECTEDTABLENAME"];
@@ -3849,19 +3839,19 @@ namespace Welririx.MetaData
                             }
                         }
                     }
-                    // Ordering 14 statements run through the once-only path, so an identical
+                    // AddPrivileges_Oracle statements run through the once-only path, so an identical
                     // statement text queued more than once goes to the database a single time.
                     // Later copies are still flagged as processed.
-                    if (iOrdering == 14) //Handles Foreign Keys created multiple times even when they have failed prior
+                    if (eOrdering == PendingModOrder.AddPrivileges_Oracle) //Handles Foreign Keys created multiple times even when they have failed prior
                     {
                         bTransactionalStatement = true;
                     }
-                    else if (iOrdering == 6 || iOrdering == 7 || iOrdering == 3 || iOrdering == 4 || iOrdering == 2 || iOrdering == 5) //Basic ddl statements (DBI, DBD, DBA)
+                    else if (eOrdering == PendingModOrder.DropCC || eOrdering == PendingModOrder.DropColumn || eOrdering == PendingModOrder.DropFK || eOrdering == PendingModOrder.DropIndex || eOrdering == PendingModOrder.DropNullRec || eOrdering == PendingModOrder.DropPKorU) //Basic ddl statements (DBI, DBD, DBA)
                     {
-                        bTransaction2Statement = true;
-                    }else if(iOrdering == 13) //Unsure of when this would hit, but we know that it can't be done within a transaction
+                        bWarnOnlyStatement = true;
+                    }else if(eOrdering == PendingModOrder.AddPrivileges_SqlServer) //Unsure of when this would hit, but we know that it can't be done within a transaction
                     {
-                        bTransaction3Statement = true;
+                        bNonTransactionalStatement = true;
                     }
                     if (oInformer != null)
                     {
@@ -3871,11 +3861,11 @@ namespace Welririx.MetaData
                     {
                         oResult = ProcessThisCommandOnceOnly(iKey, sSql, oProvider, ref oProcessOnceOnly, bWarnOnly);
                     }
-                    else if (bTransaction2Statement)
+                    else if (bWarnOnlyStatement)
                     {
                         oResult = ProcessThisCommandOnceOnly(iKey, sSql, oProvider, ref oProcessOnceOnly, true);
                     }
-                    else if (bTransaction3Statement)
+                    else if (bNonTransactionalStatement)
                     {
                         oResult = ProcessThisCommandOnceOnlyWithoutATransaction(iKey, sSql, oProvider, ref oProcessOnceOnly, bWarnOnly);
                     }
@@ -4235,8 +4225,8 @@ namespace Welririx.MetaData
                             Hashtable oHashTableTablesInstalled = new Hashtable(0);
                             foreach (DataRow oDataRow in oInstalledTables.Tables[0].Rows)
                             {
-                                string var = oDataRow["NAME"].ToString().ToUpper();
-                                oHashTableTablesInstalled.Add(var, var);
+                                string sInstalledTableName = oDataRow["NAME"].ToString().ToUpper();
+                                oHashTableTablesInstalled.Add(sInstalledTableName, sInstalledTableName);
                             }
 
                             //Compare found tables against installed tables - and pull only for the NON-comparison list.
@@ -4425,13 +4415,13 @@ namespace Welririx.MetaData
         private Result InsertTwoItemPair(CDBProvider Provider, string OwnerAndTable, string Item1Name, string Item2Name, int Item1Value, int Item2Value)
         {
             Result oResult = Result.Success;
-            string sSQLStmt1 = "Select Count(*) As Count From " + OwnerAndTable + " Where " + Item1Name + " = " + Item1Value + " And " + Item2Name + " = " + Item2Value;
-            string sSQLStmt2 = "INSERT INTO " + OwnerAndTable + " (" + Item1Name + "," + Item2Name + ") VALUES (" + Item1Value.ToString() + "," + Item2Value.ToString() + ")";
+            string sCountStmt = "Select Count(*) As Count From " + OwnerAndTable + " Where " + Item1Name + " = " + Item1Value + " And " + Item2Name + " = " + Item2Value;
+            string sInsertStmt = "INSERT INTO " + OwnerAndTable + " (" + Item1Name + "," + Item2Name + ") VALUES (" + Item1Value.ToString() + "," + Item2Value.ToString() + ")";
 
-            bool bRecordsExist = RecordsExist(Provider, sSQLStmt1);
+            bool bRecordsExist = RecordsExist(Provider, sCountStmt);
             if (!bRecordsExist)
             {
-                oResult = StaticHelpers.ExecuteANonQuery(sSQLStmt2, Provider);
+                oResult = StaticHelpers.ExecuteANonQuery(sInsertStmt, Provider);
             }
             return oResult;
         }
