@@ -317,9 +317,6 @@ namespace Welririx.MetaData {
 								// text already written. Each column sits between "^^" markers, so
 								// the rows are split on CR/LF and the one whose first word matches
 								// the key column (compared upper-cased) is rewritten.
-								int iLoc1 = sCreateTable.IndexOf("^^" + sColumn);
-								int iLoc2 = sCreateTable.IndexOf("^^", iLoc1+2);
-								
 								StringBuilder oNewStmt = new StringBuilder();
 								// Putting a line break after "(^^" places the first column on its
 								// own line, so it is handled the same way as the others. The split
@@ -338,7 +335,6 @@ namespace Welririx.MetaData {
 												// closing "^^", so the column keeps its place in the
 												// list.
 												sSub = sTemp.Replace(" NOT NULL", "");
-												int iTmp = sSub.IndexOf(",");
 												sSub = sSub.TrimEnd(',');
 												sSub = "^^" + sSub + " IDENTITY(" + sIDSeed + "," + sIDStep + ") ^^,";
 												bFoundIdentity = true;
