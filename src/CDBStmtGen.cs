@@ -208,13 +208,13 @@ namespace Welririx.MetaData {
 			string sPKTemplate;
 			string sPKreplace;
 			string sFKreplace;
-			string sFKFauxKeyReplace;
+			string sFKTemplate;
 			string sAKTemplate;
 			string sAKreplace;
 			bool bFoundPK;
 			bool bFoundPKColumn;
 			bool bFoundAK;
-			bool bFoundID2;
+			bool bIdentityInsertSet;
 			string sConstraintKeyPrevious;
 
 			string sConstraintType;
@@ -228,7 +228,7 @@ namespace Welririx.MetaData {
 			// Identity field changes
 			string sIDSeed;
 			string sIDStep;
-			bool bFoundID = false;
+			bool bRefTableDeployable = false;
 			bool bFoundIdentity;
 			string sIDAlter = "";
 
@@ -266,7 +266,7 @@ namespace Welririx.MetaData {
 				// Add Constraints
 				sPKTemplate = "PRIMARY KEY(#COLNAME#)";
 				sPKreplace = "";
-				sFKFauxKeyReplace = "FOREIGN KEY(#COLNAME#) REFERENCES #REFTBLNAME#";
+				sFKTemplate = "FOREIGN KEY(#COLNAME#) REFERENCES #REFTBLNAME#";
 				sFKreplace = "";
 				sAKTemplate = "UNIQUE (#COLNAME#)";
 				sAKreplace = "";
@@ -275,10 +275,10 @@ namespace Welririx.MetaData {
 				bFoundPKColumn = false;
 				sConstraintKeyPrevious = "";
 				bFoundAK = false;
-				bFoundID2 = false;
+				bIdentityInsertSet = false;
 				foreach (DataRow oRowConstr in oRows) {
 					
-					bFoundID = false;
+					bRefTableDeployable = false;
 					
 					sColOrder = oRowConstr["COLORDER"].ToString();
 					sColumn = null;
@@ -301,7 +301,7 @@ namespace Welririx.MetaData {
 						// GetTablesInOrder uses. Foreign keys to tables in any other status are
 						// left out of the statement.
 						if (oRefTblStatus.ToString().CompareTo("1")==0 || oRefTblStatus.ToString().CompareTo("3")==0) {
-							bFoundID = true;
+							bRefTableDeployable = true;
 						}
 					}
 										
@@ -395,9 +395,9 @@ namespace Welririx.MetaData {
 							// IDENTITY_INSERT is only needed on SQL Server when the key column was
 							// turned into an identity. It wraps the placeholder-row INSERT so an
 							// explicit key value of 1 can be written.
-							if (bFoundIdentity && ePlatformVendor == PlatformVendor.MsSQL && sIDSeed!=null && sIDSeed!="" && sIDSeed != "0" && !bFoundID2) {
+							if (bFoundIdentity && ePlatformVendor == PlatformVendor.MsSQL && sIDSeed!=null && sIDSeed!="" && sIDSeed != "0" && !bIdentityInsertSet) {
 								sSetIDOnOff = "SET IDENTITY_INSERT " + sProdFamilyName + "." + sTableName;
-								bFoundID2 = true;
+								bIdentityInsertSet = true;
 							}
 							// Hashtable values are boxed structs, so the struct is changed on a
 							// copy and then stored back under the same column name. This cast
@@ -417,7 +417,7 @@ namespace Welririx.MetaData {
 					}
 					else if (sConstraintType == "F") {
 
-						if (bFoundID) {
+						if (bRefTableDeployable) {
 							// Rows of one foreign key share a CONSTRAINTKEY and are expected to
 							// arrive together. A new key closes the previous clause and starts
 							// another one. A repeat of the same key adds the column to both
@@ -427,7 +427,7 @@ namespace Welririx.MetaData {
 									sFKreplace = sFKreplace.Replace("#COLNAME#", "");
 									sFKreplace += "," + m_sCR;
 								}
-								sFKreplace += sFKFauxKeyReplace;
+								sFKreplace += sFKTemplate;
 								if (sDeleteRule.CompareTo("C") == 0) {
 									sFKreplace += " ON DELETE CASCADE";
 								}
@@ -447,7 +447,7 @@ namespace Welririx.MetaData {
 						// A foreign key column in the placeholder row points at value 1, which is
 						// the referenced table's own placeholder row. bRequired is not changed
 						// here, so a nullable foreign key column is still left out.
-						if (bHasNullRec && bFoundID) {
+						if (bHasNullRec && bRefTableDeployable) {
 							ColumnInNullRec oInfoFKInsert = (ColumnInNullRec)htNullRecColumnData[sColumn];
 							oInfoFKInsert.iValueAsInt = 1;
 							htNullRecColumnData.Remove(sColumn); 
