@@ -524,89 +524,89 @@ namespace Welririx.MetaData {
 			}
 			if (eReturn.IsSuccess) {
 				if (bHasNullRec) {
-					string sFKColumnName = "";
-					string sFKColumnValue = "";
-					string sUpdateStatement = "";
-					string sColon = "";
+					string sInsertColumns = "";
+					string sInsertValues = "";
+					string sUpdateWhere = "";
+					string sSeparator = "";
 					string sWhere;
 					string sDateConvert;
 					bool bUpdateRecord = false;
 					// Hashtable order is not defined, so the order of columns in the INSERT and
 					// UPDATE statements can change from run to run.
-					IDictionaryEnumerator oUpdateStmt = htNullRecColumnData.GetEnumerator();
-					while (oUpdateStmt.MoveNext()) {
+					IDictionaryEnumerator oNullRecColumn = htNullRecColumnData.GetEnumerator();
+					while (oNullRecColumn.MoveNext()) {
 						sDateConvert = "GetDate()";
 						if (m_PlatformVendor == PlatformVendor.Oracle)
 						{
 							sDateConvert = "SYSDATE";
 						}
-						ColumnInNullRec oInfo = (ColumnInNullRec)oUpdateStmt.Value;
+						ColumnInNullRec oInfo = (ColumnInNullRec)oNullRecColumn.Value;
 						// A column goes into the placeholder INSERT only if it is NOT NULL, marked
 						// as a key, or has a default. Nullable columns without a default are left
 						// out.
 						if (oInfo.bRequired || oInfo.sDefaultValue.Length > 0) {
 							// Add all keys
-							if (sFKColumnName.Length > 0) {		// keys
-								sFKColumnName += ",";
-								sFKColumnValue += ",";
+							if (sInsertColumns.Length > 0) {		// keys
+								sInsertColumns += ",";
+								sInsertValues += ",";
 							}
-							sFKColumnName += (string)oUpdateStmt.Key;
+							sInsertColumns += (string)oNullRecColumn.Key;
 							if (oInfo.sDefaultValue.Length > 0) {
-								sFKColumnValue += oInfo.sDefaultValue;
+								sInsertValues += oInfo.sDefaultValue;
 							}
 							else if (oInfo.bIsString) {
-								sFKColumnValue += "' '";
+								sInsertValues += "' '";
 							}
 							else if (oInfo.bIsDttm) {
 								if (oInfo.isKey) {
 									// A key column of date type gets the literal 1 rather than the
 									// current date, so the WHERE clause of the UPDATE (…=1) can
 									// match it.
-									sFKColumnValue += 1;
+									sInsertValues += 1;
 								}
 								else {
-									sFKColumnValue += sDateConvert;
+									sInsertValues += sDateConvert;
 								}
 							}
 							else {
-								sFKColumnValue += oInfo.iValueAsInt;
+								sInsertValues += oInfo.iValueAsInt;
 							}
 							// Append to update statement
 							if (!oInfo.isKey) {
 								if (oInfo.sDefaultValue.Length > 0) {
-									sUpdateNullRec += sColon + (string)oUpdateStmt.Key + "=" + oInfo.sDefaultValue;
+									sUpdateNullRec += sSeparator + (string)oNullRecColumn.Key + "=" + oInfo.sDefaultValue;
 									
 								}
 								else if (oInfo.bIsString) {
-									sUpdateNullRec += sColon + (string)oUpdateStmt.Key + "=' '";
+									sUpdateNullRec += sSeparator + (string)oNullRecColumn.Key + "=' '";
 								}
 								else if (oInfo.bIsDttm) {
-									sUpdateNullRec += sColon + (string)oUpdateStmt.Key + "=" + sDateConvert;
+									sUpdateNullRec += sSeparator + (string)oNullRecColumn.Key + "=" + sDateConvert;
 								}
 								else {
-									sUpdateNullRec += sColon + (string)oUpdateStmt.Key + "=" + oInfo.iValueAsInt;
+									sUpdateNullRec += sSeparator + (string)oNullRecColumn.Key + "=" + oInfo.iValueAsInt;
 								}
-								if (sColon.Length == 0) { sColon = ","; }
+								if (sSeparator.Length == 0) { sSeparator = ","; }
 								bUpdateRecord = true;
 							}
 							else {
 								sWhere = " WHERE ";
-								if (sUpdateStatement.Length > 0) { sWhere = " AND "; }
+								if (sUpdateWhere.Length > 0) { sWhere = " AND "; }
 								if (oInfo.bIsString) {
-									sUpdateStatement += sWhere + (string)oUpdateStmt.Key + "=' '";
+									sUpdateWhere += sWhere + (string)oNullRecColumn.Key + "=' '";
 								}
 								else if (oInfo.bIsDttm) {
-									sUpdateStatement += sWhere + (string)oUpdateStmt.Key + "=1";
+									sUpdateWhere += sWhere + (string)oNullRecColumn.Key + "=1";
 								}
 								else {
-									sUpdateStatement += sWhere + (string)oUpdateStmt.Key + "=" + oInfo.iValueAsInt;
+									sUpdateWhere += sWhere + (string)oNullRecColumn.Key + "=" + oInfo.iValueAsInt;
 								}
 							}
 						}
 					}
 					
 					// Set up the appropriate statements
-					sInsertNullRec += sFKColumnName + ") VALUES(" + sFKColumnValue + ");";
+					sInsertNullRec += sInsertColumns + ") VALUES(" + sInsertValues + ");";
 					if (sSetIDOnOff.Length > 0) {
 						sRtrnInsertNullRec = sSetIDOnOff + " ON;" + sInsertNullRec + sSetIDOnOff + " OFF;";
 					}
@@ -616,10 +616,10 @@ namespace Welririx.MetaData {
 					// If there are no non-key columns, only the WHERE fragment is returned and
 					// there is no UPDATE … SET prefix.
 					if (bUpdateRecord) {
-						sRtrnUpdateNullRec += sUpdateNullRec + sUpdateStatement;
+						sRtrnUpdateNullRec += sUpdateNullRec + sUpdateWhere;
 					}
 					else {
-						sRtrnUpdateNullRec = sUpdateStatement;
+						sRtrnUpdateNullRec = sUpdateWhere;
 					}
 				}
 			}
