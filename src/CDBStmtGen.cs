@@ -23,7 +23,7 @@ namespace Welririx.MetaData {
 		private const string m_sINSERTNULLREC = "INSERT INTO ";
 		private const string m_sUPDATENULLREC = "UPDATE ";
 		private const string m_sENDOFSTMT = "/**/";
-		private const string m_sEOFOFSTMT_REGEX = @"/\*\*/";
+		private const string m_sENDOFSTMT_REGEX = @"/\*\*/";
 
 		// Member variables
 		private MDUtil_Column m_oColumnInfo;
@@ -327,9 +327,9 @@ namespace Welririx.MetaData {
 									if (s!="") {
 										if (s.StartsWith("^^")) {
 											string sTemp = s.Replace("^^", "");
-											string sTemp2 = sTemp.Substring(0, sTemp.IndexOf(" ")).TrimEnd();
+											string sLineColumnName = sTemp.Substring(0, sTemp.IndexOf(" ")).TrimEnd();
 											string sSub = "";
-											if (sTemp2.ToUpper() == sColumn.ToUpper()) {
+											if (sLineColumnName.ToUpper() == sColumn.ToUpper()) {
 												// Identity columns are written without NOT NULL. The
 												// comma is stripped and then re-added after the
 												// closing "^^", so the column keeps its place in the
@@ -747,14 +747,14 @@ namespace Welririx.MetaData {
 			string sColumn = "";
 			for (int x = 0; x < oRows.Length; x++) {
 				string sColumnType = oRows[x]["COLSQLTYPE"].ToString();
-				string sColumnType1 = null;
+				string sKeyValue = null;
 				if (sColumnType == "L" || sColumnType == "V" || sColumnType == "N") { 
-					sColumnType1 = "' '"; 
+					sKeyValue = "' '"; 
 				}
 				else {
-					sColumnType1 = "1";
+					sKeyValue = "1";
 				}
-				sColumn = sColumn + oRows[x]["COLNAME"] + " = " + sColumnType1;
+				sColumn = sColumn + oRows[x]["COLNAME"] + " = " + sKeyValue;
 				if (x < oRows.Length - 1) {
 					sColumn = sColumn + " AND ";
 				}
@@ -1441,8 +1441,8 @@ namespace Welririx.MetaData {
 				sCreateTable = sCreateTable + "," + m_sCR;
 			}
 			
-			string sCreateTableNewTest = sCreateTable;
-			sCreateTableNewTest += "^^" + sColumnName + " " + sColumnType + sLength + sDefaultValue + sNullableFlag + "^^";
+			string sCreateTableWithColumn = sCreateTable;
+			sCreateTableWithColumn += "^^" + sColumnName + " " + sColumnType + sLength + sDefaultValue + sNullableFlag + "^^";
 
 			iCount = iCount + 1;
 			// Types that need a search column recurse once with bConvertToSearchCol set. That call
@@ -1450,9 +1450,9 @@ namespace Welririx.MetaData {
 			if (bRecursiveMethod) {
 				eReturn = AddColumnToCreateTblStmt(bHasNullRec, oRowCol, ref iCount, ePlatformVendor, 
 											ref sCheckConstraintTotal, ref sCheckConstraintTotalEnum, true, 
-											ref sCreateTableNewTest, ref htNullRecColumnData);
+											ref sCreateTableWithColumn, ref htNullRecColumnData);
 			}
-			sCreateTable = sCreateTableNewTest;
+			sCreateTable = sCreateTableWithColumn;
 			if (bHasNullRec && !bConvertToSearchCol) {
 				ColumnInNullRec oInfo;
 				oInfo.sDefaultValue = "";
