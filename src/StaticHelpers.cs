@@ -1891,7 +1891,7 @@ namespace Welririx.MetaData
             Hashtable htItem, bool bLogIt, IStatusInformer statusInformer)
         {
             Result oResult = Result.Success;
-            string sT = "";
+            string sValueList = "";
 
             // More than 250 values are sent in chunks of 250. For example, 600 values give 250,
             // 250 and 100. Hashtable order is not defined, so chunk contents vary between runs.
@@ -1923,25 +1923,23 @@ namespace Welririx.MetaData
             }
             else
             {
-                int i = 0;
                 IDictionaryEnumerator id = htItem.GetEnumerator();
                 while (id.MoveNext())
                 {
-                    i++;
-                    if (sT.Length > 0)
+                    if (sValueList.Length > 0)
                     {
-                        sT += ",";
+                        sValueList += ",";
                     }
-                    sT += id.Value.ToString();
+                    sValueList += id.Value.ToString();
                 }
 
                 // An empty table runs nothing and returns Success.
-                if (sT.Length > 0)
+                if (sValueList.Length > 0)
                 {
                     if (statusInformer != null)
                         statusInformer.SetStatusInformation(sSqlStmt);
 
-                    oResult = StaticHelpers.ExecuteANonQuery(string.Format(sSqlStmt, sT), oProvider, bLogIt);
+                    oResult = StaticHelpers.ExecuteANonQuery(string.Format(sSqlStmt, sValueList), oProvider, bLogIt);
                 }
             }
 
