@@ -23,7 +23,7 @@ namespace Welririx.MetaData {
 		private const string m_sINSERTNULLREC = "INSERT INTO ";
 		private const string m_sUPDATENULLREC = "UPDATE ";
 		private const string m_sENDOFSTMT = "/**/";
-		private const string m_sEOFOFSTMT_REGEX = @"/\*\*/";
+		private const string m_sENDOFSTMT_REGEX = @"/\*\*/";
 
 		// Member variables
 		private MDUtil_Column m_oColumnInfo;
@@ -208,13 +208,13 @@ namespace Welririx.MetaData {
 			string sPKTemplate;
 			string sPKreplace;
 			string sFKreplace;
-			string sFKFauxKeyReplace;
+			string sFKTemplate;
 			string sAKTemplate;
 			string sAKreplace;
 			bool bFoundPK;
 			bool bFoundPKColumn;
 			bool bFoundAK;
-			bool bFoundID2;
+			bool bIdentityInsertSet;
 			string sConstraintKeyPrevious;
 
 			string sConstraintType;
@@ -228,7 +228,7 @@ namespace Welririx.MetaData {
 			// Identity field changes
 			string sIDSeed;
 			string sIDStep;
-			bool bFoundID = false;
+			bool bRefTableDeployable = false;
 			bool bFoundIdentity;
 			string sIDAlter = "";
 
@@ -266,7 +266,7 @@ namespace Welririx.MetaData {
 				// Add Constraints
 				sPKTemplate = "PRIMARY KEY(#COLNAME#)";
 				sPKreplace = "";
-				sFKFauxKeyReplace = "FOREIGN KEY(#COLNAME#) REFERENCES #REFTBLNAME#";
+				sFKTemplate = "FOREIGN KEY(#COLNAME#) REFERENCES #REFTBLNAME#";
 				sFKreplace = "";
 				sAKTemplate = "UNIQUE (#COLNAME#)";
 				sAKreplace = "";
@@ -275,10 +275,10 @@ namespace Welririx.MetaData {
 				bFoundPKColumn = false;
 				sConstraintKeyPrevious = "";
 				bFoundAK = false;
-				bFoundID2 = false;
+				bIdentityInsertSet = false;
 				foreach (DataRow oRowConstr in oRows) {
 					
-					bFoundID = false;
+					bRefTableDeployable = false;
 					
 					sColOrder = oRowConstr["COLORDER"].ToString();
 					sColumn = null;
@@ -301,7 +301,7 @@ namespace Welririx.MetaData {
 						// GetTablesInOrder uses. Foreign keys to tables in any other status are
 						// left out of the statement.
 						if (oRefTblStatus.ToString().CompareTo("1")==0 || oRefTblStatus.ToString().CompareTo("3")==0) {
-							bFoundID = true;
+							bRefTableDeployable = true;
 						}
 					}
 										
@@ -317,9 +317,6 @@ namespace Welririx.MetaData {
 								// text already written. Each column sits between "^^" markers, so
 								// the rows are split on CR/LF and the one whose first word matches
 								// the key column (compared upper-cased) is rewritten.
-								int iLoc1 = sCreateTable.IndexOf("^^" + sColumn);
-								int iLoc2 = sCreateTable.IndexOf("^^", iLoc1+2);
-								
 								StringBuilder oNewStmt = new StringBuilder();
 								// Putting a line break after "(^^" places the first column on its
 								// own line, so it is handled the same way as the others. The split
@@ -330,15 +327,14 @@ namespace Welririx.MetaData {
 									if (s!="") {
 										if (s.StartsWith("^^")) {
 											string sTemp = s.Replace("^^", "");
-											string sTemp2 = sTemp.Substring(0, sTemp.IndexOf(" ")).TrimEnd();
+											string sLineColumnName = sTemp.Substring(0, sTemp.IndexOf(" ")).TrimEnd();
 											string sSub = "";
-											if (sTemp2.ToUpper() == sColumn.ToUpper()) {
+											if (sLineColumnName.ToUpper() == sColumn.ToUpper()) {
 												// Identity columns are written without NOT NULL. The
 												// comma is stripped and then re-added after the
 												// closing "^^", so the column keeps its place in the
 												// list.
 												sSub = sTemp.Replace(" NOT NULL", "");
-												int iTmp = sSub.IndexOf(",");
 												sSub = sSub.TrimEnd(',');
 												sSub = "^^" + sSub + " IDENTITY(" + sIDSeed + "," + sIDStep + ") ^^,";
 												bFoundIdentity = true;
@@ -399,9 +395,9 @@ namespace Welririx.MetaData {
 							// IDENTITY_INSERT is only needed on SQL Server when the key column was
 							// turned into an identity. It wraps the placeholder-row INSERT so an
 							// explicit key value of 1 can be written.
-							if (bFoundIdentity && ePlatformVendor == PlatformVendor.MsSQL && sIDSeed!=null && sIDSeed!="" && sIDSeed != "0" && !bFoundID2) {
+							if (bFoundIdentity && ePlatformVendor == PlatformVendor.MsSQL && sIDSeed!=null && sIDSeed!="" && sIDSeed != "0" && !bIdentityInsertSet) {
 								sSetIDOnOff = "SET IDENTITY_INSERT " + sProdFamilyName + "." + sTableName;
-								bFoundID2 = true;
+								bIdentityInsertSet = true;
 							}
 							// Hashtable values are boxed structs, so the struct is changed on a
 							// copy and then stored back under the same column name. This cast
@@ -421,7 +417,7 @@ namespace Welririx.MetaData {
 					}
 					else if (sConstraintType == "F") {
 
-						if (bFoundID) {
+						if (bRefTableDeployable) {
 							// Rows of one foreign key share a CONSTRAINTKEY and are expected to
 							// arrive together. A new key closes the previous clause and starts
 							// another one. A repeat of the same key adds the column to both
@@ -431,7 +427,7 @@ namespace Welririx.MetaData {
 									sFKreplace = sFKreplace.Replace("#COLNAME#", "");
 									sFKreplace += "," + m_sCR;
 								}
-								sFKreplace += sFKFauxKeyReplace;
+								sFKreplace += sFKTemplate;
 								if (sDeleteRule.CompareTo("C") == 0) {
 									sFKreplace += " ON DELETE CASCADE";
 								}
@@ -451,7 +447,7 @@ namespace Welririx.MetaData {
 						// A foreign key column in the placeholder row points at value 1, which is
 						// the referenced table's own placeholder row. bRequired is not changed
 						// here, so a nullable foreign key column is still left out.
-						if (bHasNullRec && bFoundID) {
+						if (bHasNullRec && bRefTableDeployable) {
 							ColumnInNullRec oInfoFKInsert = (ColumnInNullRec)htNullRecColumnData[sColumn];
 							oInfoFKInsert.iValueAsInt = 1;
 							htNullRecColumnData.Remove(sColumn); 
@@ -528,89 +524,89 @@ namespace Welririx.MetaData {
 			}
 			if (eReturn.IsSuccess) {
 				if (bHasNullRec) {
-					string sFKColumnName = "";
-					string sFKColumnValue = "";
-					string sUpdateStatement = "";
-					string sColon = "";
+					string sInsertColumns = "";
+					string sInsertValues = "";
+					string sUpdateWhere = "";
+					string sSeparator = "";
 					string sWhere;
 					string sDateConvert;
 					bool bUpdateRecord = false;
 					// Hashtable order is not defined, so the order of columns in the INSERT and
 					// UPDATE statements can change from run to run.
-					IDictionaryEnumerator oUpdateStmt = htNullRecColumnData.GetEnumerator();
-					while (oUpdateStmt.MoveNext()) {
+					IDictionaryEnumerator oNullRecColumn = htNullRecColumnData.GetEnumerator();
+					while (oNullRecColumn.MoveNext()) {
 						sDateConvert = "GetDate()";
 						if (m_PlatformVendor == PlatformVendor.Oracle)
 						{
 							sDateConvert = "SYSDATE";
 						}
-						ColumnInNullRec oInfo = (ColumnInNullRec)oUpdateStmt.Value;
+						ColumnInNullRec oInfo = (ColumnInNullRec)oNullRecColumn.Value;
 						// A column goes into the placeholder INSERT only if it is NOT NULL, marked
 						// as a key, or has a default. Nullable columns without a default are left
 						// out.
 						if (oInfo.bRequired || oInfo.sDefaultValue.Length > 0) {
 							// Add all keys
-							if (sFKColumnName.Length > 0) {		// keys
-								sFKColumnName += ",";
-								sFKColumnValue += ",";
+							if (sInsertColumns.Length > 0) {		// keys
+								sInsertColumns += ",";
+								sInsertValues += ",";
 							}
-							sFKColumnName += (string)oUpdateStmt.Key;
+							sInsertColumns += (string)oNullRecColumn.Key;
 							if (oInfo.sDefaultValue.Length > 0) {
-								sFKColumnValue += oInfo.sDefaultValue;
+								sInsertValues += oInfo.sDefaultValue;
 							}
 							else if (oInfo.bIsString) {
-								sFKColumnValue += "' '";
+								sInsertValues += "' '";
 							}
 							else if (oInfo.bIsDttm) {
 								if (oInfo.isKey) {
 									// A key column of date type gets the literal 1 rather than the
 									// current date, so the WHERE clause of the UPDATE (…=1) can
 									// match it.
-									sFKColumnValue += 1;
+									sInsertValues += 1;
 								}
 								else {
-									sFKColumnValue += sDateConvert;
+									sInsertValues += sDateConvert;
 								}
 							}
 							else {
-								sFKColumnValue += oInfo.iValueAsInt;
+								sInsertValues += oInfo.iValueAsInt;
 							}
 							// Append to update statement
 							if (!oInfo.isKey) {
 								if (oInfo.sDefaultValue.Length > 0) {
-									sUpdateNullRec += sColon + (string)oUpdateStmt.Key + "=" + oInfo.sDefaultValue;
+									sUpdateNullRec += sSeparator + (string)oNullRecColumn.Key + "=" + oInfo.sDefaultValue;
 									
 								}
 								else if (oInfo.bIsString) {
-									sUpdateNullRec += sColon + (string)oUpdateStmt.Key + "=' '";
+									sUpdateNullRec += sSeparator + (string)oNullRecColumn.Key + "=' '";
 								}
 								else if (oInfo.bIsDttm) {
-									sUpdateNullRec += sColon + (string)oUpdateStmt.Key + "=" + sDateConvert;
+									sUpdateNullRec += sSeparator + (string)oNullRecColumn.Key + "=" + sDateConvert;
 								}
 								else {
-									sUpdateNullRec += sColon + (string)oUpdateStmt.Key + "=" + oInfo.iValueAsInt;
+									sUpdateNullRec += sSeparator + (string)oNullRecColumn.Key + "=" + oInfo.iValueAsInt;
 								}
-								if (sColon.Length == 0) { sColon = ","; }
+								if (sSeparator.Length == 0) { sSeparator = ","; }
 								bUpdateRecord = true;
 							}
 							else {
 								sWhere = " WHERE ";
-								if (sUpdateStatement.Length > 0) { sWhere = " AND "; }
+								if (sUpdateWhere.Length > 0) { sWhere = " AND "; }
 								if (oInfo.bIsString) {
-									sUpdateStatement += sWhere + (string)oUpdateStmt.Key + "=' '";
+									sUpdateWhere += sWhere + (string)oNullRecColumn.Key + "=' '";
 								}
 								else if (oInfo.bIsDttm) {
-									sUpdateStatement += sWhere + (string)oUpdateStmt.Key + "=1";
+									sUpdateWhere += sWhere + (string)oNullRecColumn.Key + "=1";
 								}
 								else {
-									sUpdateStatement += sWhere + (string)oUpdateStmt.Key + "=" + oInfo.iValueAsInt;
+									sUpdateWhere += sWhere + (string)oNullRecColumn.Key + "=" + oInfo.iValueAsInt;
 								}
 							}
 						}
 					}
 					
 					// Set up the appropriate statements
-					sInsertNullRec += sFKColumnName + ") VALUES(" + sFKColumnValue + ");";
+					sInsertNullRec += sInsertColumns + ") VALUES(" + sInsertValues + ");";
 					if (sSetIDOnOff.Length > 0) {
 						sRtrnInsertNullRec = sSetIDOnOff + " ON;" + sInsertNullRec + sSetIDOnOff + " OFF;";
 					}
@@ -620,10 +616,10 @@ namespace Welririx.MetaData {
 					// If there are no non-key columns, only the WHERE fragment is returned and
 					// there is no UPDATE … SET prefix.
 					if (bUpdateRecord) {
-						sRtrnUpdateNullRec += sUpdateNullRec + sUpdateStatement;
+						sRtrnUpdateNullRec += sUpdateNullRec + sUpdateWhere;
 					}
 					else {
-						sRtrnUpdateNullRec = sUpdateStatement;
+						sRtrnUpdateNullRec = sUpdateWhere;
 					}
 				}
 			}
@@ -751,14 +747,14 @@ namespace Welririx.MetaData {
 			string sColumn = "";
 			for (int x = 0; x < oRows.Length; x++) {
 				string sColumnType = oRows[x]["COLSQLTYPE"].ToString();
-				string sColumnType1 = null;
+				string sKeyValue = null;
 				if (sColumnType == "L" || sColumnType == "V" || sColumnType == "N") { 
-					sColumnType1 = "' '"; 
+					sKeyValue = "' '"; 
 				}
 				else {
-					sColumnType1 = "1";
+					sKeyValue = "1";
 				}
-				sColumn = sColumn + oRows[x]["COLNAME"] + " = " + sColumnType1;
+				sColumn = sColumn + oRows[x]["COLNAME"] + " = " + sKeyValue;
 				if (x < oRows.Length - 1) {
 					sColumn = sColumn + " AND ";
 				}
@@ -1445,8 +1441,8 @@ namespace Welririx.MetaData {
 				sCreateTable = sCreateTable + "," + m_sCR;
 			}
 			
-			string sCreateTableNewTest = sCreateTable;
-			sCreateTableNewTest += "^^" + sColumnName + " " + sColumnType + sLength + sDefaultValue + sNullableFlag + "^^";
+			string sCreateTableWithColumn = sCreateTable;
+			sCreateTableWithColumn += "^^" + sColumnName + " " + sColumnType + sLength + sDefaultValue + sNullableFlag + "^^";
 
 			iCount = iCount + 1;
 			// Types that need a search column recurse once with bConvertToSearchCol set. That call
@@ -1454,9 +1450,9 @@ namespace Welririx.MetaData {
 			if (bRecursiveMethod) {
 				eReturn = AddColumnToCreateTblStmt(bHasNullRec, oRowCol, ref iCount, ePlatformVendor, 
 											ref sCheckConstraintTotal, ref sCheckConstraintTotalEnum, true, 
-											ref sCreateTableNewTest, ref htNullRecColumnData);
+											ref sCreateTableWithColumn, ref htNullRecColumnData);
 			}
-			sCreateTable = sCreateTableNewTest;
+			sCreateTable = sCreateTableWithColumn;
 			if (bHasNullRec && !bConvertToSearchCol) {
 				ColumnInNullRec oInfo;
 				oInfo.sDefaultValue = "";
