@@ -63,7 +63,7 @@ namespace Welririx.MetaData
         } //TableConverter
 
         public Result AddCreateOrAlterCommands(string sCreateTableStmt,
-                                               string sZequenceStmt,
+                                               string sSequenceStmt,
                                                string sCreateIndexStmt,
                                                string sNullRecInsertStmt,
                                                string sNullRecUpdateStmt,
@@ -149,11 +149,11 @@ namespace Welririx.MetaData
                     }
 
                     // A null or empty sequence statement means the table has no sequence.
-                    if (null != sZequenceStmt)
+                    if (null != sSequenceStmt)
                     {
-                        if (0 < sZequenceStmt.Length)
+                        if (0 < sSequenceStmt.Length)
                         {
-                            ret = AddSequenceCommand(sMDTableName, sZequenceStmt, m_oProvider);
+                            ret = AddSequenceCommand(sMDTableName, sSequenceStmt, m_oProvider);
                            
                         }
                     }
@@ -188,7 +188,7 @@ namespace Welririx.MetaData
                 ret = AddAlterationCommands(sTableOwner,
                                             sMDTableName,
                                             sCreateTableStmt,
-                                            sZequenceStmt,
+                                            sSequenceStmt,
                                             sCreateIndexStmt,
                                             sNullRecInsertStmt,
                                             sNullRecUpdateStmt,
@@ -249,7 +249,7 @@ namespace Welririx.MetaData
         private Result AddAlterationCommands(string sTableOwner,
                                              string sMDTableName,
                                              string sCreateTableStmt,
-                                             string sZequenceStmt,
+                                             string sSequenceStmt,
                                              string sCreateIndexStmt,
                                              string sNullRecInsertStmt,
                                              string sNullRecUpdateStmt,
@@ -314,8 +314,8 @@ namespace Welririx.MetaData
                                         sNullRecUpdateStmt, bCheckConstraintsPending);
             }
 
-            if (ret.IsSuccess && null != sZequenceStmt && 0 < sZequenceStmt.Length)
-                ret = AddSequenceCommand(sMDTableName, sZequenceStmt, m_oProvider);
+            if (ret.IsSuccess && null != sSequenceStmt && 0 < sSequenceStmt.Length)
+                ret = AddSequenceCommand(sMDTableName, sSequenceStmt, m_oProvider);
 
             return ret;
 
@@ -325,7 +325,7 @@ namespace Welririx.MetaData
         /// Runs the create statement at once when no sequence with that owner and name exists,
         /// rather than queuing it. Owner and name are upper-cased, as the catalogue stores them.
         /// </summary>
-        public Result AddSequence(string sZequenceCreate, 
+        public Result AddSequence(string sSequenceCreate, 
                                   CDBProvider oProvider)
         {
 
@@ -334,7 +334,7 @@ namespace Welririx.MetaData
             string sSequenceName = null;
             DataSet poResultSet = null;
 
-            ret = StaticHelpers.GetNameAndOwnerFromGeneralizedSequenceStmt(sZequenceCreate, 
+            ret = StaticHelpers.GetNameAndOwnerFromGeneralizedSequenceStmt(sSequenceCreate, 
                                                                          out sSequenceOwner,
                                                                          out sSequenceName);
 
@@ -348,7 +348,7 @@ namespace Welririx.MetaData
             // returned without creating.
             if (ret.IsSuccess && ret.IsNoDataFound)
             {
-                ret = StaticHelpers.ExecuteANonQuery(sZequenceCreate, oProvider, false);
+                ret = StaticHelpers.ExecuteANonQuery(sSequenceCreate, oProvider, false);
             }
 
             return ret;
@@ -361,7 +361,7 @@ namespace Welririx.MetaData
         /// command owner.
         /// </summary>
         private Result AddSequenceCommand(string sTableName,
-                                          string sZequenceCreate, 
+                                          string sSequenceCreate, 
                                           CDBProvider oProvider)
         
         {
@@ -371,7 +371,7 @@ namespace Welririx.MetaData
             string sSequenceName = null;
             DataSet poResultSet = null;
 
-            ret = StaticHelpers.GetNameAndOwnerFromGeneralizedSequenceStmt(sZequenceCreate, 
+            ret = StaticHelpers.GetNameAndOwnerFromGeneralizedSequenceStmt(sSequenceCreate, 
                                                                          out sSequenceOwner,
                                                                          out sSequenceName);
 
@@ -386,7 +386,7 @@ namespace Welririx.MetaData
                 ret = StaticHelpers.AddCommand(sSequenceOwner,
                                    sTableName,
                                    "A",
-                                   sZequenceCreate,
+                                   sSequenceCreate,
                                    PendingModOrder.AddZequence,
                                    oProvider);
             }
