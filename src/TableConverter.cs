@@ -798,7 +798,7 @@ namespace Welririx.MetaData
             if (true == ret.IsSuccess && m_oProvider.PlatformVendor == PlatformVendor.Oracle)
             { //Okay, this is for Oracle as you cannot Enable a disabled index
                 //without running the DBI for the database.  It won't work
-                string sPKAlterIdxErr;
+                string sPKAlterIdxName;
                 string sPKAlterIdxCreate;
                 string sPKAlterIdxDrop;
                 bool bActivePKIdx;
@@ -807,7 +807,7 @@ namespace Welririx.MetaData
                 ret += m_oMDPrimaryKeyDef.GetOracleUpperIndex(m_oProvider,
                                            sTableOwner,
                                            sMDTableName,
-                                           out sPKAlterIdxErr,
+                                           out sPKAlterIdxName,
                                            out sPKAlterIdxCreate,
                                            out sPKAlterIdxDrop,
                                            out bActivePKIdx,
