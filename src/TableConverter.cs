@@ -868,7 +868,7 @@ namespace Welririx.MetaData
         {
             Result ret = Result.Success;
             string sUniqAdd = null, sUniqDrop = null;
-            string s_sPKColumnName = null;
+            string sUniqColumnName = null;
 
             if (true == ret.IsSuccess)
             {
@@ -878,7 +878,7 @@ namespace Welririx.MetaData
                           sCreateTableStmt,
                           sTableOwner,
                           sMDTableName,
-                          out s_sPKColumnName);
+                          out sUniqColumnName);
             }
 
             if (ret.IsSuccess)
@@ -918,9 +918,9 @@ namespace Welririx.MetaData
 
                 // A non-empty column name reported by Init marks a unique constraint that other
                 // tables reference. Those foreign keys are dropped and re-queued from metadata.
-                if (true == ret.IsSuccess && 0 < s_sPKColumnName.Length)
+                if (true == ret.IsSuccess && 0 < sUniqColumnName.Length)
                 {
-                    ret = AddDropForeignKeyCommands(sTableOwner, sMDTableName, s_sPKColumnName);
+                    ret = AddDropForeignKeyCommands(sTableOwner, sMDTableName, sUniqColumnName);
                 }
             }
 
@@ -939,7 +939,7 @@ namespace Welririx.MetaData
         {
             Result ret = Result.Success;
             string sUniqAdd = null, sUniqDrop = null;
-            string s_sPKColumnName = null;
+            string sUniqColumnName = null;
 
             if (true == ret.IsSuccess)
             {
@@ -949,7 +949,7 @@ namespace Welririx.MetaData
                             sCreateTableStmt,
                             sTableOwner,
                             sMDTableName,
-                            out s_sPKColumnName);
+                            out sUniqColumnName);
             }
 
             if (ret.IsSuccess)
