@@ -180,7 +180,7 @@ namespace Welririx.MetaData
 			return mBestResult;
 		}
 
-        private Result PopulateDBIndexList(string sOwner, string sTableName, string specefixIndex, out bool forceDrop)
+        private Result PopulateDBIndexList(string sOwner, string sTableName, string sSpecificIndex, out bool forceDrop)
         {
             Result result = Result.Success;
             forceDrop = false;
@@ -221,7 +221,7 @@ namespace Welririx.MetaData
                 // Find out if the index is on a different table so we know if to drop it.
                 result = StaticHelpers.ExecuteAQuery(
                     "SELECT TABLE_NAME FROM ALL_INDEXES WHERE " +
-                    "INDEX_NAME = '" + EscapeLiteral(specefixIndex) + "' AND " +
+                    "INDEX_NAME = '" + EscapeLiteral(sSpecificIndex) + "' AND " +
                     "TABLE_OWNER = '" + EscapeLiteral(sOwner) + "'",
                     m_oProvider, out oSet, false);
                 // If an index with this name belongs to a different table of the same owner,
