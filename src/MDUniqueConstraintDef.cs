@@ -15,7 +15,7 @@ namespace Welririx.MetaData
     public class MDUniqueConstraintDef
     {
         #region Private Member Fields
-        private ArrayList m_oDBUniqueContrainstColumnNames;
+        private ArrayList m_oDBUniqueConstraintColumnNames;
         private ArrayList m_oDBUniqueConstraintNames;
         private ArrayList m_oDBUniqueIndexNames;
         private ArrayList m_oDBUniqueIndexColumnNames;
@@ -42,7 +42,7 @@ namespace Welririx.MetaData
 		public MDUniqueConstraintDef()
         {
             m_oDBUniqueConstraintNames = new ArrayList(0);
-            m_oDBUniqueContrainstColumnNames = new ArrayList(0);
+            m_oDBUniqueConstraintColumnNames = new ArrayList(0);
             m_oDBUniqueIndexNames = new ArrayList(0);
             m_oDBUniqueIndexColumnNames = new ArrayList(0);
             m_oMDColumnNames = new ArrayList(0);
@@ -123,7 +123,7 @@ namespace Welririx.MetaData
 			}
 			foreach (DataRow oRow in dssetResults.Tables[0].Rows)
 			{
-				m_oDBUniqueContrainstColumnNames.Add(oRow["COLUMN_NAME"].ToString());
+				m_oDBUniqueConstraintColumnNames.Add(oRow["COLUMN_NAME"].ToString());
 			}
 
 			return oRet;
@@ -168,7 +168,7 @@ namespace Welririx.MetaData
 			}
 			foreach (DataRow oRow in dssetResults.Tables[0].Rows)
 			{
-				m_oDBUniqueContrainstColumnNames.Add(oRow["COLUMN_NAME"].ToString());
+				m_oDBUniqueConstraintColumnNames.Add(oRow["COLUMN_NAME"].ToString());
 			}
 
 			if (dssetResults.Tables[0].Rows.Count > 0)
@@ -341,7 +341,7 @@ namespace Welririx.MetaData
 		{
 			bAddIt = true;
 			bDropIt = true;
-			if (m_oDBUniqueContrainstColumnNames.Count == 0)
+			if (m_oDBUniqueConstraintColumnNames.Count == 0)
 			{
 			    bAddIt = true;
 			    bDropIt = false;
