@@ -389,27 +389,27 @@ namespace Welririx.MetaData
         private Result GetAddAlterStmt(string sDBOwner, string sDBTableName, ProviderType eProviderType, out string sAlterStmt)
         {
             Result oRet = Result.Success;
-            string sPKColumns = null;
+            string sUniqueColumns = null;
             sAlterStmt = null;
             if (m_oMDColumnNames.Count > 0)
             {
                 if (eProviderType == ProviderType.MSSQL)
                 {
-                    sPKColumns = m_oMDColumnNames[0].ToString();
+                    sUniqueColumns = m_oMDColumnNames[0].ToString();
                     for (int i = 1; i < m_oMDColumnNames.Count; i++)
                     {
-                        sPKColumns += "," + m_oMDColumnNames[i];
+                        sUniqueColumns += "," + m_oMDColumnNames[i];
                     }
 
                     // Lets SQL Server name the constraint; it is found again later by reading the
                     // catalog.
-                    sAlterStmt = "ALTER TABLE " + sDBOwner + "." + sDBTableName + " ADD UNIQUE(" + sPKColumns + ")";
+                    sAlterStmt = "ALTER TABLE " + sDBOwner + "." + sDBTableName + " ADD UNIQUE(" + sUniqueColumns + ")";
                 }
                 else
                 {
                     // Oracle gets a unique index rather than a constraint so that string columns
                     // can be wrapped in UPPER() and compared without regard to case.
-                    sPKColumns = "";
+                    sUniqueColumns = "";
                     for (int i = 0; i < m_oMDColumnNames.Count; i++)
                     {
                         String oColName = m_oMDColumnNames[i] as String;
@@ -417,18 +417,18 @@ namespace Welririx.MetaData
 
                         if (i > 0)
                         {
-                            sPKColumns += ",";
+                            sUniqueColumns += ",";
                         }
 
                         // if it is a NUMBER we do not need an upper
                         if (oColType == null || oColType.ToUpper().StartsWith("NUMBER") || oColType.ToUpper().StartsWith("FLOAT"))
                         {
-                            sPKColumns += oColName;
+                            sUniqueColumns += oColName;
                         }
                         // if it is a CHAR we will need an upper
                         else
                         {
-                            sPKColumns += "UPPER(" + oColName + ")";
+                            sUniqueColumns += "UPPER(" + oColName + ")";
                         }
                     }
 
@@ -450,7 +450,7 @@ namespace Welririx.MetaData
                     // The cut name can be the same for tables that share a long prefix, so the
                     // cache is asked for the name actually used.
                     string retrievedIdxName = UniqueNameCache.Instance.Get(originalIdxName);
-                    sAlterStmt = "CREATE UNIQUE INDEX " + retrievedIdxName + " ON " + sDBOwner + "." + sDBTableName + "(" + sPKColumns + ")";
+                    sAlterStmt = "CREATE UNIQUE INDEX " + retrievedIdxName + " ON " + sDBOwner + "." + sDBTableName + "(" + sUniqueColumns + ")";
                 }
             }
             return oRet;
