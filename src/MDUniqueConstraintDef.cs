@@ -65,7 +65,6 @@ namespace Welririx.MetaData
 		{
 			Result oRet = Result.Success;
 			DataSet dssetResults = new DataSet();
-            DataSet dssetIndexResults = new DataSet();
 
 		    if(MetadataCacheService.IsMetadataCacheAvailable)
 		    {
@@ -99,8 +98,6 @@ namespace Welririx.MetaData
 				oRet = StaticHelpers.ExecuteAQuery(String.Format(stmt, EscapeLiteral(sTableOwner), EscapeLiteral(sTableName)), provider, out dssetResults, false);
 		    }
 
-			dssetIndexResults.Tables.Add(new DataTable());
-   
 			if (dssetResults.Tables[0].Rows.Count > 0)
 			{
 				// With a multi-column constraint, or more than one constraint, only the first
@@ -137,7 +134,6 @@ namespace Welririx.MetaData
 		{
             Result oRet = Result.Success;
 			DataSet dssetResults = new DataSet();
-			DataSet dssetNameSpace = new DataSet();
 			sColumnName = "";
 
             if (MetadataCacheService.IsMetadataCacheAvailable)
