@@ -296,12 +296,12 @@ namespace Welririx.MetaData
 					// KEY list. Both collections need at least one entry. For example, FK columns
 					// A and B referencing X and Y give "ADD FOREIGN KEY (A,B) REFERENCES
 					// owner.T(X,Y)".
-					string sReferencingColumns = oFKDef.m_oPKColumns[0];
+					string sReferencedColumns = oFKDef.m_oPKColumns[0];
 					for(int i=1; i<oFKDef.m_oPKColumns.Count; i++)
-						sReferencingColumns = sReferencingColumns + "," + oFKDef.m_oPKColumns[i];
-					string sReferencedColumns = oFKDef.m_oFKColumns[0];
+						sReferencedColumns = sReferencedColumns + "," + oFKDef.m_oPKColumns[i];
+					string sReferencingColumns = oFKDef.m_oFKColumns[0];
 					for(int i=1; i<oFKDef.m_oFKColumns.Count; i++)
-						sReferencedColumns = sReferencedColumns + "," + oFKDef.m_oFKColumns[i];
+						sReferencingColumns = sReferencingColumns + "," + oFKDef.m_oFKColumns[i];
 					String sCascade = "";
 					if (oFKDef.m_bCascade)
 						sCascade = "ON DELETE CASCADE";					
@@ -309,8 +309,8 @@ namespace Welririx.MetaData
 					// learns that name from the database rows.
 					string sAlterStmt = 
 						"ALTER TABLE " + sDBOwner + "." + sDBTableName + 
-						" ADD FOREIGN KEY (" + sReferencedColumns + ") REFERENCES " + oFKDef.m_sPKOwner + "." +
-						oFKDef.m_sPKTable + "(" + sReferencingColumns + ") " + sCascade;
+						" ADD FOREIGN KEY (" + sReferencingColumns + ") REFERENCES " + oFKDef.m_sPKOwner + "." +
+						oFKDef.m_sPKTable + "(" + sReferencedColumns + ") " + sCascade;
 
 					oAlterStatements.Add(sAlterStmt);
 				}
