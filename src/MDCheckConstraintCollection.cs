@@ -340,17 +340,17 @@ namespace Welririx.MetaData
 			{
 				StringBuilder oSB = new StringBuilder(sInText.Length);
 
-				bool bIsInError = false;
+				bool bIsInLiteral = false;
 				for (int i = 0; i < sInText.Length; i++)
 				{
 					// Quotes toggle a literal state, so text inside quoted strings keeps its case
 					// and spaces and only the parts outside literals are normalised.
 					if (sInText[i] == '\'')
 					{
-						bIsInError = !bIsInError;
+						bIsInLiteral = !bIsInLiteral;
 						oSB.Append(sInText[i]);
 					}
-					else if (bIsInError)
+					else if (bIsInLiteral)
 					{
 						oSB.Append(sInText[i]);
 					}
