@@ -273,7 +273,7 @@ namespace Welririx.MetaData
 						string sMDTextLeftOfIN = sMDText.Substring(0, iLocOfIn);
 						string[] aListOptions = sMDText.Substring(iLocOfIn + 3, sMDText.Length - iLocOfIn - 4).Split(',');
 						
-						bool bFoundAMatch = false;
+						bool bFoundAMismatch = false;
 						foreach (string sOption in aListOptions)
 						{
 							// Each option removes every "left=option" occurrence from the database
@@ -285,12 +285,12 @@ namespace Welririx.MetaData
 
 							if (iSizeBefore == iSizeAfter)
 							{
-								bFoundAMatch = true;
+								bFoundAMismatch = true;
 								break;
 							}
 						}
 
-						if (!bFoundAMatch)
+						if (!bFoundAMismatch)
 						{
 							// After all options were removed, only OR keywords and parentheses
 							// should remain; if stripping those leaves nothing, the IN list and
