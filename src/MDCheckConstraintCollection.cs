@@ -23,7 +23,7 @@ namespace Welririx.MetaData
 		{
 			Result oRes = Result.Success;
 
-			DataSet oDataMD;//	Check Constraints in Database
+			DataSet oDataDB;//	Check Constraints in Database
 
 			string[] aCreateRows = null;
 			if (sCreateTableStmt != null)
@@ -82,7 +82,7 @@ namespace Welririx.MetaData
 						Inner Join sys.tables tbl With (NoLock) On tbl.object_id = cc.parent_object_id And tbl.type = 'U'
 						Inner Join sys.schemas u With (NoLock) On u.schema_id = tbl.schema_id
 						Where u.[name] = '" + sOwner.Replace(".", "_").Replace("'", "''") + @"' And tbl.[name] = '" + sTableName.Replace("'", "''") + "'",
-						oProvider, out oDataMD);
+						oProvider, out oDataDB);
 				}
 				else
 				{
@@ -94,12 +94,12 @@ namespace Welririx.MetaData
 						+ "AND CONSTRAINT_NAME NOT LIKE 'SYS_%' "
 						+ "AND TABLE_NAME LIKE '" + sTableName.ToUpper().Replace("'", "''") + "' "
 						+ "AND OWNER LIKE '" + sOwner.ToUpper().Replace("'", "''") + "'",
-						oProvider, out oDataMD, false);
+						oProvider, out oDataDB, false);
 				}
 
 				if (oRes.IsSuccess && !oRes.IsNoDataFound)
 				{
-					foreach (DataRow oRow in oDataMD.Tables[0].Rows)
+					foreach (DataRow oRow in oDataDB.Tables[0].Rows)
 					{
 						// Database names are upper-cased so they match the constructor, which
 						// upper-cases schema names; the comparison below is therefore
