@@ -829,29 +829,29 @@ namespace Welririx.MetaData
 
               if (string.Compare(db_sColType_CompareFirstPart, "NUMBER", StringComparison.OrdinalIgnoreCase) == 0)
               {
-                int iThisCompcMD_numOne = 0;
-                int iThisCompcMD_numTwo = 0;
+                int iMDPrecision = 0;
+                int iMDScale = 0;
                 char[] ccarsFindingMDOption = { '(', ',', ' ', ')' };
                 // Example: "AMOUNT NUMBER(10, 2)" splits to AMOUNT, NUMBER, 10, "", 2, "". Index 2
                 // is the precision, and index 4 is the scale because ", " leaves an empty entry.
                 string[] ssMDParts = md_sColDef.Split(ccarsFindingMDOption);
                 if (ssMDParts.Length >= 3)
                 {
-                  iThisCompcMD_numOne = Converter.CastToInt(ssMDParts[2]);
+                  iMDPrecision = Converter.CastToInt(ssMDParts[2]);
                 }
                 if (ssMDParts.Length >= 5)
                 {
-                  iThisCompcMD_numTwo = Converter.CastToInt(ssMDParts[4]);
+                  iMDScale = Converter.CastToInt(ssMDParts[4]);
                 }
 
-                if (iThisCompcMD_numOne != iPrecision
-                  || iThisCompcMD_numTwo != iScale)
+                if (iMDPrecision != iPrecision
+                  || iMDScale != iScale)
                 {
                   m_bNeedToAlter = true;
                   // A change counts as a reduction when precision, scale or integer digits shrink.
                   // Database (10,2) to metadata (10,4) cuts integer digits from 8 to 6, so it is a
                   // reduction. (12,4) keeps 8 integer digits and is not.
-                  if (iThisCompcMD_numOne < iPrecision || iThisCompcMD_numTwo < iScale || (iThisCompcMD_numOne - iThisCompcMD_numTwo) < (iPrecision - iScale))
+                  if (iMDPrecision < iPrecision || iMDScale < iScale || (iMDPrecision - iMDScale) < (iPrecision - iScale))
                   {
                     m_ReducingDecimalPrecisionScale = true;
                     m_OldDecimalPrecision = iPrecision;
