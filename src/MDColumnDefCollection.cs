@@ -778,13 +778,13 @@ namespace Welririx.MetaData
             string sTemp = oDataRowCol["LENGTH"].ToString();
 
             // In MD, we're going to ignore 'bytes' or 'chars' and just tell char len, so lets divide the len by 2 for unicode fields.
-            int o = int.Parse(sTemp);
+            int iLength = int.Parse(sTemp);
             // Example: NVARCHAR(50) reports 100 in LENGTH, giving "(50)"; NVARCHAR(MAX) reports 0,
             // giving "(MAX)". Only the N types (VARCHAR after the N) are halved, so VARCHAR(50)
             // reports 50 and gives "(50)". int.Parse throws if LENGTH is not numeric.
             if (iMDVarcharLoc > 0)
-              o /= 2;
-            sTemp = o == 0 ? "MAX" : o.ToString();
+              iLength /= 2;
+            sTemp = iLength == 0 ? "MAX" : iLength.ToString();
 
             if (md_sColDef.IndexOf("(" + sTemp + ")") == -1)
               m_bNeedToAlter = true;
