@@ -15,7 +15,7 @@ namespace Welririx.MetaData
     public class MDUniqueConstraintDef
     {
         #region Private Member Fields
-        private ArrayList m_oDBUniqueContrainstColumnNames;
+        private ArrayList m_oDBUniqueConstraintColumnNames;
         private ArrayList m_oDBUniqueConstraintNames;
         private ArrayList m_oDBUniqueIndexNames;
         private ArrayList m_oDBUniqueIndexColumnNames;
@@ -42,7 +42,7 @@ namespace Welririx.MetaData
 		public MDUniqueConstraintDef()
         {
             m_oDBUniqueConstraintNames = new ArrayList(0);
-            m_oDBUniqueContrainstColumnNames = new ArrayList(0);
+            m_oDBUniqueConstraintColumnNames = new ArrayList(0);
             m_oDBUniqueIndexNames = new ArrayList(0);
             m_oDBUniqueIndexColumnNames = new ArrayList(0);
             m_oMDColumnNames = new ArrayList(0);
@@ -65,7 +65,6 @@ namespace Welririx.MetaData
 		{
 			Result oRet = Result.Success;
 			DataSet dssetResults = new DataSet();
-            DataSet dssetIndexResults = new DataSet();
 
 		    if(MetadataCacheService.IsMetadataCacheAvailable)
 		    {
@@ -99,8 +98,6 @@ namespace Welririx.MetaData
 				oRet = StaticHelpers.ExecuteAQuery(String.Format(stmt, EscapeLiteral(sTableOwner), EscapeLiteral(sTableName)), provider, out dssetResults, false);
 		    }
 
-			dssetIndexResults.Tables.Add(new DataTable());
-   
 			if (dssetResults.Tables[0].Rows.Count > 0)
 			{
 				// With a multi-column constraint, or more than one constraint, only the first
@@ -123,7 +120,7 @@ namespace Welririx.MetaData
 			}
 			foreach (DataRow oRow in dssetResults.Tables[0].Rows)
 			{
-				m_oDBUniqueContrainstColumnNames.Add(oRow["COLUMN_NAME"].ToString());
+				m_oDBUniqueConstraintColumnNames.Add(oRow["COLUMN_NAME"].ToString());
 			}
 
 			return oRet;
@@ -137,7 +134,6 @@ namespace Welririx.MetaData
 		{
             Result oRet = Result.Success;
 			DataSet dssetResults = new DataSet();
-			DataSet dssetNameSpace = new DataSet();
 			sColumnName = "";
 
             if (MetadataCacheService.IsMetadataCacheAvailable)
@@ -168,7 +164,7 @@ namespace Welririx.MetaData
 			}
 			foreach (DataRow oRow in dssetResults.Tables[0].Rows)
 			{
-				m_oDBUniqueContrainstColumnNames.Add(oRow["COLUMN_NAME"].ToString());
+				m_oDBUniqueConstraintColumnNames.Add(oRow["COLUMN_NAME"].ToString());
 			}
 
 			if (dssetResults.Tables[0].Rows.Count > 0)
@@ -341,7 +337,7 @@ namespace Welririx.MetaData
 		{
 			bAddIt = true;
 			bDropIt = true;
-			if (m_oDBUniqueContrainstColumnNames.Count == 0)
+			if (m_oDBUniqueConstraintColumnNames.Count == 0)
 			{
 			    bAddIt = true;
 			    bDropIt = false;
@@ -389,27 +385,27 @@ namespace Welririx.MetaData
         private Result GetAddAlterStmt(string sDBOwner, string sDBTableName, ProviderType eProviderType, out string sAlterStmt)
         {
             Result oRet = Result.Success;
-            string sPKColumns = null;
+            string sUniqueColumns = null;
             sAlterStmt = null;
             if (m_oMDColumnNames.Count > 0)
             {
                 if (eProviderType == ProviderType.MSSQL)
                 {
-                    sPKColumns = m_oMDColumnNames[0].ToString();
+                    sUniqueColumns = m_oMDColumnNames[0].ToString();
                     for (int i = 1; i < m_oMDColumnNames.Count; i++)
                     {
-                        sPKColumns += "," + m_oMDColumnNames[i];
+                        sUniqueColumns += "," + m_oMDColumnNames[i];
                     }
 
                     // Lets SQL Server name the constraint; it is found again later by reading the
                     // catalog.
-                    sAlterStmt = "ALTER TABLE " + sDBOwner + "." + sDBTableName + " ADD UNIQUE(" + sPKColumns + ")";
+                    sAlterStmt = "ALTER TABLE " + sDBOwner + "." + sDBTableName + " ADD UNIQUE(" + sUniqueColumns + ")";
                 }
                 else
                 {
                     // Oracle gets a unique index rather than a constraint so that string columns
                     // can be wrapped in UPPER() and compared without regard to case.
-                    sPKColumns = "";
+                    sUniqueColumns = "";
                     for (int i = 0; i < m_oMDColumnNames.Count; i++)
                     {
                         String oColName = m_oMDColumnNames[i] as String;
@@ -417,18 +413,18 @@ namespace Welririx.MetaData
 
                         if (i > 0)
                         {
-                            sPKColumns += ",";
+                            sUniqueColumns += ",";
                         }
 
                         // if it is a NUMBER we do not need an upper
                         if (oColType == null || oColType.ToUpper().StartsWith("NUMBER") || oColType.ToUpper().StartsWith("FLOAT"))
                         {
-                            sPKColumns += oColName;
+                            sUniqueColumns += oColName;
                         }
                         // if it is a CHAR we will need an upper
                         else
                         {
-                            sPKColumns += "UPPER(" + oColName + ")";
+                            sUniqueColumns += "UPPER(" + oColName + ")";
                         }
                     }
 
@@ -450,7 +446,7 @@ namespace Welririx.MetaData
                     // The cut name can be the same for tables that share a long prefix, so the
                     // cache is asked for the name actually used.
                     string retrievedIdxName = UniqueNameCache.Instance.Get(originalIdxName);
-                    sAlterStmt = "CREATE UNIQUE INDEX " + retrievedIdxName + " ON " + sDBOwner + "." + sDBTableName + "(" + sPKColumns + ")";
+                    sAlterStmt = "CREATE UNIQUE INDEX " + retrievedIdxName + " ON " + sDBOwner + "." + sDBTableName + "(" + sUniqueColumns + ")";
                 }
             }
             return oRet;

@@ -63,7 +63,7 @@ namespace Welririx.MetaData
         } //TableConverter
 
         public Result AddCreateOrAlterCommands(string sCreateTableStmt,
-                                               string sZequenceStmt,
+                                               string sSequenceStmt,
                                                string sCreateIndexStmt,
                                                string sNullRecInsertStmt,
                                                string sNullRecUpdateStmt,
@@ -149,11 +149,11 @@ namespace Welririx.MetaData
                     }
 
                     // A null or empty sequence statement means the table has no sequence.
-                    if (null != sZequenceStmt)
+                    if (null != sSequenceStmt)
                     {
-                        if (0 < sZequenceStmt.Length)
+                        if (0 < sSequenceStmt.Length)
                         {
-                            ret = AddSequenceCommand(sMDTableName, sZequenceStmt, m_oProvider);
+                            ret = AddSequenceCommand(sMDTableName, sSequenceStmt, m_oProvider);
                            
                         }
                     }
@@ -188,7 +188,7 @@ namespace Welririx.MetaData
                 ret = AddAlterationCommands(sTableOwner,
                                             sMDTableName,
                                             sCreateTableStmt,
-                                            sZequenceStmt,
+                                            sSequenceStmt,
                                             sCreateIndexStmt,
                                             sNullRecInsertStmt,
                                             sNullRecUpdateStmt,
@@ -249,7 +249,7 @@ namespace Welririx.MetaData
         private Result AddAlterationCommands(string sTableOwner,
                                              string sMDTableName,
                                              string sCreateTableStmt,
-                                             string sZequenceStmt,
+                                             string sSequenceStmt,
                                              string sCreateIndexStmt,
                                              string sNullRecInsertStmt,
                                              string sNullRecUpdateStmt,
@@ -314,8 +314,8 @@ namespace Welririx.MetaData
                                         sNullRecUpdateStmt, bCheckConstraintsPending);
             }
 
-            if (ret.IsSuccess && null != sZequenceStmt && 0 < sZequenceStmt.Length)
-                ret = AddSequenceCommand(sMDTableName, sZequenceStmt, m_oProvider);
+            if (ret.IsSuccess && null != sSequenceStmt && 0 < sSequenceStmt.Length)
+                ret = AddSequenceCommand(sMDTableName, sSequenceStmt, m_oProvider);
 
             return ret;
 
@@ -325,7 +325,7 @@ namespace Welririx.MetaData
         /// Runs the create statement at once when no sequence with that owner and name exists,
         /// rather than queuing it. Owner and name are upper-cased, as the catalogue stores them.
         /// </summary>
-        public Result AddSequence(string sZequenceCreate, 
+        public Result AddSequence(string sSequenceCreate, 
                                   CDBProvider oProvider)
         {
 
@@ -334,7 +334,7 @@ namespace Welririx.MetaData
             string sSequenceName = null;
             DataSet poResultSet = null;
 
-            ret = StaticHelpers.GetNameAndOwnerFromGeneralizedSequenceStmt(sZequenceCreate, 
+            ret = StaticHelpers.GetNameAndOwnerFromGeneralizedSequenceStmt(sSequenceCreate, 
                                                                          out sSequenceOwner,
                                                                          out sSequenceName);
 
@@ -348,7 +348,7 @@ namespace Welririx.MetaData
             // returned without creating.
             if (ret.IsSuccess && ret.IsNoDataFound)
             {
-                ret = StaticHelpers.ExecuteANonQuery(sZequenceCreate, oProvider, false);
+                ret = StaticHelpers.ExecuteANonQuery(sSequenceCreate, oProvider, false);
             }
 
             return ret;
@@ -361,7 +361,7 @@ namespace Welririx.MetaData
         /// command owner.
         /// </summary>
         private Result AddSequenceCommand(string sTableName,
-                                          string sZequenceCreate, 
+                                          string sSequenceCreate, 
                                           CDBProvider oProvider)
         
         {
@@ -371,7 +371,7 @@ namespace Welririx.MetaData
             string sSequenceName = null;
             DataSet poResultSet = null;
 
-            ret = StaticHelpers.GetNameAndOwnerFromGeneralizedSequenceStmt(sZequenceCreate, 
+            ret = StaticHelpers.GetNameAndOwnerFromGeneralizedSequenceStmt(sSequenceCreate, 
                                                                          out sSequenceOwner,
                                                                          out sSequenceName);
 
@@ -386,7 +386,7 @@ namespace Welririx.MetaData
                 ret = StaticHelpers.AddCommand(sSequenceOwner,
                                    sTableName,
                                    "A",
-                                   sZequenceCreate,
+                                   sSequenceCreate,
                                    PendingModOrder.AddZequence,
                                    oProvider);
             }
@@ -798,7 +798,7 @@ namespace Welririx.MetaData
             if (true == ret.IsSuccess && m_oProvider.PlatformVendor == PlatformVendor.Oracle)
             { //Okay, this is for Oracle as you cannot Enable a disabled index
                 //without running the DBI for the database.  It won't work
-                string sPKAlterIdxErr;
+                string sPKAlterIdxName;
                 string sPKAlterIdxCreate;
                 string sPKAlterIdxDrop;
                 bool bActivePKIdx;
@@ -807,7 +807,7 @@ namespace Welririx.MetaData
                 ret += m_oMDPrimaryKeyDef.GetOracleUpperIndex(m_oProvider,
                                            sTableOwner,
                                            sMDTableName,
-                                           out sPKAlterIdxErr,
+                                           out sPKAlterIdxName,
                                            out sPKAlterIdxCreate,
                                            out sPKAlterIdxDrop,
                                            out bActivePKIdx,
@@ -868,7 +868,7 @@ namespace Welririx.MetaData
         {
             Result ret = Result.Success;
             string sUniqAdd = null, sUniqDrop = null;
-            string s_sPKColumnName = null;
+            string sUniqColumnName = null;
 
             if (true == ret.IsSuccess)
             {
@@ -878,7 +878,7 @@ namespace Welririx.MetaData
                           sCreateTableStmt,
                           sTableOwner,
                           sMDTableName,
-                          out s_sPKColumnName);
+                          out sUniqColumnName);
             }
 
             if (ret.IsSuccess)
@@ -918,9 +918,9 @@ namespace Welririx.MetaData
 
                 // A non-empty column name reported by Init marks a unique constraint that other
                 // tables reference. Those foreign keys are dropped and re-queued from metadata.
-                if (true == ret.IsSuccess && 0 < s_sPKColumnName.Length)
+                if (true == ret.IsSuccess && 0 < sUniqColumnName.Length)
                 {
-                    ret = AddDropForeignKeyCommands(sTableOwner, sMDTableName, s_sPKColumnName);
+                    ret = AddDropForeignKeyCommands(sTableOwner, sMDTableName, sUniqColumnName);
                 }
             }
 
@@ -939,7 +939,7 @@ namespace Welririx.MetaData
         {
             Result ret = Result.Success;
             string sUniqAdd = null, sUniqDrop = null;
-            string s_sPKColumnName = null;
+            string sUniqColumnName = null;
 
             if (true == ret.IsSuccess)
             {
@@ -949,7 +949,7 @@ namespace Welririx.MetaData
                             sCreateTableStmt,
                             sTableOwner,
                             sMDTableName,
-                            out s_sPKColumnName);
+                            out sUniqColumnName);
             }
 
             if (ret.IsSuccess)
