@@ -489,8 +489,8 @@ namespace Welririx.MetaData
             Result oResult = Result.Success;
             string sCreateTable = "";
             string sCreateIndex = "";
-            string sRIStmts = "";
-            string sCheckStmts = "";
+            string sInsertNullRec = "";
+            string sUpdateNullRec = "";
             string sCreateSequence="";
             TableConverter oTable = new TableConverter(bAllowColumnDropping, oProvider);
             if (oResult.IsSuccess && m_oDBStmts == null)
@@ -531,7 +531,7 @@ namespace Welririx.MetaData
                         {
                             if (oResult.IsSuccess)
                             {
-                                oResult = m_oDBStmts.MakeCreateTableStmt(iTableKey, oProvider.PlatformVendor, out sCreateTable, out sRIStmts, out sCheckStmts);
+                                oResult = m_oDBStmts.MakeCreateTableStmt(iTableKey, oProvider.PlatformVendor, out sCreateTable, out sInsertNullRec, out sUpdateNullRec);
                             }
                             if (oResult.IsSuccess)
                             {
@@ -549,7 +549,7 @@ namespace Welririx.MetaData
                             }
                             if (oResult.IsSuccess)
                             {
-                                oResult = oTable.AddCreateOrAlterCommands(sCreateTable, sCreateSequence, sCreateIndex, sRIStmts, sCheckStmts, false);
+                                oResult = oTable.AddCreateOrAlterCommands(sCreateTable, sCreateSequence, sCreateIndex, sInsertNullRec, sUpdateNullRec, false);
                             }
                             if (oResult.HasFailed)
                             {
