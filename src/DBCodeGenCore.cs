@@ -465,7 +465,7 @@ namespace Welririx.MetaData
                 {
                     // The owner comparison runs once and is cached; sAgencyOwner must be set
                     // before the first read, because a null value throws.
-                    if (!m_bIsA_H_C_FlagIsSet)
+                    if (!m_bIsAWelririxComponentSet)
                     {
                         if (sAgencyOwner.ToUpper().CompareTo("WELRIRIX") == 0)
                         {
@@ -476,13 +476,13 @@ namespace Welririx.MetaData
                         {
                             m_bIsAWelririxComponent = false;
                         }
-                        m_bIsA_H_C_FlagIsSet = true;
+                        m_bIsAWelririxComponentSet = true;
                     }
                     return m_bIsAWelririxComponent;
                 }
             }
             private bool m_bIsAWelririxComponent;
-            private bool m_bIsA_H_C_FlagIsSet;
+            private bool m_bIsAWelririxComponentSet;
 
             public ColumnType_GenericCollection oColumns;
             public Hashtable htColumnHandledByCore;
