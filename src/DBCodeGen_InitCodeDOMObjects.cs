@@ -251,9 +251,9 @@ namespace Welririx.MetaData
                 this.m_mGetTheSchema.Name = "GetTheSchemaTable";
                 this.m_mGetTheSchema.ReturnType = new CodeTypeReference("Result");
                 this.m_mGetTheSchema.Attributes = MemberAttributes.Family | MemberAttributes.Override;
-                CodeParameterDeclarationExpression oFileTypeOne = new CodeParameterDeclarationExpression("SchemaTable", "oTable");
-                oFileTypeOne.Direction = FieldDirection.Out;
-                this.m_mGetTheSchema.Parameters.Add(oFileTypeOne);
+                CodeParameterDeclarationExpression oTableParam = new CodeParameterDeclarationExpression("SchemaTable", "oTable");
+                oTableParam.Direction = FieldDirection.Out;
+                this.m_mGetTheSchema.Parameters.Add(oTableParam);
                 if (result.IsSuccess)
                 {
                     result = this.CreateSummaryComments(this.m_mGetTheSchema.Comments, "Call the static GetSchemaTable of this class.");
@@ -283,17 +283,17 @@ namespace Welririx.MetaData
             if (result.IsSuccess)
             {
                 // This protected static field holds the schema table for the class.
-                CodeMemberField oGetSchemaIfNecMethod = new CodeMemberField("SchemaTable", "m_SchemaTable");
+                CodeMemberField oSchemaTableField = new CodeMemberField("SchemaTable", "m_SchemaTable");
                 // The access and scope bits are cleared before Family and Static are set. Simply
                 // OR-ing them in would combine with the default Private access bits.
-                oGetSchemaIfNecMethod.Attributes = oGetSchemaIfNecMethod.Attributes & ~MemberAttributes.AccessMask & ~MemberAttributes.ScopeMask | MemberAttributes.Family | MemberAttributes.Static;
-                this.m_oBaseClassDeclaration.Members.Add(oGetSchemaIfNecMethod);
+                oSchemaTableField.Attributes = oSchemaTableField.Attributes & ~MemberAttributes.AccessMask & ~MemberAttributes.ScopeMask | MemberAttributes.Family | MemberAttributes.Static;
+                this.m_oBaseClassDeclaration.Members.Add(oSchemaTableField);
                 this.m_mGetSchema = new CodeMemberMethod();
                 this.m_mGetSchema.Name = "GetSchemaTable";
                 this.m_mGetSchema.ReturnType = new CodeTypeReference("Result");
-                CodeParameterDeclarationExpression oFileType = new CodeParameterDeclarationExpression("SchemaTable", "oTable");
-                oFileType.Direction = FieldDirection.Out;
-                this.m_mGetSchema.Parameters.Add(oFileType);
+                CodeParameterDeclarationExpression oTableParam = new CodeParameterDeclarationExpression("SchemaTable", "oTable");
+                oTableParam.Direction = FieldDirection.Out;
+                this.m_mGetSchema.Parameters.Add(oTableParam);
                 this.m_mGetSchema.Attributes = MemberAttributes.Static | MemberAttributes.Public;
                 if (result.IsSuccess)
                 {
@@ -317,9 +317,9 @@ namespace Welririx.MetaData
                 this.m_mGetFKRelationships = new CodeMemberMethod();
                 this.m_mGetFKRelationships.Name = "GetFKRelationships";
                 this.m_mGetFKRelationships.ReturnType = new CodeTypeReference("Result");
-                CodeParameterDeclarationExpression oFileType = new CodeParameterDeclarationExpression("RelationPool", "oFKRelationships");
-                oFileType.Direction = FieldDirection.Ref;
-                this.m_mGetFKRelationships.Parameters.Add(oFileType);
+                CodeParameterDeclarationExpression oFKRelationshipsParam = new CodeParameterDeclarationExpression("RelationPool", "oFKRelationships");
+                oFKRelationshipsParam.Direction = FieldDirection.Ref;
+                this.m_mGetFKRelationships.Parameters.Add(oFKRelationshipsParam);
                 this.m_mGetFKRelationships.Attributes = MemberAttributes.Static | MemberAttributes.Public;
                 if (result.IsSuccess)
                 {
@@ -341,8 +341,8 @@ namespace Welririx.MetaData
                 this.m_mGetTableNameOfChildCollection = new CodeMemberMethod();
                 this.m_mGetTableNameOfChildCollection.Name = "GetTableNameOfChildCollection";
                 this.m_mGetTableNameOfChildCollection.ReturnType = new CodeTypeReference(typeof(string));
-                CodeParameterDeclarationExpression oFileType = new CodeParameterDeclarationExpression(new CodeTypeReference(typeof(string)), "sFKCommonID");
-                this.m_mGetTableNameOfChildCollection.Parameters.Add(oFileType);
+                CodeParameterDeclarationExpression oFKCommonIDParam = new CodeParameterDeclarationExpression(new CodeTypeReference(typeof(string)), "sFKCommonID");
+                this.m_mGetTableNameOfChildCollection.Parameters.Add(oFKCommonIDParam);
                 this.m_mGetTableNameOfChildCollection.Attributes = MemberAttributes.Static | MemberAttributes.Public;
                 if (result.IsSuccess)
                 {
@@ -417,8 +417,8 @@ namespace Welririx.MetaData
 
                 CodeExpression oNullDateTime1 = new CodePropertyReferenceExpression(new CodeTypeReferenceExpression("NullDefault"), "DateTimeDefault");
 
-                CodeExpression badDate1;
-                CodeExpression badDate2;
+                CodeExpression oEffectiveDateCheck;
+                CodeExpression oExpiryDateCheck;
 
                 if (oArgEffectiveDate1 != null)
                 {
@@ -427,7 +427,7 @@ namespace Welririx.MetaData
                     // The effective-date check passes when the date is the unset default or falls
                     // on or before today. Only the date part is compared, so a row becoming
                     // effective later today already counts as effective.
-                    badDate1 = new CodeBinaryOperatorExpression(
+                    oEffectiveDateCheck = new CodeBinaryOperatorExpression(
                             new CodeBinaryOperatorExpression(oArgEffectiveDate1,
                                 CodeBinaryOperatorType.IdentityEquality, oNullDateTime1),
                             CodeBinaryOperatorType.BooleanOr,
@@ -438,13 +438,13 @@ namespace Welririx.MetaData
                 else
                 {
                     // A table without an EffectiveDate column puts no lower bound on the result.
-                    badDate1 = new CodePrimitiveExpression(true);
+                    oEffectiveDateCheck = new CodePrimitiveExpression(true);
                 }
                 if (oArgExpiryDate1 != null)
                 {
                     // The expiry check passes when the date is the unset default or falls on or
                     // after today, so a row expiring today is still effective for all of today.
-                    badDate2 = new CodeBinaryOperatorExpression(
+                    oExpiryDateCheck = new CodeBinaryOperatorExpression(
                             new CodeBinaryOperatorExpression(oArgExpiryDate1,
                                 CodeBinaryOperatorType.IdentityEquality, oNullDateTime1),
                             CodeBinaryOperatorType.BooleanOr,
@@ -455,7 +455,7 @@ namespace Welririx.MetaData
                 else
                 {
                     // A table without an ExpireDate column puts no upper bound on the result.
-                    badDate2 = new CodePrimitiveExpression(true);
+                    oExpiryDateCheck = new CodePrimitiveExpression(true);
                 }
                 m_mIsEffective = new CodeMemberProperty();
                 m_mIsEffective.Name = "IsEffective";
@@ -465,8 +465,8 @@ namespace Welririx.MetaData
                 // the generated property never reduces to true && true.
                 m_mIsEffective.GetStatements.Add(
                             new CodeMethodReturnStatement(
-                                new CodeBinaryOperatorExpression(badDate2,
-                                    CodeBinaryOperatorType.BooleanAnd, badDate1)
+                                new CodeBinaryOperatorExpression(oExpiryDateCheck,
+                                    CodeBinaryOperatorType.BooleanAnd, oEffectiveDateCheck)
                             )
                         );
 
@@ -548,14 +548,14 @@ namespace Welririx.MetaData
 
                     // The cast runs only when the loader produced an instance. Otherwise the
                     // generated method returns null.
-                    CodeConditionStatement oIfNotLoaded = new CodeConditionStatement(new CodeBinaryOperatorExpression(new CodeArgumentReferenceExpression("oEComponent"), CodeBinaryOperatorType.IdentityInequality,
+                    CodeConditionStatement oIfLoaded = new CodeConditionStatement(new CodeBinaryOperatorExpression(new CodeArgumentReferenceExpression("oEComponent"), CodeBinaryOperatorType.IdentityInequality,
                         new CodePrimitiveExpression(null)));
                     
                     // Set our specific type
                     System.CodeDom.CodeAssignStatement setSpecificType = new CodeAssignStatement(new CodeArgumentReferenceExpression("oSpecificComponent"), 
                         new CodeCastExpression(new CodeTypeReference(sAgencyProductFamilyName), new CodeArgumentReferenceExpression("oEComponent")));
-                    oIfNotLoaded.TrueStatements.Add(setSpecificType);
-                    mGetThisFromParent.Statements.Add(oIfNotLoaded);
+                    oIfLoaded.TrueStatements.Add(setSpecificType);
+                    mGetThisFromParent.Statements.Add(oIfLoaded);
 
                     // Set the result action if failure
                     CodeConditionStatement oIfResultFailed = new CodeConditionStatement(new CodePropertyReferenceExpression(new CodeVariableReferenceExpression("res"), "HasFailed"));
