@@ -548,31 +548,31 @@ namespace Welririx.MetaData {
 
                 // Add the directives
                 if (firstMember_Property != null) {
-                    firstMember_Property.StartDirectives.Add(new CodeRegionDirective(CodeRegionMode.Start, RegionProperties)); ;
+                    firstMember_Property.StartDirectives.Add(new CodeRegionDirective(CodeRegionMode.Start, RegionProperties));
                 }
                 if (lastMember_Property != null) {
                     lastMember_Property.EndDirectives.Add(endOfRegion);
                 }
                 if (firstMember_Constructor != null) {
-                    firstMember_Constructor.StartDirectives.Add(new CodeRegionDirective(CodeRegionMode.Start, RegionSetupAndCleanup)); ;
+                    firstMember_Constructor.StartDirectives.Add(new CodeRegionDirective(CodeRegionMode.Start, RegionSetupAndCleanup));
                 }
                 if (lastMember_Constructor != null) {
                     lastMember_Constructor.EndDirectives.Add(endOfRegion);
                 }
                 if (firstMember_Method != null) {
-                    firstMember_Method.StartDirectives.Add(new CodeRegionDirective(CodeRegionMode.Start, RegionMethods)); ;
+                    firstMember_Method.StartDirectives.Add(new CodeRegionDirective(CodeRegionMode.Start, RegionMethods));
                 }
                 if (lastMember_Method != null) {
                     lastMember_Method.EndDirectives.Add(endOfRegion);
                 }
                 if (firstMember_Field != null) {
-                    firstMember_Field.StartDirectives.Add(new CodeRegionDirective(CodeRegionMode.Start, RegionFields)); ;
+                    firstMember_Field.StartDirectives.Add(new CodeRegionDirective(CodeRegionMode.Start, RegionFields));
                 }
                 if (lastMember_Field != null) {
                     lastMember_Field.EndDirectives.Add(endOfRegion);
                 }
                 if (firstMember_TypeDeclaration != null) {
-                    firstMember_TypeDeclaration.StartDirectives.Add(new CodeRegionDirective(CodeRegionMode.Start, RegionSubClasses)); ;
+                    firstMember_TypeDeclaration.StartDirectives.Add(new CodeRegionDirective(CodeRegionMode.Start, RegionSubClasses));
                 }
                 if (lastMember_TypeDeclaration != null) {
                     lastMember_TypeDeclaration.EndDirectives.Add(endOfRegion);
@@ -595,17 +595,17 @@ namespace Welririx.MetaData {
         , string sDerivedFileName
         ) {
             Result res = Result.Success;
-            FileStream oStreamWriter = null;
-            StreamWriter oStreamWriter2 = null;
+            FileStream oFileStream = null;
+            StreamWriter oStreamWriter = null;
 
             //------------- Generate our Base Class File (Physical Output)................
             if (res.IsSuccess) {
                 try {
                     // FileMode.Create truncates any existing file. If generation throws partway, a
                     // partial file can be left behind.
-                    using (oStreamWriter = new FileStream(sBaseFileName, FileMode.Create)) {
-                        using (oStreamWriter2 = new System.IO.StreamWriter(oStreamWriter)) {
-                            m_oCodeGenerator.GenerateCodeFromNamespace(m_oBaseCodeNamespace, oStreamWriter2, m_oCodeGenOptions);
+                    using (oFileStream = new FileStream(sBaseFileName, FileMode.Create)) {
+                        using (oStreamWriter = new System.IO.StreamWriter(oFileStream)) {
+                            m_oCodeGenerator.GenerateCodeFromNamespace(m_oBaseCodeNamespace, oStreamWriter, m_oCodeGenOptions);
                         }
                     }
                 }
@@ -619,9 +619,9 @@ namespace Welririx.MetaData {
             //------------- Generate FullClass Definition ................
             if (res.IsSuccess && m_bGenerateDerivedClasses) {
                 try {
-                    using (oStreamWriter = new FileStream(sDerivedFileName, FileMode.Create)) {
-                        using (oStreamWriter2 = new System.IO.StreamWriter(oStreamWriter)) {
-                            m_oCodeGenerator.GenerateCodeFromNamespace(m_oCodeNamespace, oStreamWriter2, m_oCodeGenOptions);
+                    using (oFileStream = new FileStream(sDerivedFileName, FileMode.Create)) {
+                        using (oStreamWriter = new System.IO.StreamWriter(oFileStream)) {
+                            m_oCodeGenerator.GenerateCodeFromNamespace(m_oCodeNamespace, oStreamWriter, m_oCodeGenOptions);
                         }
                     }
                 }
