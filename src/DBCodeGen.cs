@@ -622,7 +622,7 @@ namespace Welririx.MetaData
                             // On Oracle the cached key columns are Decimal, and on other platforms
                             // int, so the filter must match the vendor's column type. A check
                             // constraint applies if the table is either of its two tables.
-                            var q = MetadataCacheService.Current.CheckCstInfo.m_oDataSet.Tables[0].AsEnumerable().Where(checkConstraint => checkConstraint.Field<Decimal?>("TableKey") == (Decimal)iTableKey || checkConstraint.Field<Decimal?>("TABLEKEY2") == (Decimal)iTableKey);
+                            var q = MetadataCacheService.Current.CheckCstInfo.m_oDataSet.Tables[0].AsEnumerable().Where(checkConstraint => checkConstraint.Field<Decimal?>("TableKey") == iTableKey || checkConstraint.Field<Decimal?>("TABLEKEY2") == iTableKey);
                             // An empty match returns a clone of the cached table, so the schema is
                             // kept and later column lookups still work on zero rows.
                             // CopyToDataTable throws on an empty sequence.
@@ -647,7 +647,7 @@ namespace Welririx.MetaData
                     m_oIndexInfo.m_oDataSet = new System.Data.DataSet();
                     if (m_oProvider.PlatformVendor == PlatformVendor.Oracle)
                     {
-                        var q = MetadataCacheService.Current.IndexInfo.m_oDataSet.Tables[0].AsEnumerable().Where(index => index.Field<Decimal?>("TableKey") == (Decimal)iTableKey);
+                        var q = MetadataCacheService.Current.IndexInfo.m_oDataSet.Tables[0].AsEnumerable().Where(index => index.Field<Decimal?>("TableKey") == iTableKey);
                         m_oIndexInfo.m_oDataSet.Tables.Add(q.Count() > 0 ? q.CopyToDataTable() : MetadataCacheService.Current.IndexInfo.m_oDataSet.Tables[0].Clone()); 
                     }
                     else

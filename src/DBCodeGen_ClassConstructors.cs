@@ -51,7 +51,7 @@ namespace Welririx.MetaData
 			bool bNamespaceAlreadyImported;
 			String oOurRefProdFamily, oOurOwner, oTmpOwnerCapture;
 			// find foreign key references and add that namespace
-			foreach (DataRow oRow in ((Welririx.Core.Data.MetaDataUtil)oOurTable.m_oConstraintInfo).m_oDataSet.Tables[0].Select(sConstraint))
+			foreach (DataRow oRow in oOurTable.m_oConstraintInfo.m_oDataSet.Tables[0].Select(sConstraint))
 			{
 				bNamespaceAlreadyImported = false;
 				oOurRefProdFamily = null;
@@ -133,7 +133,6 @@ namespace Welririx.MetaData
 			// The base constructor gets every column plus one more for each searchable column. For
 			// example, 10 columns with 3 searchable gives "13".
 			oCodeConstructor.BaseConstructorArgs.Add(
-				(CodeExpression)
 				new CodeSnippetExpression((oOurTable.oColumns.Count + nSearchableColumnCnt).ToString()));
 
 			oResult = CreateSummaryComments(oCodeConstructor.Comments, "Constructor");
@@ -160,10 +159,8 @@ namespace Welririx.MetaData
 					new CodeParameterDeclarationExpression(
 					"System.Runtime.Serialization.StreamingContext", "context"));
 				oCodeConstructor.BaseConstructorArgs.Add(
-					(CodeExpression)
 					new CodeVariableReferenceExpression("info"));
 				oCodeConstructor.BaseConstructorArgs.Add(
-					(CodeExpression)
 					new CodeVariableReferenceExpression("context"));
 			}
 

@@ -686,7 +686,7 @@ namespace Welririx.MetaData
         {
             CodeExpression oGetExpression = CreateGetData_ByType_NoReturn(oOurColumn);
 
-            CodeMethodReturnStatement oRetStatement = (CodeMethodReturnStatement)new CodeMethodReturnStatement(oGetExpression);
+            CodeMethodReturnStatement oRetStatement = new CodeMethodReturnStatement(oGetExpression);
 
             return oRetStatement;
         }

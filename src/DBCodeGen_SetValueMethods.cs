@@ -80,7 +80,7 @@ namespace Welririx.MetaData
                                 // This looks up enumeration definitions for the column in the
                                 // first table of the metadata data set, matching on either table
                                 // name column. Rows with ENUMCOLLKEY 1 are excluded by the query.
-                                rows = ((MetaDataUtil)m_oCheckCstInfo).m_oDataSet.Tables[0].Select(sQuery);
+                                rows = m_oCheckCstInfo.m_oDataSet.Tables[0].Select(sQuery);
                             }
                             if (res.IsSuccess && rows.Length != 0)
                             {

@@ -91,7 +91,7 @@ namespace Welririx.MetaData
                         // On Oracle the cached TableKey column is read as decimal, elsewhere as
                         // int; a mismatched Field<T> type throws an invalid cast, so each branch
                         // must match the provider's column type.
-                        EnumerableRowCollection<DataRow> columnRows = metaData.ColumnInfo.m_oDataSet.Tables[0].AsEnumerable().Where(column => column.Field<decimal?>("TableKey") == (decimal?) int.Parse(sDBTableKeyValue));
+                        EnumerableRowCollection<DataRow> columnRows = metaData.ColumnInfo.m_oDataSet.Tables[0].AsEnumerable().Where(column => column.Field<decimal?>("TableKey") == int.Parse(sDBTableKeyValue));
                         // CopyToDataTable throws when the sequence is empty, so an empty clone of
                         // the cached table keeps the schema and gives InitColumns a table with
                         // zero rows instead.
@@ -122,7 +122,7 @@ namespace Welririx.MetaData
                             // Constraints are kept when this table is either the owning table or
                             // the referenced table, so both the table's own keys and the foreign
                             // keys of its children are available to the later Select filters.
-                            EnumerableRowCollection<DataRow> columnRows = metaData.ConstraintInfo.m_oDataSet.Tables[0].AsEnumerable().Where(column => column.Field<decimal?>("TABLEKEY") == (decimal?)int.Parse(sDBTableKeyValue) || column.Field<decimal?>("REFTABLEKEY") == (decimal?)int.Parse(sDBTableKeyValue));
+                            EnumerableRowCollection<DataRow> columnRows = metaData.ConstraintInfo.m_oDataSet.Tables[0].AsEnumerable().Where(column => column.Field<decimal?>("TABLEKEY") == int.Parse(sDBTableKeyValue) || column.Field<decimal?>("REFTABLEKEY") == int.Parse(sDBTableKeyValue));
                             m_oConstraintInfo.m_oDataSet.Tables.Add(columnRows.Count() > 0 ? columnRows.CopyToDataTable() : metaData.ConstraintInfo.m_oDataSet.Tables[0].Clone());
                         }
                         else
