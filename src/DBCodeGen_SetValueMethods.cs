@@ -35,18 +35,18 @@ namespace Welririx.MetaData
         private Result CreateSetDataValueMethod(TableType_Generic oOurTable, ref CodeTypeDeclaration oBaseClassDeclaration, bool isGenericAddress)
         {
             Result res = Result.Success;
-            CodeMemberMethod _oSourceTablePropMethod = new CodeMemberMethod();
+            CodeMemberMethod _oSetDataValueMethod = new CodeMemberMethod();
             // The generated method overrides SetDataValue(string, object), so the target base
             // class must expose a matching virtual member returning Result.
-            _oSourceTablePropMethod.Attributes = MemberAttributes.Override | MemberAttributes.Public;
-            _oSourceTablePropMethod.Name = "SetDataValue";
-            _oSourceTablePropMethod.ReturnType = new CodeTypeReference(typeof(Result));
-            _oSourceTablePropMethod.Parameters.Add(new CodeParameterDeclarationExpression(typeof(string), "name"));
-            _oSourceTablePropMethod.Parameters.Add(new CodeParameterDeclarationExpression(typeof(object), "value"));
-            res = CreateSummaryComments(_oSourceTablePropMethod.Comments, "Sets the value of the column in the underlying data store.");
+            _oSetDataValueMethod.Attributes = MemberAttributes.Override | MemberAttributes.Public;
+            _oSetDataValueMethod.Name = "SetDataValue";
+            _oSetDataValueMethod.ReturnType = new CodeTypeReference(typeof(Result));
+            _oSetDataValueMethod.Parameters.Add(new CodeParameterDeclarationExpression(typeof(string), "name"));
+            _oSetDataValueMethod.Parameters.Add(new CodeParameterDeclarationExpression(typeof(object), "value"));
+            res = CreateSummaryComments(_oSetDataValueMethod.Comments, "Sets the value of the column in the underlying data store.");
             if (res.IsSuccess)
             {
-                _oSourceTablePropMethod.Statements.Add(CodeGenUtiliyMethods.GetStmt_DeclareResultAsSuccess("res"));                
+                _oSetDataValueMethod.Statements.Add(CodeGenUtiliyMethods.GetStmt_DeclareResultAsSuccess("res"));                
                 StringBuilder sbSource = new StringBuilder();
                 // The generated switch compares against name.ToUpper(), so every case label below
                 // must also be upper-cased. This makes the name lookup case-insensitive for
@@ -334,8 +334,8 @@ namespace Welririx.MetaData
                 // There is no trailing semicolon here, because the snippet is added as an
                 // expression statement and the C# generator appends one.
                 sbSource.Append(AddTabs(3) + "return res");
-                _oSourceTablePropMethod.Statements.Add(new CodeSnippetExpression(sbSource.ToString()));
-                oBaseClassDeclaration.Members.Add(_oSourceTablePropMethod);
+                _oSetDataValueMethod.Statements.Add(new CodeSnippetExpression(sbSource.ToString()));
+                oBaseClassDeclaration.Members.Add(_oSetDataValueMethod);
             }
             return res;
         }
@@ -465,16 +465,16 @@ namespace Welririx.MetaData
         private Result CreateSetPropertyMethod(TableType_Generic oOurTable, ref CodeTypeDeclaration oBaseClassDeclaration)
 		{
 			Result res = Result.Success;
-            CodeMemberMethod _oSourceTablePropMethod = new CodeMemberMethod();
-            _oSourceTablePropMethod.Attributes = MemberAttributes.Override | MemberAttributes.Public;
-            _oSourceTablePropMethod.Name = "SetPropertyValue";
-            _oSourceTablePropMethod.ReturnType = new CodeTypeReference(typeof(Result));
-            _oSourceTablePropMethod.Parameters.Add(new CodeParameterDeclarationExpression(typeof(string), "name"));
-            _oSourceTablePropMethod.Parameters.Add(new CodeParameterDeclarationExpression(typeof(object), "value"));    
-            res = CreateSummaryComments(_oSourceTablePropMethod.Comments, "Sets the value of the specified property.");
+            CodeMemberMethod _oSetPropertyValueMethod = new CodeMemberMethod();
+            _oSetPropertyValueMethod.Attributes = MemberAttributes.Override | MemberAttributes.Public;
+            _oSetPropertyValueMethod.Name = "SetPropertyValue";
+            _oSetPropertyValueMethod.ReturnType = new CodeTypeReference(typeof(Result));
+            _oSetPropertyValueMethod.Parameters.Add(new CodeParameterDeclarationExpression(typeof(string), "name"));
+            _oSetPropertyValueMethod.Parameters.Add(new CodeParameterDeclarationExpression(typeof(object), "value"));    
+            res = CreateSummaryComments(_oSetPropertyValueMethod.Comments, "Sets the value of the specified property.");
 			if (res.IsSuccess)
             {
-                _oSourceTablePropMethod.Statements.Add(CodeGenUtiliyMethods.GetStmt_DeclareResultAsSuccess("res"));
+                _oSetPropertyValueMethod.Statements.Add(CodeGenUtiliyMethods.GetStmt_DeclareResultAsSuccess("res"));
                 
                 StringBuilder sbSource = new StringBuilder();
                 sbSource.Append(string.Format("switch ( {0} ) ", "name.ToUpper()") + Environment.NewLine);
@@ -595,8 +595,8 @@ namespace Welririx.MetaData
 				sbSource.Append(AddTabs(5) + "break;" + Environment.NewLine);
 				sbSource.Append(AddTabs(3) + "}" + Environment.NewLine);
                 sbSource.Append(AddTabs(3) + "return res");
-                _oSourceTablePropMethod.Statements.Add(new CodeSnippetExpression(sbSource.ToString()));
-                oBaseClassDeclaration.Members.Add(_oSourceTablePropMethod);        
+                _oSetPropertyValueMethod.Statements.Add(new CodeSnippetExpression(sbSource.ToString()));
+                oBaseClassDeclaration.Members.Add(_oSetPropertyValueMethod);        
             }
             return res;
 		}
