@@ -411,16 +411,16 @@ namespace Welririx.MetaData
         private Result CreateGetPropertyMethod(TableType_Generic oOurTable, ref CodeTypeDeclaration oBaseClassDeclaration)
         {
             Result oResult = Result.Success;
-            CodeMemberMethod oGetDataValue = new CodeMemberMethod();
-            oGetDataValue.Attributes = MemberAttributes.Public | MemberAttributes.Override;
-            oGetDataValue.Name = "GetPropertyValue";
-            oGetDataValue.ReturnType = new CodeTypeReference(typeof(object));
-            oGetDataValue.Parameters.Add(new CodeParameterDeclarationExpression(typeof(string), "name"));
+            CodeMemberMethod oGetPropertyValue = new CodeMemberMethod();
+            oGetPropertyValue.Attributes = MemberAttributes.Public | MemberAttributes.Override;
+            oGetPropertyValue.Name = "GetPropertyValue";
+            oGetPropertyValue.ReturnType = new CodeTypeReference(typeof(object));
+            oGetPropertyValue.Parameters.Add(new CodeParameterDeclarationExpression(typeof(string), "name"));
 
-            oResult = CreateSummaryComments(oGetDataValue.Comments, "Gets the value of the specified property.");
+            oResult = CreateSummaryComments(oGetPropertyValue.Comments, "Gets the value of the specified property.");
             if (oResult.IsSuccess)
             {
-                oGetDataValue.Statements.Add(new CodeVariableDeclarationStatement(new CodeTypeReference(typeof(object)), "value", new CodePrimitiveExpression(null)));
+                oGetPropertyValue.Statements.Add(new CodeVariableDeclarationStatement(new CodeTypeReference(typeof(object)), "value", new CodePrimitiveExpression(null)));
 
                 StringBuilder oSwitch = new StringBuilder();
                 oSwitch.Append("switch ( " + "name.ToUpper()" + " ) " + Environment.NewLine);
@@ -477,9 +477,9 @@ namespace Welririx.MetaData
                 oSwitch.Append(AddTabs(3) + "}" + Environment.NewLine);
                 oSwitch.Append(AddTabs(3) + "return value");
 
-                oGetDataValue.Statements.Add(new CodeSnippetExpression(oSwitch.ToString()));
+                oGetPropertyValue.Statements.Add(new CodeSnippetExpression(oSwitch.ToString()));
 
-                oBaseClassDeclaration.Members.Add(oGetDataValue);
+                oBaseClassDeclaration.Members.Add(oGetPropertyValue);
             }
 
             return oResult;
