@@ -40,7 +40,7 @@ namespace Welririx.MetaData
 				{
 					sGetMethodName="GetChild";
 
-					CodeBinaryOperatorExpression sbIsSpaces=new CodeBinaryOperatorExpression(
+					CodeBinaryOperatorExpression expIsUnset=new CodeBinaryOperatorExpression(
 						new CodePropertyReferenceExpression(
 							new CodeFieldReferenceExpression(
 							new CodeThisReferenceExpression(),
@@ -49,7 +49,7 @@ namespace Welririx.MetaData
 						CodeBinaryOperatorType.ValueEquality,
 						new CodeVariableReferenceExpression(GetStaticNullConstant(GetColumnType(oOurColumn))));
 
-					CodeAssignStatement ass1=
+					CodeAssignStatement assGetChildForced=
 						new CodeAssignStatement(
 							new CodeVariableReferenceExpression("res"),
 							new CodeMethodInvokeExpression(
@@ -60,7 +60,7 @@ namespace Welririx.MetaData
 							new CodeDirectionExpression(System.CodeDom.FieldDirection.Out, new CodeVariableReferenceExpression("iChild")),
 							new CodePrimitiveExpression(true)));
 
-					CodeAssignStatement ass2=
+					CodeAssignStatement assGetChildUnforced=
 						new CodeAssignStatement(
 						new CodeVariableReferenceExpression("res"),
 						new CodeMethodInvokeExpression(
@@ -85,7 +85,7 @@ namespace Welririx.MetaData
 						//if this column references a table that has a null record:
 						oCodeMemProp.GetStatements.Add(new CodeCommentStatement(""));
 						oCodeMemProp.GetStatements.Add(new CodeCommentStatement("...if we are validating and this component's underlying storage value has not been set"));
-						CodeConditionStatement cond1=new CodeConditionStatement(sbIsSpaces);
+						CodeConditionStatement cond1=new CodeConditionStatement(expIsUnset);
 						cond1.TrueStatements.Add(new CodeCommentStatement(""));
 						cond1.TrueStatements.Add(new CodeCommentStatement("...set it to DBNullRec (since the referenced table is flagged as having a 'Null' record)."));
 						cond1.TrueStatements.Add(CreateSetDataValueMethod(oOurColumn, GetDBNullRecExpression(GetColumnType(oOurColumn))));
@@ -94,7 +94,7 @@ namespace Welririx.MetaData
 							"SetNotNull",
 							new CodePrimitiveExpression(GetPrimitiveDataClassVariableName(oOurColumn))));
 						oCodeMemProp.GetStatements.Add(cond1);
-						oCodeMemProp.GetStatements.Add(ass1);
+						oCodeMemProp.GetStatements.Add(assGetChildForced);
 					}
 					else
 					{
@@ -106,17 +106,17 @@ namespace Welririx.MetaData
 						// can see the reference is empty instead of a freshly made component.
 						CodeConditionStatement cond1=new CodeConditionStatement(												// If
 							new CodeBinaryOperatorExpression(																//	& on...
-							sbIsSpaces,																						//		Property underlying storage varibale
+							expIsUnset,																						//		Property underlying storage varibale
 							CodeBinaryOperatorType.BooleanAnd,																//		 AND
 							new CodeFieldReferenceExpression(																//		this component's "validating" state
 							new CodeThisReferenceExpression(),
 							"IsValidating")));
 						cond1.TrueStatements.Add(new CodeCommentStatement(""));
 						cond1.TrueStatements.Add(new CodeCommentStatement("...then do NOT force the creation of a new 'child' component"));
-						cond1.TrueStatements.Add(ass2);
+						cond1.TrueStatements.Add(assGetChildUnforced);
 						cond1.FalseStatements.Add(new CodeCommentStatement(""));
 						cond1.FalseStatements.Add(new CodeCommentStatement("...else force creation if not already instantiated"));
-						cond1.FalseStatements.Add(ass1);
+						cond1.FalseStatements.Add(assGetChildForced);
 						oCodeMemProp.GetStatements.Add(cond1);
 					}
 
@@ -336,7 +336,7 @@ namespace Welririx.MetaData
 			else if (oFKInfo == null) // non-reference type, not an enumeration type
 			{
 				// non-foreign key table
-				CodeExpression expure=null;
+				CodeExpression expValue=null;
 				// Rounding is applied in the generated setter before storage; with a scale of 2
 				// the stored expression becomes Math.Round(value, 2), so 1.235 is passed as
 				// Math.Round(1.235, 2).
@@ -344,15 +344,15 @@ namespace Welririx.MetaData
 				{
 					string sRoundingType="Math.Round(value, ";
 					int iScale=oOurColumn.GetRoundingScale();
-					expure=new CodeArgumentReferenceExpression(sRoundingType+iScale.ToString()+")");
+					expValue=new CodeArgumentReferenceExpression(sRoundingType+iScale.ToString()+")");
 				}
 				else
 				{
-					expure=new CodeArgumentReferenceExpression("value");
+					expValue=new CodeArgumentReferenceExpression("value");
 				}
 
 			oCodeMemProp.SetStatements.Add(CreateIsEmptyValueStatement(oOurColumn,
-				expure,
+				expValue,
 				null,
 				true
 				));
@@ -360,11 +360,11 @@ namespace Welririx.MetaData
 			else // ok...reference to some other Welririx type object...have information in foreign key info object
 			{
 				// determine if we are setting to null
-				CodeBinaryOperatorExpression cppVals1=new CodeBinaryOperatorExpression(
+				CodeBinaryOperatorExpression expIsNull=new CodeBinaryOperatorExpression(
 					new CodeArgumentReferenceExpression("value"),
 					CodeBinaryOperatorType.ValueEquality,
 					new CodePrimitiveExpression(null));
-				CodeBinaryOperatorExpression cppVals2=null;
+				CodeBinaryOperatorExpression expIsEmptyKey=null;
 				CodeExpression expEmpty=null;
 				// The empty value depends on the column type: "" for strings and 0 for everything
 				// else.
@@ -375,7 +375,7 @@ namespace Welririx.MetaData
 				else
 					expEmpty=new CodeSnippetExpression("0");
 
-				cppVals2=new CodeBinaryOperatorExpression(
+				expIsEmptyKey=new CodeBinaryOperatorExpression(
 					new CodeFieldReferenceExpression(
 					new CodeCastExpression(
 					oFKInfo.GetAppropriateComponentRef(oOurColumn.oColumnsTable.sNamespaceStarter, oOurColumn.oColumnsTable.sProdFamily, oOurColumn.oColumnsTable.sAgencyOwner),
@@ -388,9 +388,9 @@ namespace Welririx.MetaData
 				// as clearing the reference; in both cases the child is removed first.
 				CodeConditionStatement cond1=new CodeConditionStatement(
 					new CodeBinaryOperatorExpression(
-					cppVals1,
+					expIsNull,
 					CodeBinaryOperatorType.BooleanOr,
-					cppVals2));
+					expIsEmptyKey));
 
 				// clear child - e.g.  if set Task[id=NULL], remove Task reference from column
 				CodeMethodInvokeExpression meth1=CreateRemoveChildMethod(
