@@ -435,14 +435,14 @@ namespace Welririx.MetaData
 						// A null identity key is accepted while the record is being inserted,
 						// since it has no value yet at that point. In any other status it is
 						// reported as missing.
-						CodeConditionStatement cConIfIsInserting  = new CodeConditionStatement(new CodeBinaryOperatorExpression(new CodeArgumentReferenceExpression("ComponentStatus"), CodeBinaryOperatorType.IdentityInequality, new CodeFieldReferenceExpression(new CodeArgumentReferenceExpression("ComponentProcessStatus"), "Inserting" ))  );
+						CodeConditionStatement cConIfNotInserting  = new CodeConditionStatement(new CodeBinaryOperatorExpression(new CodeArgumentReferenceExpression("ComponentStatus"), CodeBinaryOperatorType.IdentityInequality, new CodeFieldReferenceExpression(new CodeArgumentReferenceExpression("ComponentProcessStatus"), "Inserting" ))  );
 
-						cConIfIsInserting.TrueStatements.Add(
+						cConIfNotInserting.TrueStatements.Add(
 							
 							new CodeAssignStatement(	new CodeVariableReferenceExpression("res"),new CodeMethodInvokeExpression(
 							new CodeVariableReferenceExpression("res"),"Add", new CodeObjectCreateExpression("Result", new CodeFieldReferenceExpression(new CodeArgumentReferenceExpression(oOurColumn.oColumnsTable.sCommonID+"Errors"),"NO"+oOurColumn.sCommonID ), new CodeFieldReferenceExpression(new CodeArgumentReferenceExpression("ResultSeverity"),"UserError"),new CodeArgumentReferenceExpression( String.Format( "\"{0} is required for a valid {1}\"", oOurColumn.sCommonID, oOurColumn.oColumnsTable.sCommonID))))));
 
-						cConIfNull.TrueStatements.Add(cConIfIsInserting);
+						cConIfNull.TrueStatements.Add(cConIfNotInserting);
 					}
 					AddErrorCode("NO"+oOurColumn.sCommonID, String.Format("{0} is required for a valid {1}", oOurColumn.sCommonID, oOurColumn.oColumnsTable.sCommonID ));
 				}
