@@ -222,17 +222,17 @@ namespace Welririx.MetaData
                 // Columns are visited in common ID order, so the generated properties come out in
                 // a stable, sorted order from one run to the next.
                 IOrderedEnumerable<ColumnType_Generic> oColumnListInOrder = oOurTable.oColumns.GetOrderedListByCommonID();
-                foreach (ColumnType_Generic oOurColumn2 in oColumnListInOrder)
+                foreach (ColumnType_Generic oOurColumn in oColumnListInOrder)
                 {
                     //shared - collections only hold single valued columns, and not object columns.
                     //because of pains I have not investigated, the key is included in the two lists of columns.
-                    if (oOurColumn2.bAlsoBelongsToCollectionClass)
+                    if (oOurColumn.bAlsoBelongsToCollectionClass)
                     {
                         if (oRes.IsSuccess)
                         {
                             oTmpProperty = new System.CodeDom.CodeMemberProperty();
 
-                            oTmpProperty.Name = oOurColumn2.sCommonID;
+                            oTmpProperty.Name = oOurColumn.sCommonID;
                             // These properties are plain Public. The address variant adds Final,
                             // so here the generated members come out virtual.
                             oTmpProperty.Attributes = System.CodeDom.MemberAttributes.Public;
@@ -240,17 +240,17 @@ namespace Welririx.MetaData
 
                         if (oRes.IsSuccess)
                         {
-                            oRes = CreateGetStatements(oOurColumn2, false, ref oTmpProperty, null);
+                            oRes = CreateGetStatements(oOurColumn, false, ref oTmpProperty, null);
                         }
 
                         if (oRes.IsSuccess)
                         {
-                            oRes = CreateSetStatements(oOurColumn2, false, ref oTmpProperty, null, oOurTable);
+                            oRes = CreateSetStatements(oOurColumn, false, ref oTmpProperty, null, oOurTable);
                         }
 
                         if (oRes.IsSuccess)
                         {
-                            oRes = CreateSummaryComments(oTmpProperty.Comments, oOurColumn2.sDesc);
+                            oRes = CreateSummaryComments(oTmpProperty.Comments, oOurColumn.sDesc);
                         }
 
                         if (oRes.IsSuccess)
@@ -403,17 +403,17 @@ namespace Welririx.MetaData
                 System.CodeDom.CodeMemberProperty oTmpProperty = null;
 
                 IOrderedEnumerable<ColumnType_Generic> oColumnListInOrder = oOurTable.oColumns.GetOrderedListByCommonID();
-                foreach (ColumnType_Generic oOurColumn2 in oColumnListInOrder)
+                foreach (ColumnType_Generic oOurColumn in oColumnListInOrder)
                 {
                     //shared - collections only hold single valued columns, and not object columns.
                     //because of pains I have not investigated, the key is included in the two lists of columns.
-                    if (oOurColumn2.bAlsoBelongsToCollectionClass)
+                    if (oOurColumn.bAlsoBelongsToCollectionClass)
                     {
                         if (oRes.IsSuccess)
                         {
                             oTmpProperty = new System.CodeDom.CodeMemberProperty();
 
-                            oTmpProperty.Name = oOurColumn2.sCommonID;
+                            oTmpProperty.Name = oOurColumn.sCommonID;
                             // Public | Final makes the generated properties non-virtual, unlike
                             // the plain Public used in CreateCollectionClass.
                             oTmpProperty.Attributes = System.CodeDom.MemberAttributes.Public | System.CodeDom.MemberAttributes.Final;
@@ -421,17 +421,17 @@ namespace Welririx.MetaData
 
                         if (oRes.IsSuccess)
                         {
-                            oRes = CreateGetStatements(oOurColumn2, false, ref oTmpProperty, null);
+                            oRes = CreateGetStatements(oOurColumn, false, ref oTmpProperty, null);
                         }
 
                         if (oRes.IsSuccess)
                         {
-                            oRes = CreateSetStatements(oOurColumn2, false, ref oTmpProperty, null,oOurTable);
+                            oRes = CreateSetStatements(oOurColumn, false, ref oTmpProperty, null,oOurTable);
                         }
 
                         if (oRes.IsSuccess)
                         {
-                            oRes = CreateSummaryComments(oTmpProperty.Comments, oOurColumn2.sDesc);
+                            oRes = CreateSummaryComments(oTmpProperty.Comments, oOurColumn.sDesc);
                         }
 
                         if (oRes.IsSuccess)
