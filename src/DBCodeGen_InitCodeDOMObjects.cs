@@ -55,7 +55,7 @@ namespace Welririx.MetaData
                 if (isGenericAddress)
                 {
                     // Generic-address tables get a "Generic" prefix on the base class name. The
-                    // derived class at line 77 must inherit this same prefixed name.
+                    // derived class below must inherit this same prefixed name.
                     this.m_oBaseClassDeclaration.Name = "Generic" + oOurTable.GetBaseClassName();
                 }
                 else
@@ -503,7 +503,7 @@ namespace Welririx.MetaData
                 mGetThisFromParent = new CodeMemberMethod();
                 mGetThisFromParent.Name = "GetInstanceFromParent";
 
-                // The return type uses the short class name, while the cast at line 480 uses the
+                // The return type uses the short class name, while the cast further down uses the
                 // fully qualified name. Both resolve to the same type only if the generated
                 // namespace matches owner.family.
                 mGetThisFromParent.ReturnType = new CodeTypeReference(oOurTable.sCommonID + sCollAdditiveType);
