@@ -1436,24 +1436,7 @@ namespace Welririx.MetaData
 
                             if (bNeedsToBeReset || bNewRecord)
                             {
-                                Result oWriteResult = oDataEngine.Provider.BeginTransaction("POPULATEWITHDATA");
-                                if (oWriteResult.IsSuccess)
-                                {
-                                    oWriteResult = oDataEngine.ADONETUpdate(ref oResetDataSet, sTableName, 100);
-                                    if (oWriteResult.IsSuccess)
-                                    {
-                                        oDataEngine.Provider.Commit("POPULATEWITHDATA");
-                                    }
-                                    else
-                                    {
-                                        oDataEngine.Provider.Rollback("POPULATEWITHDATA");
-                                    }
-                                }
-                                else
-                                {
-                                    oDataEngine.Provider.Rollback("POPULATEWITHDATA");
-                                }
-                                oResult += oWriteResult;
+                                oResult += WriteInATransaction(oDataEngine, ref oResetDataSet, sTableName);
                             }
                             else if(!sTableName.EndsWith("LINK")) //In the case of the linkage tables, there will probably be an error "ORA-02291: integrity constraint" because (for instance) in the DBCOLUMNINDEXLINK, the referenced change constraint may not exist in the import table, BUT, it MIGHT exist, BECAUSE there is no delete mechanism for removing items from the table.
                             {
@@ -1548,24 +1531,7 @@ namespace Welririx.MetaData
                     }
                     if (oResetDataSet.Tables.Count > 0)
                     {
-                        Result oWriteResult = oDataEngine.Provider.BeginTransaction("POPULATEWITHDATA");
-                        if (oWriteResult.IsSuccess)
-                        {
-                            oWriteResult = oDataEngine.ADONETUpdate(ref oResetDataSet, sTableName, 100);
-                            if (oWriteResult.IsSuccess)
-                            {
-                                oDataEngine.Provider.Commit("POPULATEWITHDATA");
-                            }
-                            else
-                            {
-                                oDataEngine.Provider.Rollback("POPULATEWITHDATA");
-                            }
-                        }
-                        else
-                        {
-                            oDataEngine.Provider.Rollback("POPULATEWITHDATA");
-                        }
-                        oResult += oWriteResult;
+                        oResult += WriteInATransaction(oDataEngine, ref oResetDataSet, sTableName);
                     }
                 }
 
@@ -1824,24 +1790,7 @@ namespace Welririx.MetaData
                         }
                         if (bNeedsToBeReset || bNewRecord)
                         {
-                            Result oWriteResult = oDataEngine.Provider.BeginTransaction("POPULATEWITHDATA");
-                            if (oWriteResult.IsSuccess)
-                            {
-                                oWriteResult = oDataEngine.ADONETUpdate(ref oCoreDataSet, sTableName, 100);
-                                if (oWriteResult.IsSuccess)
-                                {
-                                    oDataEngine.Provider.Commit("POPULATEWITHDATA");
-                                }
-                                else
-                                {
-                                    oDataEngine.Provider.Rollback("POPULATEWITHDATA");
-                                }
-                            }
-                            else
-                            {
-                                oDataEngine.Provider.Rollback("POPULATEWITHDATA");
-                            }
-                            oResult += oWriteResult;
+                            oResult += WriteInATransaction(oDataEngine, ref oCoreDataSet, sTableName);
                         }
                     }
                     catch (Exception ex)
@@ -2485,24 +2434,7 @@ namespace Welririx.MetaData
                     }
                     try
                     {
-                        Result oWriteResult = oDataEngine.Provider.BeginTransaction("POPULATEWITHDATA");
-                        if (oWriteResult.IsSuccess)
-                        {
-                            oWriteResult = oDataEngine.ADONETUpdate(ref oResetDataSet, sTableName, 100);
-                            if (oWriteResult.IsSuccess)
-                            {
-                                oDataEngine.Provider.Commit("POPULATEWITHDATA");
-                            }
-                            else
-                            {
-                                oDataEngine.Provider.Rollback("POPULATEWITHDATA");
-                            }
-                        }
-                        else
-                        {
-                            oDataEngine.Provider.Rollback("POPULATEWITHDATA");
-                        }
-                        oResult += oWriteResult;
+                        oResult += WriteInATransaction(oDataEngine, ref oResetDataSet, sTableName);
 
                     }
                     catch (Exception ex)
@@ -2861,24 +2793,7 @@ namespace Welririx.MetaData
                         }
                         if (bNeedsToBeReset || bNewRecord)
                         {
-                            Result oWriteResult = oDataEngine.Provider.BeginTransaction("POPULATEWITHDATA");
-                            if (oWriteResult.IsSuccess)
-                            {
-                                oWriteResult = oDataEngine.ADONETUpdate(ref oCoreDataSet, sTableName, 100);
-                                if (oWriteResult.IsSuccess)
-                                {
-                                    oDataEngine.Provider.Commit("POPULATEWITHDATA");
-                                }
-                                else
-                                {
-                                    oDataEngine.Provider.Rollback("POPULATEWITHDATA");
-                                }
-                            }
-                            else
-                            {
-                                oDataEngine.Provider.Rollback("POPULATEWITHDATA");
-                            }
-                            oResult += oWriteResult;
+                            oResult += WriteInATransaction(oDataEngine, ref oCoreDataSet, sTableName);
 
                             //Get parent for flagging as out of synch.....
                             if (sOwner.ToUpper().CompareTo("METADATA") == 0 && sTableName.ToUpper().CompareTo("PRODUCTFAMILY") != 0 && sTableName.ToUpper().CompareTo("SYSTEMLICENSE") != 0)
@@ -4412,6 +4327,32 @@ namespace Welririx.MetaData
         /// <summary>
         /// Inserts the pair only when a COUNT shows it missing, so repeated runs add no duplicates.
         /// </summary>
+        /// <summary>
+        /// Writes the data set's changes to the table in one transaction: committed when the update
+        /// succeeds, rolled back when it or the transaction's start fails. Returns that result.
+        /// </summary>
+        private static Result WriteInATransaction(IDataEngine oDataEngine, ref DataSet oDataSet, string sTableName)
+        {
+            Result oResult = oDataEngine.Provider.BeginTransaction("POPULATEWITHDATA");
+            if (oResult.IsSuccess)
+            {
+                oResult = oDataEngine.ADONETUpdate(ref oDataSet, sTableName, 100);
+                if (oResult.IsSuccess)
+                {
+                    oDataEngine.Provider.Commit("POPULATEWITHDATA");
+                }
+                else
+                {
+                    oDataEngine.Provider.Rollback("POPULATEWITHDATA");
+                }
+            }
+            else
+            {
+                oDataEngine.Provider.Rollback("POPULATEWITHDATA");
+            }
+            return oResult;
+        }
+
         private Result InsertTwoItemPair(CDBProvider Provider, string OwnerAndTable, string Item1Name, string Item2Name, int Item1Value, int Item2Value)
         {
             Result oResult = Result.Success;
